@@ -1,0 +1,6 @@
+namespace MideLix.Common.ValueProviders.Interfaces;
+
+public interface IProvider<out T>
+{
+    T Provide();
+}

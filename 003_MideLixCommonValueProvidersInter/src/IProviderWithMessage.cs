@@ -1,0 +1,7 @@
+namespace MideLix.Common.ValueProviders.Interfaces
+{
+    public interface IProviderWithMessage<T> : IProvider<T>
+    {
+        string Message { get; set; }
+    }
+}
