@@ -70,8 +70,7 @@ namespace MideLix.MepUtils
         public static List<Connector> GetConnectorsAtPoint(this Document document, XYZ point)
         {
             return document.GetFilteredElementCollectorByPointContains(point).WhereElementIsNotElementType()
-                .Where(e => e.Category?.Id.IntOrLong() != (long)BuiltInCategory.OST_PipeFitting)
-                .SelectMany(e => GetConnectorsAtPoint(e, point)).ToList();
+                .SelectMany(e => GetConnectorsAtPoint(e, point)).Where(c => !c.IsConnected).ToList();
         }
 
         public static List<Connector> GetConnectorsAtPoint(Element element, XYZ point)
