@@ -1,4 +1,3 @@
-using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 
@@ -10,12 +9,22 @@ namespace MideLix.ElementUtils
         {
             public static FamilyInstance NewFamilyInstance(Document document, XYZ point, FamilySymbol symbol, StructuralType structuralType)
             {
-                throw new NotImplementedException("CreateFamilyInstanceUtils.NewFamilyInstance");
+                Activate(symbol);
+                return document.Create.NewFamilyInstance(point, symbol, structuralType);
             }
 
             public static FamilyInstance NewFamilyInstance(Document document, XYZ point, FamilySymbol symbol, XYZ referenceDirection, Element host, StructuralType structuralType)
             {
-                throw new NotImplementedException("CreateFamilyInstanceUtils.NewFamilyInstance");
+                Activate(symbol);
+                return document.Create.NewFamilyInstance(point, symbol, referenceDirection, host, structuralType);
+            }
+
+            private static void Activate(FamilySymbol symbol)
+            {
+                if (!symbol.IsActive)
+                {
+                    symbol.Activate();
+                }
             }
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using Autodesk.Revit.DB;
 
 namespace MideLix.ElementUtils
@@ -18,7 +17,7 @@ namespace MideLix.ElementUtils
             {
                 return spatialElement;
             }
-            throw new NotImplementedException("ElementInfoCS.GetSpatialElement");
+            return element is FamilyInstance familyInstance ? (SpatialElement)familyInstance.Space ?? familyInstance.Room : null;
         }
 
         public static SpatialElement GetSpatialElement(ElementInfoCS elementInfo, bool searchInLinks = true)
@@ -28,7 +27,7 @@ namespace MideLix.ElementUtils
 
         public static SpatialElement GetSpace(FamilyInstance familyInstance)
         {
-            throw new NotImplementedException("ElementInfoCS.GetSpace");
+            return familyInstance.Space;
         }
     }
 }

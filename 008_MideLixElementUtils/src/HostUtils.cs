@@ -1,4 +1,3 @@
-using System;
 using Autodesk.Revit.DB;
 
 namespace MideLix.ElementUtils
@@ -7,7 +6,8 @@ namespace MideLix.ElementUtils
     {
         public static int GetFamilyHostingBehavior(FamilySymbol familySymbol)
         {
-            throw new NotImplementedException("HostUtils.GetFamilyHostingBehavior");
+            // Revit's FamilyHostingBehavior: 0 none, 1 wall, 2 floor, 3 ceiling, 4 roof, 5 face.
+            return familySymbol.Family.GetParameterValueAsInteger(BuiltInParameter.FAMILY_HOSTING_BEHAVIOR, 0);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace MideLix.ElementUtils
 
         public static Level GetLevelByElementInfoCS(this Element element)
         {
-            throw new NotImplementedException("LevelUtils.GetLevelByElementInfoCS");
+            return element.GetLevel() ?? ElementInfoCS.GetSpatialElement(element)?.Level;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace MideLix.ElementUtils
     {
         public static Room GetRoom(FamilyInstance familyInstance)
         {
-            throw new NotImplementedException("SpatialElementUtils.GetRoom");
+            return familyInstance.Room;
         }
 
         public static bool SpatialElementHasBounds(SpatialElement spatialElement)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
 
 namespace MideLix.ElementExtentions
 {
@@ -13,7 +15,8 @@ namespace MideLix.ElementExtentions
 
         public static SpatialElement GetSpace(this FamilyInstance familyInstance, List<SpatialElement> spatialElements = null, bool searchInLinks = true)
         {
-            throw new NotImplementedException("SpatialElementExt.GetSpace");
+            XYZ point = (familyInstance.Location as LocationPoint)?.Point;
+            return spatialElements?.OfType<Space>().FirstOrDefault(space => point != null && space.IsPointInSpace(point)) ?? familyInstance.Space;
         }
     }
 }

@@ -1,16 +1,80 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI;
+using MideLix.ElementUtils.ExtensibleStorageUtils;
+using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
+using MideLix.Revit.SmartSprinklers;
+using MideLix.Revit.SmartSprinklers.SprinklerManager;
+using MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization;
+using MideLix.Utilities.SerializationUtils;
 using Xunit;
 
 namespace SmartSprinklers.Tests
 {
     // Issue 6: Insert Pipes (three variants), Insert Fittings and cvz, and the rules they rest on.
-    public class PipingTests
+    public class PipingTests : IDisposable
     {
+        private readonly string _settings = Path.Combine(Path.GetTempPath(), "SmartSprinklersTests-" + Guid.NewGuid());
+
+        public PipingTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _settings);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            if (Directory.Exists(_settings))
+            {
+                Directory.Delete(_settings, true);
+            }
+        }
+
+        // The user's configuration: the pipe types, the cap and a lengthening of the range pipes past their last sprinkler.
+        private void Configure(JobHarness harness)
+        {
+            string library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library", "Metric") + Path.DirectorySeparatorChar;
+            new SprinklerManager(harness.UiApp, library, "Configuration").SetParametersDefault(false);
+            RuleParameterSetSet configuration = RuleParameterSetSet.Deserialize(File.ReadAllText(Path.Combine(_settings, "MideLix", "Configurations", "_SprinklerManagerParameters14.xml")));
+            RuleParameterSet common = configuration.GetRuleParameterSet(GlobalConstantsSS.Common_Name);
+            common.GetRuleParameter("SprinklerPipeType").KeyString = "Steel - Tee";
+            common.GetRuleParameter("RangePipeType").KeyString = "Steel - Tee";
+            common.GetRuleParameter("Cap").KeyString = "Pipe Cap: Standard";
+            common.GetRuleParameter("Diameter").ValueString = "0.082021";
+            common.GetRuleParameter("RangePipeLengthen").ValueDouble = 100;
+            configuration.Serialize("_SprinklerManagerParameters14");
+        }
+
+        [Fact]
+        public void InsertPipesConnectsEverySprinklerOfTheSpacesToTheDistributionPipe()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+            Configure(harness);
+            harness.UiApp.ActiveUIDocument.Selection.SetElementIds(new[] { new ElementId(600), new ElementId(603) });
+
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cConnectSprinklers2DistributionPipe2", "700\n"));
+
+            Document document = harness.Document;
+            List<Pipe> ranges = Of<Pipe>(document).Where(p => p.LookupParameter(GlobalConstantsSS.RangePipe_ParameterName)?.AsInteger() == 1).ToList();
+            Assert.Equal(new[] { 25, 25, 25, 32, 32, 25, 25, 25 }, ranges.Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
+            Assert.Equal(5, Of<Pipe>(document).Count(p => p.Id.Value != 700 && p.LookupParameter(GlobalConstantsSS.RangePipe_ParameterName)?.AsInteger() == 0));
+            Assert.Equal(new[] { PartType.Tee, PartType.Tee, PartType.Tee, PartType.Tee, PartType.Tee, PartType.Transition, PartType.Transition, PartType.Transition,
+                PartType.Transition, PartType.Transition, PartType.Transition, PartType.SpudPerpendicular, PartType.SpudPerpendicular, PartType.Cap, PartType.Cap },
+                Fittings(document).Select(f => ((MechanicalFitting)f.MEPModel).PartType).OrderBy(t => t == PartType.SpudPerpendicular ? 1 : t == PartType.Cap ? 2 : 0).ThenBy(t => t).ToArray());
+            Assert.All(Fittings(document).SelectMany(f => f.MEPModel.ConnectorManager.Connectors.Cast<Connector>()), c => Assert.True(c.IsConnected));
+            Assert.All(Of<FamilyInstance>(document).Where(f => f.Symbol.Name.StartsWith("K80")), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
+            Schema schema = SprinklerManager.GetOrCreateSchema(document, false);
+            Assert.Equal(5, Of<FamilyInstance>(document).Count(f => !string.IsNullOrEmpty(SchemaUtils.GetEntityValueString(schema, f, GlobalConstantsSS.ElementData_FieldName))));
+            var stored = (SMData)Serializer.DeserializeXml(SchemaUtils.GetEntityValueString(schema, document.GetElement(new ElementId(700)), GlobalConstantsSS.AllData_FieldName), typeof(SMData));
+            Assert.Equal(5, stored.GetAllElementsUids().Count);
+        }
+
         [Fact]
         public void InsertFittingsSplitsThePickedPipeWithTeesAndCrossesOrPutsTaps()
         {

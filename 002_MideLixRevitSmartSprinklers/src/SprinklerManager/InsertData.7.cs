@@ -560,6 +560,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             {
                 smDatarecord.AddItemLineData(item, _schemaSprinklerManager_GUID);
             }
+            MideLix.ElementUtils.ExtensibleStorageUtils.SchemaUtils.SetSchemaEntity(_schemaSprinklerManager_GUID, _pipe, GlobalConstantsSS.AllData_FieldName, Serializer.SerializeXml(smDatarecord));
 
             List<Element> elementsToSelect = [];
             try

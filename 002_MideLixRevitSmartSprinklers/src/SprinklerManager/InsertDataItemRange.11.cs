@@ -105,6 +105,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 		public void AddPipe(XYZ point1, XYZ point2, double diameter, PipeType pt, InserPipeType inserPipeType, 
 			ref Pipe pipe, Level referenceLevel = null, bool isRangePipe = false)
 		{
+			referenceLevel ??= ItemSprinklers?.FirstOrDefault()?.Sprinkler.GetLevel();
 			if (ContourPipingSystemType == null && ItemSprinklers != null)
 			{
 				DefineContourSprinklersPipingSystemType(null);

@@ -84,7 +84,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                         }
                     }
 
-                    if (mainPipe != null && MepCurveUtils.GetPreferredJunctionType((MEPCurveType)mainPipe.PipeType) == JunctionType.Tee) {
+                    if (mainPipe != null && MepCurveUtils.GetPreferredJunctionType((MEPCurveType)mainPipe.PipeType) == JunctionType.Tap) {
                         fi = FittingUtils.NewTakeoffFitting(conn, mainPipe);
                     }
                 }
@@ -131,7 +131,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                     Pipe p = conn.Owner as Pipe;
                     if (p == null)
                         return false;
-                    if (checkSecondPipeForTap && (MepCurveUtils.GetPreferredJunctionType((MEPCurveType)p.PipeType) != JunctionType.Tee))
+                    if (checkSecondPipeForTap && (MepCurveUtils.GetPreferredJunctionType((MEPCurveType)p.PipeType) != JunctionType.Tap))
                         return false;
 
                     bool isPipeMain = false;

@@ -16,6 +16,8 @@ namespace MideLix.Revit.Extentions.Common.Forms
             Width = 700;
             Height = 400;
             StartPosition = FormStartPosition.CenterScreen;
+            KeyPreview = true;
+            KeyDown += (sender, e) => { if (e.KeyCode == Keys.Escape) { Close(); } };
 
             dataGrid = new DataGridView
             {

@@ -21,7 +21,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
         public void AddItemLineData(InsertDataItemLine itemLine, Schema schema)
         {
             var lineData = new LineData { GUID = Guid.NewGuid().ToString() };
-            foreach (var range in itemLine.ItemsRanges)
+            foreach (var range in itemLine.ItemsRanges.Where(r => r.SuperItem == null))
             {
                 lineData.AddItemRangeData(range, schema, RuleParameters);
             }

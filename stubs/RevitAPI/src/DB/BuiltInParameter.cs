@@ -5,6 +5,7 @@ namespace Autodesk.Revit.DB
     {
         INVALID = -1,
         FAMILY_CONTENT_PART_TYPE = -1002001,
+        FAMILY_HOSTING_BEHAVIOR = -1002103,
         ROOM_AREA = -1006902,
         IS_PRESET_VISIBLE = -1010101,
         RBS_START_LEVEL_PARAM = -1114132,

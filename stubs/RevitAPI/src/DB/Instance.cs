@@ -1,4 +1,6 @@
 // Revit API stand-in (stubs/RevitAPI): Autodesk.Revit.DB.Instance and FamilyInstance
+using System.Linq;
+
 namespace Autodesk.Revit.DB
 {
     public class Instance : Element
@@ -32,6 +34,11 @@ namespace Autodesk.Revit.DB
 
         public MEPModel MEPModel { get; internal set; }
 
+        // The space and the room that hold the instance's location point.
+        public Autodesk.Revit.DB.Mechanical.Space Space => SpatialAt<Autodesk.Revit.DB.Mechanical.Space>();
+
+        public Autodesk.Revit.DB.Architecture.Room Room => SpatialAt<Autodesk.Revit.DB.Architecture.Room>();
+
         public XYZ FacingOrientation { get; internal set; } = XYZ.BasisY;
 
         public XYZ HandOrientation { get; internal set; } = XYZ.BasisX;
@@ -50,5 +57,8 @@ namespace Autodesk.Revit.DB
             _symbol = symbol;
             return base.ChangeTypeId(typeId);
         }
+
+        private T SpatialAt<T>() where T : SpatialElement =>
+            Location is LocationPoint point ? Document.Elements.OfType<T>().FirstOrDefault(s => s.Contains(point.Point)) : null;
     }
 }

@@ -6,5 +6,7 @@ namespace Autodesk.Revit.DB.Architecture
         internal Room(Document document) : base(document)
         {
         }
+
+        public bool IsPointInRoom(XYZ point) => Contains(point);
     }
 }

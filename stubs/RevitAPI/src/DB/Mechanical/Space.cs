@@ -6,6 +6,8 @@ namespace Autodesk.Revit.DB.Mechanical
         internal Space(Document document) : base(document)
         {
         }
+
+        public bool IsPointInSpace(XYZ point) => Contains(point);
     }
 
     public class MechanicalFitting : MEPModel
