@@ -7,7 +7,9 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI;
+using System.Windows.Forms;
 using MideLix.ElementUtils.ExtensibleStorageUtils;
+using MideLix.Revit.Extentions.Common.Forms;
 using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
 using MideLix.Revit.SmartSprinklers;
 using MideLix.Revit.SmartSprinklers.SprinklerManager;
@@ -63,7 +65,7 @@ namespace SmartSprinklers.Tests
             Document document = harness.Document;
             List<Pipe> ranges = Of<Pipe>(document).Where(p => p.LookupParameter(GlobalConstantsSS.RangePipe_ParameterName)?.AsInteger() == 1).ToList();
             Assert.Equal(new[] { 25, 25, 25, 32, 32, 25, 25, 25 }, ranges.Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
-            Assert.Equal(5, Of<Pipe>(document).Count(p => p.Id.Value != 700 && p.LookupParameter(GlobalConstantsSS.RangePipe_ParameterName)?.AsInteger() == 0));
+            Assert.Equal(5, Of<Pipe>(document).Count(p => p.Id.Value > 701 && p.LookupParameter(GlobalConstantsSS.RangePipe_ParameterName)?.AsInteger() == 0));
             Assert.Equal(new[] { PartType.Tee, PartType.Tee, PartType.Tee, PartType.Tee, PartType.Tee, PartType.Transition, PartType.Transition, PartType.Transition,
                 PartType.Transition, PartType.Transition, PartType.Transition, PartType.SpudPerpendicular, PartType.SpudPerpendicular, PartType.Cap, PartType.Cap },
                 Fittings(document).Select(f => ((MechanicalFitting)f.MEPModel).PartType).OrderBy(t => t == PartType.SpudPerpendicular ? 1 : t == PartType.Cap ? 2 : 0).ThenBy(t => t).ToArray());
@@ -73,6 +75,52 @@ namespace SmartSprinklers.Tests
             Assert.Equal(5, Of<FamilyInstance>(document).Count(f => !string.IsNullOrEmpty(SchemaUtils.GetEntityValueString(schema, f, GlobalConstantsSS.ElementData_FieldName))));
             var stored = (SMData)Serializer.DeserializeXml(SchemaUtils.GetEntityValueString(schema, document.GetElement(new ElementId(700)), GlobalConstantsSS.AllData_FieldName), typeof(SMData));
             Assert.Equal(5, stored.GetAllElementsUids().Count);
+        }
+
+        [Fact]
+        public void InsertPipesWithItsWindowPutsRangeAndDropPipesWithTransitionsAndACap()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+
+            Result result = harness.RunBehindLicence("cConnectSprinklers2DistributionPipe", "701\n600\n", form =>
+            {
+                if (form is FormRuleParameters window)
+                {
+                    foreach (DataGridViewRow row in window.Controls.OfType<RuleParameterSetControl>().Single().dataGrid.Rows)
+                    {
+                        string name = ((RuleParameter)row.Cells["RuleParameter"].Value).Name;
+                        row.Cells["Value"].Value = name == "Cap" ? "0" : name == "Delta" ? "100" : row.Cells["Value"].Value;
+                    }
+                }
+
+                return false;
+            });
+
+            Assert.Equal(Result.Succeeded, result);
+            Document document = harness.Document;
+            Assert.Equal(new[] { 25, 32, 25, 25, 25 }, Of<Pipe>(document).Where(p => p.Id.Value > 701).Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
+            Assert.DoesNotContain(Of<Pipe>(document), p => p.IsPlaceholder);
+            Assert.Equal(new[] { PartType.Transition, PartType.Transition, PartType.Transition, PartType.Cap },
+                Fittings(document).Select(f => ((MechanicalFitting)f.MEPModel).PartType).OrderBy(t => t).ToArray());
+            Assert.All(Of<FamilyInstance>(document).Where(f => f.Id.Value >= 600 && f.Id.Value <= 602), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
+        }
+
+        [Fact]
+        public void InsertPipesWithPlaceholdersJoinsThemWithTeesBeforeConvertingThem()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+            GlobalConstantsSS.Delta = 100 / 304.8;
+            GlobalConstantsSS.Cap_FamilySymbol = (FamilySymbol)harness.Document.GetElement(new ElementId(121));
+
+            Result result = harness.RunBehindLicence("cConnectSprinklers2DistributionPipe1", "701\n600\n");
+
+            Assert.Equal(Result.Succeeded, result);
+            Document document = harness.Document;
+            Assert.Equal(new[] { 25, 25, 32, 32, 25, 25, 25 }, Of<Pipe>(document).Where(p => p.Id.Value > 701).Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
+            Assert.DoesNotContain(Of<Pipe>(document), p => p.IsPlaceholder);
+            Assert.Equal(new[] { PartType.Tee, PartType.Tee, PartType.Tee, PartType.Transition, PartType.Transition, PartType.Transition, PartType.Cap },
+                Fittings(document).Select(f => ((MechanicalFitting)f.MEPModel).PartType).OrderBy(t => t).ToArray());
+            Assert.All(Fittings(document).SelectMany(f => f.MEPModel.ConnectorManager.Connectors.Cast<Connector>()), c => Assert.True(c.IsConnected));
         }
 
         [Fact]

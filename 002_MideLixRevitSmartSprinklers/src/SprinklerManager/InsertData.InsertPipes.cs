@@ -6,16 +6,73 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using MideLix.Geometry;
 using MideLix.MepUtils;
+using MideLix.ElementUtils;
 using MideLix.ProgressBar;
+using MideLix.Revit.Extentions.Utilities;
 using MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses;
 
 namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 {
     public partial class InsertData
     {
+        // Placeholders: each range split at its sprinklers and sized by their count, the drops and the sub-ranges' branches;
+        // then consolidated, joined where three or four meet, converted to pipes, joined to the sprinklers and capped.
         public bool InsertPipes1()
         {
-            throw new NotImplementedException("InsertData.InsertPipes1");
+            ProgressUtilities.ShowByCode("globalCaptionProceedingData");
+            var tr = new Transaction(_docH.Doc);
+            tr.Start(Localization.GetString("menuItemInsertPipes"));
+            try
+            {
+                ElementId systemTypeId = MepSystemUtils.GetSystemTypeId(_pipe);
+                foreach (var item in Items)
+                {
+                    foreach (var range in item.ItemsRanges.Where(r => r.SuperItem == null))
+                    {
+                        var r = range;
+                        var pipePoints = GetPipePoints(item, range.ItemSprinklers, ref r, GlobalConstantsSS.Delta, false);
+                        range.ItemLine = LineUtils.NewLineBound(pipePoints[0].Point1, item.ItemPoint);
+                        foreach (var segment in SplitRangePipe(range, pipePoints, range.GetPointsOnItemLine()))
+                        {
+                            Pipe pipe = MepCurveUtils.CreatePlaceHolder(_docH.Doc, _pipe, _pipeLevel.Id, segment.Point1, segment.Point2);
+                            pipe.SetDiameter(segment.Diameter);
+                            range.AddPipeholder(pipe, InserPipeType.MainPipe);
+                        }
+
+                        if (range.ItemSprinklers.Any(s => !range.InsertSprinklerPipePlaceholder4MainLine1(s.Sprinkler, _pipe.PipeType, systemTypeId, s.LocationPoint, s.PointProjected, null))
+                            || !range.ConnectSubItems1(null, _pipe.PipeType, systemTypeId))
+                        {
+                            tr.RollBack();
+                            return false;
+                        }
+                    }
+                }
+
+                tr.Commit();
+            }
+            catch (Exception)
+            {
+                tr.RollBack();
+                return false;
+            }
+
+            if (!ConsolidatePipeholders())
+            {
+                return false;
+            }
+
+            ConvertPlaceholders2Pipes1();
+            var tr1 = new Transaction(_docH.Doc);
+            tr1.Start(Localization.GetString("menuItemInsertPipes"));
+            foreach (var item in Items.Where(i => !i.HaveSuperItem()))
+            {
+                item.ItemsRanges.ForEach(range => item.InsertPipeHolders.ConvertedElements.ForEach(range.AddConverted));
+            }
+
+            ConnectSprinklers();
+            AddCaps1();
+            tr1.Commit();
+            return true;
         }
 
         // In one transaction: each leading range's pipe (sized by its sprinkler count) from its far end to the distribution pipe,
@@ -38,7 +95,14 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         var pipePoints = GetPipePoints(item, range.ItemSprinklers, ref r, GlobalConstantsSS.RangePipeLengthen);
                         range.ItemLine = LineUtils.NewLineBound(pipePoints[0].Point1, item.ItemPoint);
                         range.SetSprinklerPointsOnItemLine(GlobalConstantsSS.MinHorizontalAndVerticalOffset, pipePoints);
-                        InsertRangePipes(range, pipePoints);
+                        pipePoints.Take(pipePoints.Count - 1).ToList().ForEach(p => range.AddItemPointData(p.Point2, InserPipeType.MainPipe));
+                        bool tee = MepCurveUtils.GetPreferredJunctionType(GlobalConstantsSS.Range_PipeType) == JunctionType.Tee;
+                        foreach (var segment in SplitRangePipe(range, pipePoints, tee ? range.ItemPointData.Select(p => p.Point) : new XYZ[0]))
+                        {
+                            Pipe pipe = null;
+                            range.AddPipe(segment.Point1, segment.Point2, segment.Diameter, GlobalConstantsSS.Range_PipeType, InserPipeType.MainPipe, ref pipe, _pipeLevel, true);
+                        }
+
                         foreach (var s in range.ItemSprinklers)
                         {
                             range.InsertSprinklerPipePlaceholder4MainLine2(s.Sprinkler, GlobalConstantsSS.Sprinkler_PipeType, s.LocationPoint, s.PointProjected, null, _pipeLevel);
@@ -74,27 +138,23 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             return false;
         }
 
-        // The range pipe between its far end and the distribution pipe, split where the diameter changes and, for a pipe type that
-        // joins with tees, at each point of the range where a branch will join.
-        private void InsertRangePipes(InsertDataItemRange range, List<InsertDataItemPipeData> pipePoints)
+        // The range pipe from its far end to the distribution pipe, split at the points and where the diameter changes.
+        private List<InsertDataItemPipeData> SplitRangePipe(InsertDataItemRange range, List<InsertDataItemPipeData> pipePoints, IEnumerable<XYZ> points)
         {
             XYZ start = pipePoints[0].Point1;
-            pipePoints.Take(pipePoints.Count - 1).ToList().ForEach(p => range.AddItemPointData(p.Point2, InserPipeType.MainPipe));
-            bool tee = MepCurveUtils.GetPreferredJunctionType(GlobalConstantsSS.Range_PipeType) == JunctionType.Tee;
-            List<XYZ> points = range.ItemPointData.Where(p => tee || pipePoints.Any(pp => pp.Point2.DistanceTo(p.Point) < 0.001)).Select(p => p.Point)
-                .Concat(new[] { start, range.ItemParent.ItemPoint }).OrderBy(p => p.DistanceTo(start)).ToList();
-            for (int i = 0; i + 1 < points.Count; i++)
+            List<XYZ> ends = points.Concat(pipePoints.Select(p => p.Point2)).Concat(new[] { start }).OrderBy(p => p.DistanceTo(start)).ToList();
+            var segments = new List<InsertDataItemPipeData>();
+            for (int i = 0; i + 1 < ends.Count; i++)
             {
-                if (points[i].DistanceTo(points[i + 1]) < 0.001)
+                if (ends[i].DistanceTo(ends[i + 1]) > 0.001)
                 {
-                    continue;
+                    double along = PointUtils.GetMiddlePoint(ends[i], ends[i + 1]).DistanceTo(start);
+                    double diameter = pipePoints.First(p => p.Point2.DistanceTo(start) > along || p == pipePoints.Last()).Diameter;
+                    segments.Add(new InsertDataItemPipeData { Index = segments.Count, Point1 = ends[i], Point2 = ends[i + 1], Diameter = diameter });
                 }
-
-                double along = PointUtils.GetMiddlePoint(points[i], points[i + 1]).DistanceTo(start);
-                double diameter = pipePoints.First(p => p.Point2.DistanceTo(start) > along - 0.001 || p == pipePoints.Last()).Diameter;
-                Pipe pipe = null;
-                range.AddPipe(points[i], points[i + 1], diameter, GlobalConstantsSS.Range_PipeType, InserPipeType.MainPipe, ref pipe, _pipeLevel, true);
             }
+
+            return segments;
         }
 
         // The distribution pipe takes the ranges where they end on it: split there for tees (or crosses), or with taps.

@@ -237,7 +237,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             ConvertedElements.Add(element);
             if (element is Pipe)
             {
-                Parameter pTypeId = element.GetParameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM);
+                Parameter pTypeId = element.GetParameter(BuiltInParameter.RBS_START_LEVEL_PARAM);
                 if (pTypeId != null)
                     pTypeId.Set(pipeTypeId);
             }

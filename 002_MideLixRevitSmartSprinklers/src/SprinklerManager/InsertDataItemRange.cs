@@ -55,7 +55,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 let lc = LocationUtils.GetLocationCurveCurve(pipe)
                 let vc = VectorUtils.GetVectorOfCurve(lc)
                 let ir = l.Intersect(lc)
-                where ir == SetComparisonResult.Overlap
+                where ir == SetComparisonResult.Overlap && vc.IsCollinearVectors(l.Direction)
                 select new {intersect = ir, vector = vc, curve = lc, Length = lc.Length, pipeData};
 
             if (ls.Count() > 0)

@@ -251,7 +251,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             {
                 GlobalConstantsSS.SprinklerManeger_RuleParameterSet = frm.ParameterSet;
 
-                GlobalConstantsSS.Diameter = frm.ParameterSet.GetValueDouble("Diameter", 0);
+                GlobalConstantsSS.Diameter = frm.ParameterSet.GetLenghtValueDouble(_docH.Doc, "Diameter", 0);
                 GlobalConstantsSS.MinHorizontalAndVerticalOffset = GlobalConstantsSS.Diameter * 4;
 
                 GlobalConstantsSS.DeltaVertical = frm.ParameterSet.GetLenghtValueDouble(_docH.Doc, "DeltaVertical", 0);
