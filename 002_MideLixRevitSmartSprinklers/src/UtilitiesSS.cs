@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using Ac.Mui;
 using Autodesk.Revit.DB;
@@ -27,9 +28,15 @@ namespace MideLix.Revit.SmartSprinklers
             MessageBox.Show(Localization.GetString(key, args ?? new string[0]));
         }
 
+        // A Yes/No question about the elements, which get selected; Yes goes on.
         public static bool ShowMessageWithContinue(string key, Element[] elements, string[] args = null)
         {
-            throw new NotImplementedException("UtilitiesSS.ShowMessageWithContinue");
+            if (elements != null && elements.Length > 0)
+            {
+                MideLix.Revit.Extentions.Utilities.ViewUtils.ShowAndSelectElements(new List<Element>(elements));
+            }
+
+            return MessageBox.Show(Localization.GetString(key, args ?? new string[0]), "", MessageBoxButtons.YesNo) == DialogResult.Yes;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
@@ -9,11 +10,13 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI;
 using System.Windows.Forms;
 using MideLix.ElementUtils.ExtensibleStorageUtils;
+using MideLix.MepUtils;
 using MideLix.Revit.Extentions.Common.Forms;
 using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
 using MideLix.Revit.SmartSprinklers;
 using MideLix.Revit.SmartSprinklers.SprinklerManager;
 using MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization;
+using MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses;
 using MideLix.Utilities.SerializationUtils;
 using Xunit;
 
@@ -70,7 +73,7 @@ namespace SmartSprinklers.Tests
                 PartType.Transition, PartType.Transition, PartType.Transition, PartType.SpudPerpendicular, PartType.SpudPerpendicular, PartType.Cap, PartType.Cap },
                 Fittings(document).Select(f => ((MechanicalFitting)f.MEPModel).PartType).OrderBy(t => t == PartType.SpudPerpendicular ? 1 : t == PartType.Cap ? 2 : 0).ThenBy(t => t).ToArray());
             Assert.All(Fittings(document).SelectMany(f => f.MEPModel.ConnectorManager.Connectors.Cast<Connector>()), c => Assert.True(c.IsConnected));
-            Assert.All(Of<FamilyInstance>(document).Where(f => f.Symbol.Name.StartsWith("K80")), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
+            Assert.All(Of<FamilyInstance>(document).Where(f => f.Id.Value >= 600 && f.Id.Value <= 604), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
             Schema schema = SprinklerManager.GetOrCreateSchema(document, false);
             Assert.Equal(5, Of<FamilyInstance>(document).Count(f => !string.IsNullOrEmpty(SchemaUtils.GetEntityValueString(schema, f, GlobalConstantsSS.ElementData_FieldName))));
             var stored = (SMData)Serializer.DeserializeXml(SchemaUtils.GetEntityValueString(schema, document.GetElement(new ElementId(700)), GlobalConstantsSS.AllData_FieldName), typeof(SMData));
@@ -89,7 +92,7 @@ namespace SmartSprinklers.Tests
                     foreach (DataGridViewRow row in window.Controls.OfType<RuleParameterSetControl>().Single().dataGrid.Rows)
                     {
                         string name = ((RuleParameter)row.Cells["RuleParameter"].Value).Name;
-                        row.Cells["Value"].Value = name == "Cap" ? "0" : name == "Delta" ? "100" : row.Cells["Value"].Value;
+                        row.Cells["Value"].Value = name == "Cap" ? "0" : name == "Delta" ? "100" : name == "Diameter" ? "25" : row.Cells["Value"].Value;
                     }
                 }
 
@@ -109,7 +112,9 @@ namespace SmartSprinklers.Tests
         public void InsertPipesWithPlaceholdersJoinsThemWithTeesBeforeConvertingThem()
         {
             var harness = new JobHarness("insert.rvtxt");
+            // The values an earlier Insert Pipes window left: this variant has no window.
             GlobalConstantsSS.Delta = 100 / 304.8;
+            GlobalConstantsSS.Diameter = 25 / 304.8;
             GlobalConstantsSS.Cap_FamilySymbol = (FamilySymbol)harness.Document.GetElement(new ElementId(121));
 
             Result result = harness.RunBehindLicence("cConnectSprinklers2DistributionPipe1", "701\n600\n");
@@ -149,6 +154,63 @@ namespace SmartSprinklers.Tests
             Connector tapBranch = ((FamilyInstance)harness.Document.GetElement(new ElementId(620))).MEPModel.ConnectorManager.Lookup(0);
             Assert.Equal(610, tapBranch.AllRefs.Cast<Connector>().Single().Owner.Id.Value);
             Assert.Equal(10, ((FamilyInstance)harness.Document.GetElement(new ElementId(600))).MEPModel.ConnectorManager.Lookup(0).Origin.Z, 6);
+        }
+
+        [Fact]
+        public void SprinklersMakeALinePerProjectionOnTheDistributionPipeAndARangePerSideFarthestFirst()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+            InsertData data = InsertData.Init(harness.UiApp, null, (Pipe)harness.Document.GetElement(new ElementId(700)), "", null);
+
+            Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value >= 600 && f.Id.Value <= 605).ToList().ForEach(f => data.AddItem(((LocationPoint)f.Location).Point, f));
+            data.CorrectData();
+
+            Assert.Equal(new[] { 3.0, 9.0 }, data.Items.Select(i => i.ItemPoint.X).ToArray());
+            Assert.Equal(new[] { "605", "600,601,602", "603,604" }, data.Items.SelectMany(i => i.ItemsRanges)
+                .Select(r => string.Join(",", r.ItemSprinklers.Select(x => x.Sprinkler.Id.Value))).ToArray());
+            Assert.Equal(new[] { -1.0, 1.0, 1.0 }, data.Items.SelectMany(i => i.ItemsRanges).Select(r => r.RangeVector.Y).ToArray());
+        }
+
+        [Fact]
+        public void RangePipeDiametersGrowWithTheSprinklersTheyFeed()
+        {
+            var line = new InsertDataItemLine { ItemPoint = XYZ.Zero };
+            var range = new InsertDataItemRange();
+            var sprinklers = Enumerable.Range(1, 6).Reverse().Select(k => new InsertDataItemSprinkler { PointProjected = new XYZ(0, k, 0) }).ToList();
+            object[] arguments = { line, sprinklers, range, 0.0, true };
+
+            var points = (List<InsertDataItemPipeData>)typeof(InsertData).GetMethod("GetPipePoints", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new InsertData(), arguments);
+
+            Assert.Equal(new[] { 25, 32, 40, 50 }, points.Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
+            Assert.Equal(new[] { 4.5, 3.5, 2.5, 0.0 }, points.Select(p => p.Point2.Y).ToArray());
+        }
+
+        [Fact]
+        public void TheEndsMeetingAtAPointChooseTheFitting()
+        {
+            Document document = new JobHarness("fittings.rvtxt").Document;
+            var transaction = new Transaction(document, "Fittings");
+            transaction.Start();
+            Pipe New(double x0, double y0, double x1, double y1, double diameter, long type = 200) =>
+                MepCurveUtils.NewPipe((PipeType)document.GetElement(new ElementId(type)), new ElementId(1), new ElementId(300), new XYZ(x0, y0, 10), new XYZ(x1, y1, 10), diameter);
+            PartType? At(double x, double y)
+            {
+                FamilyInstance fitting = null;
+                SprinklerManager.AddFittings(document, new XYZ(x, y, 10), ref fitting);
+                return (fitting?.MEPModel as MechanicalFitting)?.PartType;
+            }
+
+            New(0, 30, 5, 30, 0.1);
+            New(5, 30, 5, 35, 0.1);
+            New(10, 30, 15, 30, 0.1);
+            New(15, 30, 20, 30, 0.2);
+            New(25, 30, 30, 30, 0.1);
+            New(30, 30, 35, 30, 0.1);
+            New(30, 30, 30, 35, 0.1);
+            New(15, 25, 15, 20, 0.1, 201);
+
+            Assert.Equal(new PartType?[] { PartType.Elbow, PartType.Transition, PartType.Tee, PartType.SpudPerpendicular }, new[] { At(5, 30), At(15, 30), At(30, 30), At(15, 20) });
+            transaction.RollBack();
         }
 
         private static List<T> Of<T>(Document document) where T : Element =>
