@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows.Forms;
 using Ac.Mui;
 using Autodesk.Revit.DB;
@@ -28,14 +29,15 @@ namespace MideLix.Revit.SmartSprinklers
             MessageBox.Show(Localization.GetString(key, args ?? new string[0]));
         }
 
+        // A Yes/No question about the elements, which get selected; Yes goes on.
         public static bool ShowMessageWithContinue(string key, Element[] elements, string[] args = null)
         {
             if (elements != null && elements.Length > 0)
             {
-                SelectionUtils.SelectElements(new UIDocument(elements[0].Document), elements, true);
+                MideLix.Revit.Extentions.Utilities.ViewUtils.ShowAndSelectElements(new List<Element>(elements));
             }
 
-            return MessageBox.Show(Localization.GetString(key, args ?? new string[0]), "MideLix", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+            return MessageBox.Show(Localization.GetString(key, args ?? new string[0]), "", MessageBoxButtons.YesNo) == DialogResult.Yes;
         }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using MideLix.Geometry;
@@ -21,8 +19,7 @@ namespace MideLix.ElementUtils
             {
                 return spatialElement;
             }
-            XYZ point = element.GetLocationPointPoint() ?? element.GetLocationCurveCurve()?.Evaluate(0.5, true);
-            return point == null ? null : new FilteredElementCollector(element.Document).OfClass(typeof(Space)).Cast<Space>().FirstOrDefault(s => s.IsPointInSpace(point));
+            return element is FamilyInstance familyInstance ? (SpatialElement)familyInstance.Space ?? familyInstance.Room : null;
         }
 
         public static SpatialElement GetSpatialElement(ElementInfoCS elementInfo, bool searchInLinks = true)
@@ -32,7 +29,7 @@ namespace MideLix.ElementUtils
 
         public static SpatialElement GetSpace(FamilyInstance familyInstance)
         {
-            return GetSpatialElement(familyInstance);
+            return familyInstance.Space;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace MideLix.ElementUtils
         // The level of the space the element stands in, else its own level.
         public static Level GetLevelByElementInfoCS(this Element element)
         {
-            return ElementInfoCS.GetSpatialElement(element)?.Level ?? element.GetLevel();
+            return element.GetLevel() ?? ElementInfoCS.GetSpatialElement(element)?.Level;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
             dr.Sprinklers = new List<ElementData>();
 
             LineGeo lg = new LineGeo(range.ItemLine);
-            string firstElementUid = "";
+            string firstElementUid = range.ItemParent.ItemParent?.SelectedPipe?.UniqueId ?? "";
 
 
             if (range.ItemSprinklers != null)
@@ -55,6 +55,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
                 }
             }
 
+            range.ItemsPipeholders?.ForEach(item => ElementData.AddItem2List(ref dr.Pipes, item.ItemPipe, range.GUID, lg, schema, firstElementUid));
+            range.ItemsFittings?.ForEach(item => ElementData.AddItem2List(ref dr.Fittings, item, range.GUID, lg, schema, firstElementUid));
+            range.ItemsCaps?.ForEach(item => ElementData.AddItem2List(ref dr.Caps, item, range.GUID, lg, schema, firstElementUid));
             ItemsRangeData.Add(dr);
         }
     }
