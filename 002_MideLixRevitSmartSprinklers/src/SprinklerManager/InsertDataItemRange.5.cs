@@ -101,6 +101,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                 pipe.DeleteElement();
                 DocH.Doc.RegenerateDocument();
+                ConnectorUtils.ConnectIfNotConnected(DocH.Doc, ep1);
+                ConnectorUtils.ConnectIfNotConnected(DocH.Doc, ep2);
             }
         }
 
