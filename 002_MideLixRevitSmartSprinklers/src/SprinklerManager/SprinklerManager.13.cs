@@ -535,7 +535,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                     if (sprinkler != null)
                     {
-                        bool resultCreation = ConnectSprinkler2Pipe(pipe, sprinkler, true);
+                        bool resultCreation = ConnectSprinkler2Pipe(pipe, sprinkler, true, LocationUtils.GetLocationCurveCurve(pipe) as Autodesk.Revit.DB.Line);
 
                         if (!resultCreation)
                         {

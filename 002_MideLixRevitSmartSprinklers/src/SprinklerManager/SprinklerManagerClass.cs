@@ -84,7 +84,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                         }
                     }
 
-                    if (mainPipe != null && MepCurveUtils.GetPreferredJunctionType((MEPCurveType)mainPipe.PipeType) == JunctionType.Tap) {
+                    if (mainPipe != null) {
                         fi = FittingUtils.NewTakeoffFitting(conn, mainPipe);
                     }
                 }
