@@ -86,6 +86,7 @@ namespace Autodesk.Revit.Creation
                 Pipe rest = Pipe.New(Owner, system, trunk.GetTypeId(), trunk.LevelId, point, line.GetEndPoint(1), false, trunk.Diameter);
                 ((LocationCurve)trunk.Location).Curve = Line.CreateBound(line.GetEndPoint(0), point);
                 joined.ForEach(rest.ConnectorManager.Lookup(1).ConnectTo);
+                rest.Parameters.Cast<Parameter>().Where(p => p.IsShared && trunk.get_Parameter(p.GUID) != null).ToList().ForEach(p => p.Initialize(trunk.get_Parameter(p.GUID).Value));
                 return NewTeeFitting(end, rest.ConnectorManager.Lookup(0), connector);
             }
 

@@ -34,6 +34,8 @@ namespace Autodesk.Revit.DB
 
         public bool HasValue => _value != null;
 
+        internal object Value => _value;
+
         internal BuiltInParameter BuiltInParameter { get; }
 
         public double AsDouble() => StorageType == StorageType.Double && _value is double d ? d : 0.0;
