@@ -100,7 +100,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         var str2 = ed.AdditionalData;
                         var rpss1 = MideLix.Utilities.SerializationUtils.Serializer.DeserializeXml(str2,
                             typeof(RuleParameterSetSet)) as RuleParameterSetSet;
-                         rpss = rpss1;
+                         rpss = DeserializeRuleParameterSetSet(rpss1, false);
                     }
                     catch
                     {
