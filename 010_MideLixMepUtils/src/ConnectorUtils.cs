@@ -66,12 +66,11 @@ namespace MideLix.MepUtils
             return familyInstance.GetConnectorCoordinateSystem()?.BasisZ;
         }
 
-        // The connectors of curves and instances at the point; a fitting's own connectors sit inside it and are left out.
+        // The connectors at the point; of a fitting only the free ones (its joined ones sit inside it).
         public static List<Connector> GetConnectorsAtPoint(this Document document, XYZ point)
         {
             return document.GetFilteredElementCollectorByPointContains(point).WhereElementIsNotElementType()
-                .Where(e => e.Category?.Id.IntOrLong() != (long)BuiltInCategory.OST_PipeFitting)
-                .SelectMany(e => GetConnectorsAtPoint(e, point)).ToList();
+                .SelectMany(e => GetConnectorsAtPoint(e, point).Where(c => !c.IsConnected || e.Category?.Id.IntOrLong() != (long)BuiltInCategory.OST_PipeFitting)).ToList();
         }
 
         public static List<Connector> GetConnectorsAtPoint(Element element, XYZ point)
@@ -119,13 +118,15 @@ namespace MideLix.MepUtils
             }
         }
 
-        // Joins the free connectors that meet at the point, two by two.
+        // Joins each free connector at the point to another element's free connector facing it, a fitting's first.
         public static void ConnectAtPoint(this Document document, XYZ point)
         {
             List<Connector> free = document.GetConnectorsAtPoint(point).Where(c => !c.IsConnected).ToList();
-            for (int i = 0; i + 1 < free.Count; i += 2)
+            foreach (Connector connector in free)
             {
-                free[i].ConnectTo(free[i + 1]);
+                free.Where(c => !connector.IsConnected && !c.IsConnected && c.Owner.Id != connector.Owner.Id
+                    && c.CoordinateSystem.BasisZ.DotProduct(connector.CoordinateSystem.BasisZ) < -0.99).OrderBy(c => c.Owner is MEPCurve)
+                    .FirstOrDefault()?.ConnectTo(connector);
             }
         }
 

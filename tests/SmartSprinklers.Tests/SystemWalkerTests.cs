@@ -104,7 +104,7 @@ namespace SmartSprinklers.Tests
                 new long[] { 701, 711, 811, 600 }.Select(id => Node(id).SystemTreeElementAdditionalInfo.PipeAssignedType).ToArray());
 
             var walker = new SystemManager();
-            walker.ElementValidationHandler += (s, e) => e.Cancel = ((SystemTreeElement)s).Element is Pipe p && p.LookupParameter("Range Pipe") == null;
+            walker.ElementValidationHandler += (s, e) => e.Cancel = ((SystemTreeElement)s).Element is Pipe p && p.LookupParameter("Range Pipe").AsInteger() == 0;
             var range = new List<SystemTreeElement>();
             walker.BuildLineTree((Pipe)document.GetElement(new ElementId(712)), null, false, false).CollectElements(ref range);
             Assert.Equal(new long[] { 712, 801, 714, 814, 604, 812, 713, 813, 603, 602 }, range.Select(e => e.Id.Value));
