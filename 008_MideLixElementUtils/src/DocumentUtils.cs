@@ -37,7 +37,7 @@ namespace MideLix.ElementUtils
 
         public static bool IsActiveUIDocument(Document activeDocument, Document document)
         {
-            throw new NotImplementedException("DocumentUtils.IsActiveUIDocument");
+            return document != null && document.Equals(activeDocument);
         }
     }
 }

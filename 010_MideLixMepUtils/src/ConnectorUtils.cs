@@ -130,14 +130,23 @@ namespace MideLix.MepUtils
             }
         }
 
+        // The transition joining the two free pipe ends of two sizes that meet at the point along the vector, else null.
         public static FamilyInstance ConnectAtPointWithTransition(Document document, XYZ point, XYZ vector)
         {
-            throw new NotImplementedException("ConnectorUtils.ConnectAtPointWithTransition");
+            List<Connector> ends = document.GetConnectorsAtPoint(point).Where(c => !c.IsConnected && c.Owner is MEPCurve
+                && (vector == null || Math.Abs(c.CoordinateSystem.BasisZ.DotProduct(vector.Normalize())) > 0.999)).ToList();
+            return ends.Count == 2 && Math.Abs(ends[0].Radius - ends[1].Radius) > 1e-6 ? FittingUtils.NewTransitionFitting(document, ends[0], ends[1]) : null;
         }
 
+        // Joins the connector to the free connector of another element at its origin, taking that one's (the pipe's) radius.
         public static void ConnectAtConnectorOriginWithPipeRadius(this Connector connector)
         {
-            throw new NotImplementedException("ConnectorUtils.ConnectAtConnectorOriginWithPipeRadius");
+            Connector other = connector.Owner.Document.GetConnectorsAtPoint(connector.Origin).FirstOrDefault(c => !c.IsConnected && c.Owner.Id != connector.Owner.Id);
+            if (other != null && !connector.IsConnected)
+            {
+                connector.Radius = other.Radius;
+                connector.ConnectTo(other);
+            }
         }
 
         public static void ConnectIfNotConnected(MEPCurve mepCurve)

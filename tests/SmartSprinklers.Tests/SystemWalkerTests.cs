@@ -1,18 +1,65 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
+using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
+using MideLix.Revit.SmartSprinklers;
+using MideLix.Revit.SmartSprinklers.DataManagers;
+using MideLix.Revit.SmartSprinklers.SprinklerManager;
 using Xunit;
 using static MideLix.Revit.Extentions.MEP.CompleteSystemElementsWalker;
 
 namespace SmartSprinklers.Tests
 {
     // Issue 8: the system tree jobs, design points and pipe sizing on Models/system.rvtxt (distribution 700-702, ranges 710-715, sprinklers 600-605).
-    public class SystemWalkerTests
+    public class SystemWalkerTests : IDisposable
     {
+        private static readonly string Library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library", "Metric") + Path.DirectorySeparatorChar;
+        private readonly string _settings = Path.Combine(Path.GetTempPath(), "SmartSprinklersTests-" + Guid.NewGuid());
+
+        public SystemWalkerTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _settings);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            if (Directory.Exists(_settings))
+            {
+                Directory.Delete(_settings, true);
+            }
+        }
+
+        // The configuration as a user leaves it in its window: the sample tables, "Steel - Tee" ranges and "Steel - Tap" distribution pipes.
+        private static void Configure(JobHarness harness)
+        {
+            new SprinklerManager(harness.UiApp, Library, "Configuration").SetParametersDefault(false);
+            string file = Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "MideLix", "Configurations", "_SprinklerManagerParameters14.xml");
+            RuleParameterSetSet configuration = RuleParameterSetSet.Deserialize(File.ReadAllText(file));
+            RuleParameterSet common = configuration.GetRuleParameterSet(GlobalConstantsSS.Common_Name);
+            foreach (string table in new[] { "RPD", "DPD" })
+            {
+                common.GetRuleParameter("Standard" + table).KeyString = "Steel.csv";
+                common.GetRuleParameter("Standard" + table).ValueString = Path.Combine(Library, "Normatives", "Sample", table, "Steel.csv");
+            }
+            common.GetRuleParameter("RangePipeType").KeyString = "Steel - Tee";
+            common.GetRuleParameter("DistributionPipeType").KeyString = "Steel - Tap";
+            common.GetRuleParameter("Diameter").ValueString = "0.082021";
+            configuration.Serialize("_SprinklerManagerParameters14");
+        }
+
+        private static List<T> Of<T>(Document document) where T : Element =>
+            new FilteredElementCollector(document).OfClass(typeof(T)).WhereElementIsNotElementType().Cast<T>().ToList();
+
+        private static IEnumerable<Connector> Connectors(Element element) =>
+            ((element as MEPCurve)?.ConnectorManager ?? ((FamilyInstance)element).MEPModel.ConnectorManager).Connectors.Cast<Connector>();
         private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
 
         private static List<string> RunTree(JobHarness harness, string action, string answers, string check = null)
@@ -108,6 +155,52 @@ namespace SmartSprinklers.Tests
             var range = new List<SystemTreeElement>();
             walker.BuildLineTree((Pipe)document.GetElement(new ElementId(712)), null, false, false).CollectElements(ref range);
             Assert.Equal(new long[] { 712, 801, 714, 814, 604, 812, 713, 813, 603, 602 }, range.Select(e => e.Id.Value));
+        }
+
+        [Fact]
+        public void CalculatePipeSystemDiametersRebuildsEveryRangeFromTheRangeTable()
+        {
+            var harness = new JobHarness("system.rvtxt");
+            Configure(harness);
+
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculatePipeSystemDiameters", "700\n"));
+
+            List<Pipe> ranges = Of<Pipe>(harness.Document).Where(p => p.LookupParameter("Range Pipe").AsInteger() == 1).ToList();
+            Assert.DoesNotContain(ranges, p => p.Id.Value < 1000);
+            Assert.Equal(new[] { 25.0, 32 }, ranges.Select(p => Math.Round(p.Diameter * 304.8)).Distinct().OrderBy(d => d));
+            Assert.All(new long[] { 600, 601, 602, 603, 604, 605, 800, 801 }, id => Assert.All(Connectors(harness.Document.GetElement(new ElementId(id))), c => Assert.True(c.IsConnected)));
+        }
+
+        [Fact]
+        public void CalculateDistributionPipeDiametersRebuildsTheDistributionWithItsFittings()
+        {
+            var harness = new JobHarness("system.rvtxt");
+            Configure(harness);
+
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculateDistributionPipeDiameters", "700\n"));
+
+            List<Pipe> distribution = Of<Pipe>(harness.Document).Where(p => p.PipeType.Name == "Steel - Tap").ToList();
+            Assert.Equal(new[] { 2.0, 10, 10 }, distribution.Select(p => Math.Round(((LocationCurve)p.Location).Curve.Length)).OrderBy(l => l));
+            Assert.All(distribution, p => Assert.Equal(50, p.Diameter * 304.8, 3));
+            List<FamilyInstance> fittings = Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value > 1000).ToList();
+            Assert.Equal(new[] { PartType.Tee, PartType.Cross }, fittings.Select(f => ((MechanicalFitting)f.MEPModel).PartType).ToArray());
+            Assert.All(fittings.Concat(new[] { harness.Document.GetElement(new ElementId(802)) }).SelectMany(Connectors), c => Assert.True(c.IsConnected));
+            Assert.Empty(harness.UiApp.ActiveUIDocument.Selection.GetElementIds());
+        }
+
+        [Fact]
+        public void DiameterLookupTakesTheFirstSizeHoldingTheCountForOneOrTwoRanges()
+        {
+            var range = new RangeDataManager(null, Path.Combine(Library, "Normatives", "Sample", "RPD", "Steel.csv"));
+            var distribution = new DistributionDataManager(null, Path.Combine(Library, "Normatives", "Sample", "DPD", "Steel.csv"));
+            Assert.True(range.Init() && distribution.Init());
+
+            Dictionary<int, double> centre = range.GetDiameters(RangeConnectionType.One, 2, 3);
+            Assert.Equal(new[] { 25.0, 32, 40, 50 }, centre.Values.Select(d => Math.Round(d * 304.8)));
+            Assert.Equal(32, SprinklerManager.GetDiameter(centre, 3) * 304.8, 3);
+            Assert.Equal(50, SprinklerManager.GetDiameter(centre, 12) * 304.8, 3);
+            Assert.Equal(65, distribution.GetDiameter(RangeConnectionType.Range, -1, 15) * 304.8, 3);
+            Assert.Equal(-100, distribution.GetDiameter(RangeConnectionType.RangeMixed, -1, 15));
         }
     }
 }
