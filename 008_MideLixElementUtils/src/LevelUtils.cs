@@ -13,7 +13,7 @@ namespace MideLix.ElementUtils
 
         public static Level GetLevelByElementInfoCS(this Element element)
         {
-            return element.GetLevel();
+            return element.GetLevel() ?? ElementInfoCS.GetSpatialElement(element)?.Level;
         }
     }
 }

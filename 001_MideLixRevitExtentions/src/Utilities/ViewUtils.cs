@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MideLix.ElementUtils;
@@ -7,9 +8,13 @@ namespace MideLix.Revit.Extentions.Utilities
 {
     public static class ViewUtils
     {
+        // Selects the elements in their document's view.
         public static void ShowAndSelectElements(List<Element> elements)
         {
-            SelectionUtils.SelectElements(new UIDocument(elements[0].Document), elements, true);
+            if (elements.Count > 0)
+            {
+                new UIDocument(elements[0].Document).Selection.SetElementIds(elements.Select(e => e.Id).ToList());
+            }
         }
 
         public static void ShowAndSelectElements(Document document, XYZ point)
