@@ -66,11 +66,11 @@ namespace MideLix.MepUtils
             return familyInstance.GetConnectorCoordinateSystem()?.BasisZ;
         }
 
-        // The connectors of curves and instances at the point; a fitting's own connectors sit inside it and are left out.
+        // The connectors of every element at the point.
         public static List<Connector> GetConnectorsAtPoint(this Document document, XYZ point)
         {
             return document.GetFilteredElementCollectorByPointContains(point).WhereElementIsNotElementType()
-                .SelectMany(e => GetConnectorsAtPoint(e, point)).Where(c => !c.IsConnected).ToList();
+                .SelectMany(e => GetConnectorsAtPoint(e, point)).ToList();
         }
 
         public static List<Connector> GetConnectorsAtPoint(Element element, XYZ point)
@@ -118,24 +118,35 @@ namespace MideLix.MepUtils
             }
         }
 
-        // Joins the free connectors that meet at the point, two by two.
+        // Joins each free connector at the point to another element's free connector facing it, a fitting's first.
         public static void ConnectAtPoint(this Document document, XYZ point)
         {
             List<Connector> free = document.GetConnectorsAtPoint(point).Where(c => !c.IsConnected).ToList();
-            for (int i = 0; i + 1 < free.Count; i += 2)
+            foreach (Connector connector in free)
             {
-                free[i].ConnectTo(free[i + 1]);
+                free.Where(c => !connector.IsConnected && !c.IsConnected && c.Owner.Id != connector.Owner.Id
+                    && c.CoordinateSystem.BasisZ.DotProduct(connector.CoordinateSystem.BasisZ) < -0.99).OrderBy(c => c.Owner is MEPCurve)
+                    .FirstOrDefault()?.ConnectTo(connector);
             }
         }
 
+        // The transition joining the two free pipe ends of two sizes that meet at the point along the vector, else null.
         public static FamilyInstance ConnectAtPointWithTransition(Document document, XYZ point, XYZ vector)
         {
-            throw new NotImplementedException("ConnectorUtils.ConnectAtPointWithTransition");
+            List<Connector> ends = document.GetConnectorsAtPoint(point).Where(c => !c.IsConnected && c.Owner is MEPCurve
+                && (vector == null || Math.Abs(c.CoordinateSystem.BasisZ.DotProduct(vector.Normalize())) > 0.999)).ToList();
+            return ends.Count == 2 && Math.Abs(ends[0].Radius - ends[1].Radius) > 1e-6 ? FittingUtils.NewTransitionFitting(document, ends[0], ends[1]) : null;
         }
 
+        // Joins the connector to the free connector of another element at its origin, taking that one's (the pipe's) radius.
         public static void ConnectAtConnectorOriginWithPipeRadius(this Connector connector)
         {
-            throw new NotImplementedException("ConnectorUtils.ConnectAtConnectorOriginWithPipeRadius");
+            Connector other = connector.Owner.Document.GetConnectorsAtPoint(connector.Origin).FirstOrDefault(c => !c.IsConnected && c.Owner.Id != connector.Owner.Id);
+            if (other != null && !connector.IsConnected)
+            {
+                connector.Radius = other.Radius;
+                connector.ConnectTo(other);
+            }
         }
 
         public static void ConnectIfNotConnected(MEPCurve mepCurve)
