@@ -44,7 +44,7 @@ namespace MideLix.Geometry
         {
             if (curve is not Line)
             {
-                throw new NotImplementedException("CurveUtils.GetPointsTessellated");
+                return curve.Tessellate().ToList();
             }
 
             return curve.IsBound ? new List<XYZ> { curve.GetEndPoint(0), curve.GetEndPoint(1) } : new List<XYZ>();

@@ -34,5 +34,8 @@ namespace Autodesk.Revit.DB
         public abstract void MakeUnbound();
 
         public double Distance(XYZ point) => Project(point).Distance;
+
+        // Points along the curve, its ends included; a line's are its two ends.
+        public virtual System.Collections.Generic.IList<XYZ> Tessellate() => new[] { GetEndPoint(0), GetEndPoint(1) };
     }
 }
