@@ -33,7 +33,7 @@ namespace Autodesk.Revit.UI
             {
                 PushButtonData pushButtonData => new PushButton(pushButtonData),
                 PulldownButtonData pulldownButtonData => new PulldownButton(pulldownButtonData),
-                _ => throw new System.NotImplementedException("RibbonPanel.AddItem(" + itemData.GetType().Name + ")")
+                _ => throw new Autodesk.Revit.Exceptions.ArgumentException("The item data is not of a type a panel takes: " + itemData.GetType().Name + ".")
             };
             _items.Add(item);
             return item;
