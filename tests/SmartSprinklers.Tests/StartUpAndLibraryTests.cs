@@ -37,6 +37,19 @@ namespace SmartSprinklers.Tests
         }
 
         [Fact]
+        public void ManageVirtualGridHostsAFaceBasedGridOnATemporaryFloorAtItsElevation()
+        {
+            var harness = new JobHarness("grids.rvtxt");
+
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cManageVirtualGrid", "641\n", form => false));
+
+            Floor floor = new FilteredElementCollector(harness.Document).OfClass(typeof(Floor)).Cast<Floor>().Single();
+            Assert.Equal((8.2021, 1L), (Math.Round(floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble(), 4), floor.LevelId.Value));
+            Assert.All(MideLix.Revit.Extentions.InsertElements.Grouping.RvtGroup.GetGroupElements(harness.Document, "C").Where(f => f.Id.Value != 640),
+                f => Assert.Equal(floor.Id, f.Host.Id));
+        }
+
+        [Fact]
         public void LineComparerDistinctDropsAReversedDuplicate()
         {
             XYZ a = new XYZ(0, 0, 0), b = new XYZ(10, 2, 3);

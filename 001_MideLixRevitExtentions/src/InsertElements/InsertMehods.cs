@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using MideLix.ElementUtils;
@@ -19,9 +19,15 @@ namespace MideLix.Revit.Extentions.InsertElements
                 .FirstOrDefault(s => IsValidOriginFamily(s.Family) && s.Family.GetParameterValueAsInteger(BuiltInParameter.IS_PRESET_VISIBLE, -1) == 0);
         }
 
+        // A floor of the default type under the space's boundary, its top at the elevation above the space's level: a host for face-based families.
         public static Floor CreteTmpFloor(SpatialElement space, double elevation)
         {
-            throw new NotImplementedException("InsertMehods.CreteTmpFloor");
+            Document document = space.Document;
+            List<CurveLoop> profile = space.GetBoundarySegments(new SpatialElementBoundaryOptions())
+                .Select(loop => CurveLoop.Create(loop.Select(s => s.GetCurve()).ToList())).ToList();
+            Floor floor = Floor.Create(document, profile, Floor.GetDefaultFloorType(document, false), space.LevelId);
+            floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).Set(elevation);
+            return floor;
         }
     }
 }

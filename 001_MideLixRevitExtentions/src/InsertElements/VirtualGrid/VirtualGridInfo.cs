@@ -35,10 +35,10 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
 
         public bool FaceBasedReplaceWithFloor { get; set; }
 
-        // As the hidden group keeps it: the numbers, invariant, separated by spaces.
+        // As the hidden group keeps it: the numbers (the floor flag 1 or 0), invariant, separated by spaces.
         public override string ToString()
         {
-            return string.Join(" ", new[] { Direction.X, Direction.Y, Origin.X, Origin.Y, Length, Width, SpacingX, SpacingY, OffsetX, OffsetY, Diffuser_Elevation }
+            return string.Join(" ", new[] { Direction.X, Direction.Y, Origin.X, Origin.Y, Length, Width, SpacingX, SpacingY, OffsetX, OffsetY, Diffuser_Elevation, FaceBasedReplaceWithFloor ? 1 : 0 }
                 .Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
         }
 
@@ -48,7 +48,7 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
             return new VirtualGridInfo(null)
             {
                 Direction = new XYZ(v[0], v[1], 0), Origin = new XYZ(v[2], v[3], 0), Length = v[4], Width = v[5],
-                SpacingX = v[6], SpacingY = v[7], OffsetX = v[8], OffsetY = v[9], Diffuser_Elevation = v[10]
+                SpacingX = v[6], SpacingY = v[7], OffsetX = v[8], OffsetY = v[9], Diffuser_Elevation = v[10], FaceBasedReplaceWithFloor = v.Length > 11 && v[11] == 1
             };
         }
     }

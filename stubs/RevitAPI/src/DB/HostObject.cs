@@ -1,5 +1,7 @@
-// Revit API stand-in (stubs/RevitAPI): Autodesk.Revit.DB.HostObject, Wall, Floor, Level and Group
+// Revit API stand-in (stubs/RevitAPI): Autodesk.Revit.DB.HostObject, Wall, Floor, FloorType, Level and Group
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -34,6 +36,33 @@ namespace Autodesk.Revit.DB
     public class Floor : HostObject
     {
         internal Floor(Document document) : base(document)
+        {
+        }
+
+        internal List<XYZ> Boundary { get; } = new List<XYZ>();
+
+        // A floor of the type on the level, outlined by the profile's first loop; its top at the level plus its height offset (0).
+        public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId)
+        {
+            document.CheckModifiable();
+            if (!(document.GetElement(levelId) is Level) || !(document.GetElement(floorTypeId) is FloorType) || profile.Count == 0)
+            {
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The level, the floor type or the profile is not valid.");
+            }
+
+            Floor floor = document.AddElement(new Floor(document) { TypeId = floorTypeId, LevelId = levelId });
+            floor.Boundary.AddRange(profile[0].Select(c => c.GetEndPoint(0)));
+            ModelFile.NewParameter(floor, "Height Offset From Level", StorageType.Double, 0.0, BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, SpecTypeId.Length, false);
+            return floor;
+        }
+
+        public static ElementId GetDefaultFloorType(Document document, bool isFoundation) =>
+            document.Elements.OfType<FloorType>().FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
+    }
+
+    public class FloorType : ElementType
+    {
+        internal FloorType(Document document) : base(document)
         {
         }
     }

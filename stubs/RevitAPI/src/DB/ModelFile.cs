@@ -150,6 +150,16 @@ namespace Autodesk.Revit.DB
                     wall.LevelId = Get<Level>(r.Required("level")).Id;
                     wall.Location = new LocationCurve(Line.CreateBound(r.Point("start"), r.Point("end")));
                     break;
+                case "floortype":
+                    Add(r, new FloorType(_document));
+                    break;
+                case "floor":
+                    Floor floor = Add(r, new Floor(_document));
+                    Level floorLevel = Get<Level>(r.Required("level"));
+                    floor.TypeId = Get<FloorType>(r.Required("type")).Id;
+                    floor.LevelId = floorLevel.Id;
+                    floor.Boundary.AddRange(r.Required("boundary").Split(';').Select(c => Numbers(c, 2)).Select(xy => new XYZ(xy[0], xy[1], floorLevel.Elevation)));
+                    break;
                 case "family":
                     Family family = Add(r, new Family(_document));
                     family.FamilyCategory = CategoryOf(r.Enum<BuiltInCategory>("category"));
@@ -538,6 +548,13 @@ namespace Autodesk.Revit.DB
                 case Wall wall:
                     Curve wallLine = (wall.Location as LocationCurve)?.Curve;
                     lines.Add(Join("wall", id, name, Pair("level", wall.LevelId), Pair("start", wallLine?.GetEndPoint(0)), Pair("end", wallLine?.GetEndPoint(1)), uid));
+                    break;
+                case FloorType _:
+                    lines.Add(Join("floortype", id, name, uid));
+                    break;
+                case Floor floor:
+                    lines.Add(Join("floor", id, name, Pair("type", floor.GetTypeId()), Pair("level", floor.LevelId),
+                        Pair("boundary", string.Join(";", floor.Boundary.Select(p => Number(p.X) + "," + Number(p.Y)))), uid));
                     break;
                 case Family family:
                     Parameter partType = family.get_Parameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE);
