@@ -202,7 +202,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     if (e is not Pipe pipe)
                         continue;
 
-                    var cons = ConnectorUtils.GetConnectorsAtPoint(pipe, itempoint);
+                    var cons = ConnectorUtils.GetConnectorsAtPoint(pipe, itempoint).Where(c => !c.IsConnected).ToList();
                     if (cons == null || cons.Count != 1)
                         continue;
 
