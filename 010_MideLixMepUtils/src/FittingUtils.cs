@@ -69,9 +69,18 @@ namespace MideLix.MepUtils
             return mepCurve.Document.Create.NewTakeoffFitting(connector, mepCurve);
         }
 
+        // At each joined connector of the fitting: the curve, or the family instance there (a cap, a union) with the curve behind it.
         public static List<ConnectedMepCurveOrCap> GetConnectedMepCurvesOrCap(FamilyInstance fitting)
         {
-            throw new NotImplementedException("FittingUtils.GetConnectedMepCurvesOrCap");
+            var result = new List<ConnectedMepCurveOrCap>();
+            foreach (Connector joined in fitting.GetConnectors().SelectMany(c => c.GetConnectedConnector()))
+            {
+                Connector end = joined.Owner is MEPCurve ? joined : joined.Owner.GetConnectors().Where(c => c.Id != joined.Id)
+                    .SelectMany(c => c.GetConnectedConnector()).FirstOrDefault(c => c.Owner is MEPCurve);
+                result.Add(new ConnectedMepCurveOrCap(joined.Owner, end));
+            }
+
+            return result;
         }
 
         public static bool IsElbow(this FamilyInstance familyInstance)
