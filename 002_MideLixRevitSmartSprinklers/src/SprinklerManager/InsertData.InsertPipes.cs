@@ -175,9 +175,19 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             }
         }
 
+        // The sprinkler goes onto its spud: what lies between them (its drop pipes, fittings across it) is taken away,
+        // not the range pipe passing the spud nor the element the sprinkler will join there.
         private void ProceedDirect2RangePipeCollections(List<Element> spuds, List<Element> crossedSpuds, XYZ spudPoint, XYZ currentPoint)
         {
-            throw new NotImplementedException("InsertData.ProceedDirect2RangePipeCollections");
+            Line between = LineUtils.NewLineBound(currentPoint, spudPoint);
+            foreach (Element element in spuds.Concat(crossedSpuds).ToList())
+            {
+                List<XYZ> points = element.GetConnectors().Select(c => c.Origin).ToList();
+                if (points.Count > 0 && points.All(p => between.IsOnCurve(p, 0.001)) && (element is Pipe || points.All(p => p.DistanceTo(spudPoint) > 0.001)))
+                {
+                    element.DeleteElement();
+                }
+            }
         }
     }
 }
