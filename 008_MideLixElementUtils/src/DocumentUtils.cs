@@ -30,9 +30,12 @@ namespace MideLix.ElementUtils
             uniqueIds.ForEach(document.DeleteElement);
         }
 
+        // A model line along the curve, on the plane through it upright (across a vertical curve, facing X).
         public static void DrawCurve(this Document document, Curve curve)
         {
-            throw new NotImplementedException("DocumentUtils.DrawCurve");
+            XYZ across = (curve.GetEndPoint(1) - curve.GetEndPoint(0)).CrossProduct(XYZ.BasisZ);
+            Plane plane = Plane.CreateByNormalAndOrigin(across.GetLength() < 1e-9 ? XYZ.BasisX : across, curve.GetEndPoint(0));
+            document.Create.NewModelCurve(curve, SketchPlane.Create(document, plane));
         }
 
         public static bool IsActiveUIDocument(Document activeDocument, Document document)

@@ -50,6 +50,12 @@ namespace Autodesk.Revit.Creation
             return instance;
         }
 
+        public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
+        {
+            Owner.CheckModifiable();
+            return Owner.AddElement(new ModelCurve(Owner, geometryCurve, sketchPlane));
+        }
+
         // connector1 and connector2 are the run, connector3 the branch (as Revit asks).
         public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2) =>
             NewFitting(RoutingPreferenceRuleGroupType.Elbows, PartType.Elbow, connector1, connector2);
