@@ -172,6 +172,23 @@ namespace SmartSprinklers.Tests
         }
 
         [Fact]
+        public void ARangeEndTakesACapOnlyWhileItIsOpen()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+            Document document = harness.Document;
+            var pipe = (Pipe)document.GetElement(new ElementId(701));
+            InsertData data = InsertData.Init(harness.UiApp, null, pipe, "", null);
+            MethodInfo addCap = typeof(InsertData).GetMethod("AddCap1", BindingFlags.NonPublic | BindingFlags.Instance);
+            object[] arguments = { document.GetElement(new ElementId(121)), ((LocationCurve)pipe.Location).Curve, new XYZ(-1, -1, 10.4987), null };
+            var transaction = new Transaction(document, "Caps");
+            transaction.Start();
+
+            Assert.Equal(new[] { true, false }, new[] { (bool)addCap.Invoke(data, arguments), (bool)addCap.Invoke(data, arguments) });
+            Assert.True(Assert.Single(Fittings(document)).MEPModel.ConnectorManager.Lookup(0).IsConnected);
+            transaction.RollBack();
+        }
+
+        [Fact]
         public void RangePipeDiametersGrowWithTheSprinklersTheyFeed()
         {
             var line = new InsertDataItemLine { ItemPoint = XYZ.Zero };
