@@ -291,7 +291,7 @@ SprinklerWalker walker1 = new(_docH.UiApp, true);
             {
                 DocumentRefreshUtils.RegenerateDocument(_docH.Doc);
 
-                var pipeConnectors2 = ConnectorUtils.GetConnectorsAtPoint(_docH.Doc, point);
+                var pipeConnectors2 = ConnectorUtils.GetConnectorsAtPoint(_docH.Doc, point).Where(c => !c.IsConnected).ToList();
 
                 Connector pc = null;
                 Connector rc = null;
