@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace MideLix.ElementUtils
@@ -17,7 +18,7 @@ namespace MideLix.ElementUtils
 
         public static Element CopyElement(this Element element, XYZ translation)
         {
-            throw new NotImplementedException("DocumentUtils.CopyElement");
+            return element.Document.GetElement(ElementTransformUtils.CopyElement(element.Document, element.Id, translation).First());
         }
 
         public static void DeleteElement(this Document document, string uniqueId)
