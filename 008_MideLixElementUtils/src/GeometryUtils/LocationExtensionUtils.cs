@@ -1,4 +1,3 @@
-using System;
 using Autodesk.Revit.DB;
 
 namespace MideLix.ElementUtils.GeometryUtils
@@ -7,12 +6,14 @@ namespace MideLix.ElementUtils.GeometryUtils
     {
         public static Element CopyElementOfLocationLine(this Element element, XYZ point1, XYZ point2)
         {
-            throw new NotImplementedException("LocationExtensionUtils.CopyElementOfLocationLine");
+            Element copy = element.CopyElement(point1 - ((LocationCurve)element.Location).Curve.GetEndPoint(0));
+            copy.ChangeLocationLine(point1, point2);
+            return copy;
         }
 
         public static void ChangeLocationLine(this Element element, XYZ point1, XYZ point2)
         {
-            throw new NotImplementedException("LocationExtensionUtils.ChangeLocationLine");
+            ((LocationCurve)element.Location).Curve = Line.CreateBound(point1, point2);
         }
     }
 }
