@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
@@ -12,7 +11,7 @@ namespace MideLix.MepUtils
 
         public static void ConnectTo(List<ConnectorsPair> connectorsPairs)
         {
-            throw new NotImplementedException("ConnectorsPair.ConnectTo");
+            connectorsPairs.ForEach(pair => ConnectorUtils.ConnectTo(pair.Connector1, pair.Connector2));
         }
     }
 }
