@@ -107,7 +107,7 @@ namespace MideLix.MepUtils
 
         public static List<ConnectorsPair> GetConnectedElementsConnectorsPairs(this Connector connector)
         {
-            throw new NotImplementedException("ConnectorUtils.GetConnectedElementsConnectorsPairs");
+            return connector.GetConnectedConnector().Select(c => new ConnectorsPair { Connector1 = connector, Connector2 = c }).ToList();
         }
 
         public static void ConnectTo(Connector connector1, Connector connector2)
@@ -169,22 +169,38 @@ namespace MideLix.MepUtils
 
         public static void DisconnectElement(this Element element, ref List<XYZ> disconnectedPoints)
         {
-            throw new NotImplementedException("ConnectorUtils.DisconnectElement");
+            var disconnectedPairs = new List<ConnectorsPair>();
+            element.DisconnectElement(ref disconnectedPoints, ref disconnectedPairs);
         }
 
+        // Disconnects the element from every element joined to it, noting each joint's point and connectors.
         public static void DisconnectElement(this Element element, ref List<XYZ> disconnectedPoints, ref List<ConnectorsPair> disconnectedPairs)
         {
-            throw new NotImplementedException("ConnectorUtils.DisconnectElement");
+            foreach (ConnectorsPair pair in element.GetConnectors().SelectMany(c => c.GetConnectedElementsConnectorsPairs()).ToList())
+            {
+                pair.Connector1.DisconnectFrom(pair.Connector2);
+                disconnectedPoints.Add(pair.Connector1.Origin);
+                disconnectedPairs.Add(pair);
+            }
         }
 
+        // Disconnects the element's joints lying from the point on along the vector; gives the elements it was joined to there.
         public static List<Element> DisconnectElements(XYZ point, XYZ vector, Element element)
         {
-            throw new NotImplementedException("ConnectorUtils.DisconnectElements");
+            return element.GetConnectors().Where(c => (c.Origin - point).DotProduct(vector) > Tolerance).SelectMany(Disconnect).ToList();
         }
 
+        // Disconnects the element's joints at either point; gives the elements it was joined to there.
         public static List<Element> DisconnectElements(this Element element, XYZ point1, XYZ point2)
         {
-            throw new NotImplementedException("ConnectorUtils.DisconnectElements");
+            return element.GetConnectors().Where(c => c.Origin.DistanceTo(point1) < Tolerance || c.Origin.DistanceTo(point2) < Tolerance).SelectMany(Disconnect).ToList();
+        }
+
+        private static List<Element> Disconnect(Connector connector)
+        {
+            List<Connector> others = connector.GetConnectedConnector();
+            others.ForEach(connector.DisconnectFrom);
+            return others.Select(c => c.Owner).ToList();
         }
     }
 }
