@@ -47,6 +47,7 @@ namespace SmartSprinklers.Tests
             common.GetRuleParameter("SprinklerPipeType").KeyString = "Steel - Tee";
             common.GetRuleParameter("RangePipeType").KeyString = "Steel - Tee";
             common.GetRuleParameter("Diameter").ValueString = sprinklerPipe;
+            common.GetRuleParameter("RangePipeConnectionType").ValueString = "C";
             common.GetRuleParameter(GlobalConstantsSS.StandardMain_Name).KeyString = "Sample";
             common.GetRuleParameter(GlobalConstantsSS.StandardMain_Name).ValueString = Sample;
             common.GetRuleParameter(GlobalConstantsSS.Standard_Name).KeyString = "Steel.csv";
