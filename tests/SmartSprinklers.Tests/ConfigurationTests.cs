@@ -49,23 +49,25 @@ namespace SmartSprinklers.Tests
         }
 
         // Answers the windows: a configuration window takes the next step (after this tick: a step may open a window), a name prompt
-        // the next name, any other window or a configuration window without steps left is closed with OK.
+        // the next name (one step at a time), any other window or a configuration window without steps left is closed with OK.
         private static Func<Form, bool> User(List<Form> windows, Queue<string> names, params Action<FormRuleParameterSetSet>[] steps)
         {
             var todo = new Queue<Action<FormRuleParameterSetSet>>(steps);
+            bool busy = false;
             return form =>
             {
                 if (form is FormRuleParameterSetSet window)
                 {
                     windows.Add(window);
                     bool promptOpen = Application.OpenForms.Cast<Form>().Any(f => f != window && f.Visible && f.Modal);
-                    if (promptOpen || todo.Count == 0)
+                    if (promptOpen || busy || todo.Count == 0)
                     {
-                        return promptOpen;
+                        return promptOpen || busy;
                     }
 
                     Action<FormRuleParameterSetSet> step = todo.Dequeue();
-                    window.BeginInvoke(new Action(() => step(window)));
+                    busy = true;
+                    window.BeginInvoke(new Action(() => { step(window); busy = false; }));
                     return true;
                 }
 
