@@ -52,7 +52,8 @@ namespace MideLix.Revit.Extentions.MEP
                 }
                 else if (inRange)
                 {
-                    info.PipeAssignedType = PipeAssignedType.RangePipe;
+                    SystemTreeElementAdditionalInfo parent = ste.Parent?.SystemTreeElementAdditionalInfo;
+                    info.PipeAssignedType = parent?.FittingType == FittingType.RangeFitting || parent?.PipeAssignedType == PipeAssignedType.PipeRiser ? PipeAssignedType.PipeRiser : PipeAssignedType.RangePipe;
                     PartType partType = element.GetPartType();
                     info.FittingType = partType == PartType.Elbow ? FittingType.Elbow : partType == PartType.Transition ? FittingType.Transition
                         : partType == PartType.Tee || partType == PartType.Cross ? FittingType.Tee : FittingType.Unknown;
