@@ -1738,7 +1738,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 					return false;
 				}
 
-				if (junctionType == JunctionType.Tap)
+				if (junctionType == JunctionType.Tap || junctionType == JunctionType.Tee)
 				{
 					if (InsertPipes != null)
 					{
