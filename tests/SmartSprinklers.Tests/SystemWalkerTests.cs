@@ -38,7 +38,7 @@ namespace SmartSprinklers.Tests
         }
 
         // The configuration as a user leaves it in its window: the sample tables, "Steel - Tee" ranges and "Steel - Tap" distribution pipes.
-        private static void Configure(JobHarness harness)
+        private static void Configure(JobHarness harness, string distributionPipeType = "Steel - Tap")
         {
             new SprinklerManager(harness.UiApp, Library, "Configuration").SetParametersDefault(false);
             string file = Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "MideLix", "Configurations", "_SprinklerManagerParameters14.xml");
@@ -49,8 +49,10 @@ namespace SmartSprinklers.Tests
                 common.GetRuleParameter("Standard" + table).KeyString = "Steel.csv";
                 common.GetRuleParameter("Standard" + table).ValueString = Path.Combine(Library, "Normatives", "Sample", table, "Steel.csv");
             }
+            common.GetRuleParameter("Standard").KeyString = "Sample";
+            common.GetRuleParameter("Standard").ValueString = Path.Combine(Library, "Normatives", "Sample");
             common.GetRuleParameter("RangePipeType").KeyString = "Steel - Tee";
-            common.GetRuleParameter("DistributionPipeType").KeyString = "Steel - Tap";
+            common.GetRuleParameter("DistributionPipeType").KeyString = distributionPipeType;
             common.GetRuleParameter("Diameter").ValueString = "0.082021";
             configuration.Serialize("_SprinklerManagerParameters14");
         }
@@ -171,21 +173,43 @@ namespace SmartSprinklers.Tests
             Assert.All(new long[] { 600, 601, 602, 603, 604, 605, 800, 801 }, id => Assert.All(Connectors(harness.Document.GetElement(new ElementId(id))), c => Assert.True(c.IsConnected)));
         }
 
-        [Fact]
-        public void CalculateDistributionPipeDiametersRebuildsTheDistributionWithItsFittings()
+        [Theory]
+        [InlineData("Steel - Tap")]
+        [InlineData("Steel - Tee")]
+        public void CalculateDistributionPipeDiametersRebuildsTheDistributionWithItsFittings(string pipeType)
         {
             var harness = new JobHarness("system.rvtxt");
-            Configure(harness);
+            Configure(harness, pipeType);
 
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculateDistributionPipeDiameters", "700\n"));
 
-            List<Pipe> distribution = Of<Pipe>(harness.Document).Where(p => p.PipeType.Name == "Steel - Tap").ToList();
+            List<Pipe> distribution = Of<Pipe>(harness.Document).Where(p => p.PipeType.Name == pipeType && p.Id.Value >= 1000).ToList();
             Assert.Equal(new[] { 2.0, 10, 10 }, distribution.Select(p => Math.Round(((LocationCurve)p.Location).Curve.Length)).OrderBy(l => l));
             Assert.All(distribution, p => Assert.Equal(50, p.Diameter * 304.8, 3));
             List<FamilyInstance> fittings = Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value > 1000).ToList();
             Assert.Equal(new[] { PartType.Tee, PartType.Cross }, fittings.Select(f => ((MechanicalFitting)f.MEPModel).PartType).ToArray());
             Assert.All(fittings.Concat(new[] { harness.Document.GetElement(new ElementId(802)) }).SelectMany(Connectors), c => Assert.True(c.IsConnected));
             Assert.Empty(harness.UiApp.ActiveUIDocument.Selection.GetElementIds());
+        }
+
+        [Fact]
+        public void CalculatePipeSystemDiametersRebuildsTheRangesThatInsertPipesJoinedWithTaps()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+            Configure(harness);
+            RuleParameterSetSet configuration = RuleParameterSetSet.Deserialize(File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "MideLix", "Configurations", "_SprinklerManagerParameters14.xml")));
+            configuration.GetRuleParameterSet(GlobalConstantsSS.Common_Name).GetRuleParameter("SprinklerPipeType").KeyString = "Steel - Tee";
+            configuration.Serialize("_SprinklerManagerParameters14");
+            harness.UiApp.ActiveUIDocument.Selection.SetElementIds(new[] { new ElementId(600), new ElementId(603) });
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cConnectSprinklers2DistributionPipe2", "700\n"));
+            List<long> inserted = Of<Pipe>(harness.Document).Where(p => p.LookupParameter("Range Pipe").AsInteger() == 1).Select(p => p.Id.Value).ToList();
+
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculatePipeSystemDiameters", "700\n"));
+
+            List<Pipe> ranges = Of<Pipe>(harness.Document).Where(p => p.LookupParameter("Range Pipe").AsInteger() == 1).ToList();
+            Assert.NotEmpty(ranges);
+            Assert.DoesNotContain(ranges, p => inserted.Contains(p.Id.Value));
+            Assert.All(Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value > 1000 || f.Id.Value < 605).SelectMany(Connectors), c => Assert.True(c.IsConnected));
         }
 
         [Fact]
