@@ -18,25 +18,10 @@ using static MideLix.Revit.Extentions.MEP.CompleteSystemElementsWalker;
 namespace SmartSprinklers.Tests
 {
     // The configuration jobs, each behind the licence on the sample model with the user's settings in a fresh folder.
-    public class ConfigurationTests : IDisposable
+    public class ConfigurationTests : UserSettingsTests
     {
         private static readonly string Library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library", "Metric") + Path.DirectorySeparatorChar;
         private static readonly string Sample = Path.Combine(Library, "Normatives", "Sample");
-        private readonly string _settings = Path.Combine(Path.GetTempPath(), "SmartSprinklersTests-" + Guid.NewGuid());
-
-        public ConfigurationTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _settings);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
-            if (Directory.Exists(_settings))
-            {
-                Directory.Delete(_settings, true);
-            }
-        }
 
         private string Store => Path.Combine(_settings, "MideLix", "Configurations");
 

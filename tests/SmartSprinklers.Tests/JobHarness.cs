@@ -65,4 +65,24 @@ namespace SmartSprinklers.Tests
             }
         }
     }
+
+    // Tests whose jobs keep the user's settings in a fresh folder, deleted afterwards.
+    public abstract class UserSettingsTests : IDisposable
+    {
+        protected readonly string _settings = Path.Combine(Path.GetTempPath(), "SmartSprinklersTests-" + Guid.NewGuid());
+
+        protected UserSettingsTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _settings);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            if (Directory.Exists(_settings))
+            {
+                Directory.Delete(_settings, true);
+            }
+        }
+    }
 }

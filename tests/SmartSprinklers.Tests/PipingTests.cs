@@ -23,24 +23,8 @@ using Xunit;
 namespace SmartSprinklers.Tests
 {
     // Issue 6: Insert Pipes (three variants), Insert Fittings and cvz, and the rules they rest on.
-    public class PipingTests : IDisposable
+    public class PipingTests : UserSettingsTests
     {
-        private readonly string _settings = Path.Combine(Path.GetTempPath(), "SmartSprinklersTests-" + Guid.NewGuid());
-
-        public PipingTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _settings);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
-            if (Directory.Exists(_settings))
-            {
-                Directory.Delete(_settings, true);
-            }
-        }
-
         // The user's configuration: the pipe types, the cap and a lengthening of the range pipes past their last sprinkler.
         private void Configure(JobHarness harness)
         {

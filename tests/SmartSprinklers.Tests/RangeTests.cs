@@ -18,25 +18,10 @@ using Serializer = MideLix.Revit.Extentions.Utilities.Serializer;
 namespace SmartSprinklers.Tests
 {
     // Issue 7: update ranges, connect sprinklers to ranges and pipes, delete ranges; ranges.rvtxt is Insert Pipes' output.
-    public class RangeTests : IDisposable
+    public class RangeTests : UserSettingsTests
     {
         private static readonly string Library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library", "Metric") + Path.DirectorySeparatorChar;
         private static readonly string Sample = Path.Combine(Library, "Normatives", "Sample");
-        private readonly string _settings = Path.Combine(Path.GetTempPath(), "SmartSprinklersTests-" + Guid.NewGuid());
-
-        public RangeTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _settings);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
-            if (Directory.Exists(_settings))
-            {
-                Directory.Delete(_settings, true);
-            }
-        }
 
         // The user's configuration as the Configuration window saves it: pipe types, sprinkler pipe size and the range table.
         private RuleParameterSetSet Configure(JobHarness harness, string sprinklerPipe = "0.082021")

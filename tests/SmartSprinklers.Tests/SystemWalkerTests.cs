@@ -18,24 +18,9 @@ using static MideLix.Revit.Extentions.MEP.CompleteSystemElementsWalker;
 namespace SmartSprinklers.Tests
 {
     // Issue 8: the system tree jobs, design points and pipe sizing on Models/system.rvtxt (distribution 700-702, ranges 710-715, sprinklers 600-605).
-    public class SystemWalkerTests : IDisposable
+    public class SystemWalkerTests : UserSettingsTests
     {
         private static readonly string Library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library", "Metric") + Path.DirectorySeparatorChar;
-        private readonly string _settings = Path.Combine(Path.GetTempPath(), "SmartSprinklersTests-" + Guid.NewGuid());
-
-        public SystemWalkerTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _settings);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
-            if (Directory.Exists(_settings))
-            {
-                Directory.Delete(_settings, true);
-            }
-        }
 
         // The configuration as a user leaves it in its window: the sample tables, "Steel - Tee" ranges and "Steel - Tap" distribution pipes.
         private static void Configure(JobHarness harness, string distributionPipeType = "Steel - Tap")
