@@ -52,7 +52,7 @@ namespace SmartSprinklers.Tests
 
                     Action<FormRuleParameterSetSet> step = todo.Dequeue();
                     busy = true;
-                    window.BeginInvoke(new Action(() => { step(window); busy = false; }));
+                    window.BeginInvoke(new Action(() => { try { step(window); } finally { busy = false; } }));
                     return true;
                 }
 

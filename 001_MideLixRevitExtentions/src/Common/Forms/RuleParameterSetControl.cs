@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
@@ -91,9 +92,11 @@ namespace MideLix.Revit.Extentions.Common.Forms
                     cell = new ComboBoxCell
                     {
                         FlatStyle = FlatStyle.Flat,
-                        DataSource = ruleParameter.DataSource != null ? (object)ruleParameter.DataSource.DataTable : ruleParameter.KeyValues,
-                        DisplayMember = ruleParameter.DataSource?.DisplayMember ?? "Caption",
-                        ValueMember = ruleParameter.DataSource?.ValueMember ?? "Key",
+                        // A table's rows as keys and captions: Mono's grid shows and takes a DataRowView's type name.
+                        DataSource = ruleParameter.DataSource == null ? ruleParameter.KeyValues : ruleParameter.DataSource.DataTable.Rows.Cast<DataRow>()
+                            .Select(row => new RuleParameterKeyValue { Key = row[ruleParameter.DataSource.ValueMember].ToString(), Caption = row[ruleParameter.DataSource.DisplayMember].ToString() }).ToList(),
+                        DisplayMember = "Caption",
+                        ValueMember = "Key",
                         Value = ruleParameter.ValueString
                     };
                 }
@@ -156,7 +159,7 @@ namespace MideLix.Revit.Extentions.Common.Forms
 
             private object Map(object value, string fromMember, string toMember)
             {
-                foreach (object item in (DataSource as DataTable)?.DefaultView ?? (IEnumerable)DataSource ?? new object[0])
+                foreach (object item in (IEnumerable)DataSource ?? new object[0])
                 {
                     PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(item);
                     if (Convert.ToString(properties[fromMember].GetValue(item)) == Convert.ToString(value))

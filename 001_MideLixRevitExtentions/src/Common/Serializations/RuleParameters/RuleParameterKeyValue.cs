@@ -5,5 +5,7 @@ namespace MideLix.Revit.Extentions.Common.Serializations.RuleParameters
         public string Key { get; set; }
 
         public string Caption { get; set; }
+
+        public override string ToString() => Caption;
     }
 }

@@ -131,20 +131,21 @@ namespace MideLix.Revit.Extentions.Common.Serializations.RuleParameters
         {
             DataGridViewRow gridRow = dataGridView.Rows.Cast<DataGridViewRow>().First(row => (row.Cells["RuleParameter"].Value as RuleParameter)?.Name == name);
             RuleParameter ruleParameter = (RuleParameter)gridRow.Cells["RuleParameter"].Value;
+            List<RuleParameterKeyValue> keyValues = dataTable.Rows.Cast<DataRow>()
+                .Select(row => new RuleParameterKeyValue { Key = row[valueMember].ToString(), Caption = row[displayMember].ToString() }).ToList();
             if (ruleParameter.DataSource != null)
             {
                 ruleParameter.DataSource.DataTable = dataTable;
             }
             else
             {
-                ruleParameter.KeyValues = dataTable.Rows.Cast<DataRow>()
-                    .Select(row => new RuleParameterKeyValue { Key = row[valueMember].ToString(), Caption = row[displayMember].ToString() }).ToList();
+                ruleParameter.KeyValues = keyValues;
             }
 
             DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)gridRow.Cells["Value"];
-            cell.DataSource = dataTable;
-            cell.DisplayMember = displayMember;
-            cell.ValueMember = valueMember;
+            cell.DataSource = keyValues;
+            cell.DisplayMember = "Caption";
+            cell.ValueMember = "Key";
             cell.Value = dataTable.Rows.Cast<DataRow>().Any(row => row[valueMember].ToString() == selectedValue) ? selectedValue : "";
         }
 
