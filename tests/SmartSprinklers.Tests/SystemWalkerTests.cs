@@ -210,6 +210,10 @@ namespace SmartSprinklers.Tests
             Assert.NotEmpty(ranges);
             Assert.DoesNotContain(ranges, p => inserted.Contains(p.Id.Value));
             Assert.All(Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value > 1000 || f.Id.Value < 605).SelectMany(Connectors), c => Assert.True(c.IsConnected));
+
+            long last = Of<Element>(harness.Document).Max(e => e.Id.Value);
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculateDistributionPipeDiameters", "700 0 11 10.5\n"));
+            Assert.Contains(Of<Pipe>(harness.Document), p => p.Id.Value > last);
         }
 
         [Fact]

@@ -47,17 +47,41 @@ namespace MideLix.Revit.Extentions.MEP
                 return root;
             }
 
+            // Taps along a curve make a chain from the end it is entered at: each tap point holds its branch and the curve's continuation.
             private void AddChilds(SystemTreeElement parent, IEnumerable<Connector> connectors)
+            {
+                List<Connector> list = connectors.ToList();
+                Curve curve = parent.Element.GetLocationCurveCurve();
+                List<Connector> taps = parent.Element is MEPCurve && curve != null
+                    ? list.Where(c => new[] { 0, 1 }.All(i => curve.GetEndPoint(i).DistanceTo(c.Origin) > 0.001)).ToList() : new List<Connector>();
+                if (taps.Count == 0)
+                {
+                    AddBranches(parent, list);
+                    return;
+                }
+
+                List<Connector> ends = list.Except(taps).ToList();
+                XYZ entry = new[] { 0, 1 }.Select(curve.GetEndPoint).FirstOrDefault(p => !ends.Any(c => c.Origin.DistanceTo(p) < 0.001))
+                    ?? (ends.FirstOrDefault(c => !c.IsConnected) ?? ends.FirstOrDefault())?.Origin ?? curve.GetEndPoint(0);
+                AddBranches(parent, ends.Where(c => c.Origin.DistanceTo(entry) < 0.001));
+                SystemTreeElement segment = parent;
+                foreach (Connector tap in taps.OrderBy(c => c.Origin.DistanceTo(entry)))
+                {
+                    var point = new SystemTreeElement { Parent = segment, InvisiblePoint = true, invisiblePointId = Guid.NewGuid(),
+                        InvisiblePointLocation = tap.Origin, InvisiblePointPoints = new List<XYZ> { tap.Origin } };
+                    segment.Childs.Add(point);
+                    AddBranches(point, new[] { tap });
+                    segment = new SystemTreeElement { Parent = point };
+                    segment.SetElement(parent.Element);
+                    point.Childs.Add(segment);
+                }
+                AddBranches(segment, ends.Where(c => c.Origin.DistanceTo(entry) >= 0.001));
+            }
+
+            private void AddBranches(SystemTreeElement owner, IEnumerable<Connector> connectors)
             {
                 foreach (Connector connector in connectors)
                 {
-                    SystemTreeElement owner = parent;
-                    Curve curve = parent.Element.GetLocationCurveCurve();
-                    if (parent.Element is MEPCurve && curve != null && new[] { 0, 1 }.All(i => curve.GetEndPoint(i).DistanceTo(connector.Origin) > 0.001))
-                    {
-                        owner = new SystemTreeElement { Parent = parent, InvisiblePoint = true, invisiblePointId = Guid.NewGuid(),
-                            InvisiblePointLocation = connector.Origin, InvisiblePointPoints = new List<XYZ> { connector.Origin } };
-                    }
                     foreach (Connector next in connector.AllRefs)
                     {
                         if (next.Owner is MEPSystem || !_visited.Add(next.Owner.Id))
@@ -74,10 +98,6 @@ namespace MideLix.Revit.Extentions.MEP
                         }
                         owner.Childs.Add(child);
                         AddChilds(child, next.Owner.GetConnectors().Where(c => c != next));
-                    }
-                    if (owner != parent && owner.Childs.Count > 0)
-                    {
-                        parent.Childs.Add(owner);
                     }
                 }
             }

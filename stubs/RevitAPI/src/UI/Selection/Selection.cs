@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 
@@ -63,17 +64,22 @@ namespace Autodesk.Revit.UI.Selection
         {
             while (true)
             {
+                // The element id, and where on it the user clicks (x y z), by default its middle.
                 string[] answer = Ask(statusPrompt);
-                if (answer.Length != 1)
+                double[] at = answer.Skip(1).Select(word => double.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : double.NaN).ToArray();
+                if (answer.Length != 1 && (answer.Length != 4 || at.Any(double.IsNaN)))
                 {
-                    Console.WriteLine("Answer with one element id.");
+                    Console.WriteLine("Answer with one element id, and x y z where it is picked if it matters.");
                     continue;
                 }
 
                 Element element = FindAllowedElement(answer[0], selectionFilter);
                 if (element != null)
                 {
-                    return new Reference(element.Id, (element.Location as LocationPoint)?.Point ?? (element.Location as LocationCurve)?.Curve.Evaluate(0.5, true));
+                    Curve curve = (element.Location as LocationCurve)?.Curve;
+                    XYZ point = at.Length == 3 ? new XYZ(at[0], at[1], at[2]) : null;
+                    return new Reference(element.Id, point != null && curve != null ? curve.Project(point).XYZPoint
+                        : point ?? (element.Location as LocationPoint)?.Point ?? curve?.Evaluate(0.5, true));
                 }
             }
         }
