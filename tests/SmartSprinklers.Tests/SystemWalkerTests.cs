@@ -213,7 +213,12 @@ namespace SmartSprinklers.Tests
 
             long last = Of<Element>(harness.Document).Max(e => e.Id.Value);
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculateDistributionPipeDiameters", "700 0 11 10.5\n"));
-            Assert.Contains(Of<Pipe>(harness.Document), p => p.Id.Value > last);
+            List<Pipe> distribution = Of<Pipe>(harness.Document).Where(p => p.Id.Value > last).ToList();
+            Assert.Equal(new[] { 4.0, 4, 6 }, distribution.Select(p => Math.Round(((LocationCurve)p.Location).Curve.Length)).OrderBy(l => l));
+            Assert.All(distribution, p => Assert.Equal(50, p.Diameter * 304.8, 3));
+            List<FamilyInstance> tees = Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value > last).ToList();
+            Assert.Equal(new[] { PartType.Tee, PartType.Tee }, tees.Select(f => ((MechanicalFitting)f.MEPModel).PartType).ToArray());
+            Assert.All(tees.SelectMany(Connectors), c => Assert.True(c.IsConnected));
         }
 
         [Fact]

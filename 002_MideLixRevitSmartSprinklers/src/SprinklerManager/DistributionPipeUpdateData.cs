@@ -1274,7 +1274,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 						{
 							List<Connector> connected = item.GetConnectedConnector(typeof(PipingSystem));
 
-							if (connected != null && connected.Count == 0)
+							if (connected != null && connected.Count == 0 && (vector == null || vector.DotProduct(item.Origin - startPoint) > 0))
 							{
 								point = item.GetConnectorOrigin();
 								return;
