@@ -83,10 +83,10 @@ namespace MideLix.MepUtils
             return mepCurves.SelectMany(c => GetConnectorsAtPoint(c, point)).ToList();
         }
 
-        // The connectors joined to this one, of another element.
+        // The connectors joined to this one, of another element; those of a system of the given type (its logical connectors) left out.
         public static List<Connector> GetConnectedConnector(this Connector connector, Type systemType = null)
         {
-            return connector.AllRefs.Cast<Connector>().Where(c => c.Owner.Id != connector.Owner.Id).ToList();
+            return connector.AllRefs.Cast<Connector>().Where(c => c.Owner.Id != connector.Owner.Id && systemType?.IsInstanceOfType(c.Owner) != true).ToList();
         }
 
         public static List<Element> GetConnectedElements(this Element element)
