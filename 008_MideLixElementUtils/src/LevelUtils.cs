@@ -11,7 +11,7 @@ namespace MideLix.ElementUtils
             return element.Document.GetElement(id) as Level;
         }
 
-        // The level of the space the element stands in, else its own level.
+        // The element's own level, else the level of the space it stands in.
         public static Level GetLevelByElementInfoCS(this Element element)
         {
             return element.GetLevel() ?? ElementInfoCS.GetSpatialElement(element)?.Level;
