@@ -88,11 +88,9 @@ namespace Autodesk.Revit.Creation
                 Connector end = trunk.ConnectorManager.Lookup(1);
                 List<Connector> joined = end.AllRefs.Cast<Connector>().ToList();
                 joined.ForEach(end.DisconnectFrom);
-                ElementId system = (trunk.get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM) ?? trunk.get_Parameter(BuiltInParameter.RBS_DUCT_PIPE_SYSTEM_TYPE_PARAM))?.AsElementId();
-                Pipe rest = Pipe.New(Owner, system, trunk.GetTypeId(), trunk.LevelId, point, line.GetEndPoint(1), false, trunk.Diameter);
+                Pipe rest = trunk.NewLike(point, line.GetEndPoint(1));
                 ((LocationCurve)trunk.Location).Curve = Line.CreateBound(line.GetEndPoint(0), point);
                 joined.ForEach(rest.ConnectorManager.Lookup(1).ConnectTo);
-                rest.Parameters.Cast<Parameter>().Where(p => p.IsShared && trunk.get_Parameter(p.GUID) != null).ToList().ForEach(p => p.Initialize(trunk.get_Parameter(p.GUID).Value));
                 return NewTeeFitting(end, rest.ConnectorManager.Lookup(0), connector);
             }
 

@@ -12,10 +12,7 @@ namespace Autodesk.Revit.DB
         {
             var pipe = document.GetElement(elementId) as Plumbing.Pipe ?? throw new Autodesk.Revit.Exceptions.ArgumentException("The stand-in copies pipes.");
             Curve line = ((LocationCurve)pipe.Location).Curve.CreateTransformed(Transform.CreateTranslation(translation));
-            var copy = Plumbing.Pipe.New(document, pipe.get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM)?.AsElementId(), pipe.GetTypeId(), pipe.LevelId,
-                line.GetEndPoint(0), line.GetEndPoint(1), pipe.IsPlaceholder, pipe.Diameter);
-            copy.Parameters.Cast<Parameter>().Where(p => p.IsShared && pipe.get_Parameter(p.GUID) != null).ToList().ForEach(p => p.Initialize(pipe.get_Parameter(p.GUID).Value));
-            return new List<ElementId> { copy.Id };
+            return new List<ElementId> { pipe.NewLike(line.GetEndPoint(0), line.GetEndPoint(1)).Id };
         }
 
         public static void MoveElement(Document document, ElementId elementId, XYZ translation)

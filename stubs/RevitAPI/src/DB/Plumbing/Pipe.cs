@@ -1,4 +1,6 @@
 // Revit API stand-in (stubs/RevitAPI): Autodesk.Revit.DB.Plumbing.Pipe and PipeType
+using System.Linq;
+
 namespace Autodesk.Revit.DB.Plumbing
 {
     public class Pipe : MEPCurve
@@ -34,6 +36,15 @@ namespace Autodesk.Revit.DB.Plumbing
 
             var pipe = document.AddElement(new Pipe(document) { TypeId = pipeTypeId, IsPlaceholder = placeholder });
             ModelFile.InitPipe(pipe, systemTypeId ?? ElementId.InvalidElementId, level, startPoint, endPoint, diameter);
+            return pipe;
+        }
+
+        // A pipe like this one (system, type, level, size, placeholder or not, shared parameter values) between the points, unconnected.
+        internal Pipe NewLike(XYZ startPoint, XYZ endPoint)
+        {
+            ElementId system = (get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM) ?? get_Parameter(BuiltInParameter.RBS_DUCT_PIPE_SYSTEM_TYPE_PARAM))?.AsElementId();
+            Pipe pipe = New(Document, system, GetTypeId(), LevelId, startPoint, endPoint, IsPlaceholder, Diameter);
+            pipe.Parameters.Cast<Parameter>().Where(p => p.IsShared && get_Parameter(p.GUID) != null).ToList().ForEach(p => p.Initialize(get_Parameter(p.GUID).Value));
             return pipe;
         }
     }
