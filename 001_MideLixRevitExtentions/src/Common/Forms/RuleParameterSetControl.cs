@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
-using System.Data;
 using System.Drawing;
 using System.Globalization;
-using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
@@ -93,8 +91,8 @@ namespace MideLix.Revit.Extentions.Common.Forms
                     {
                         FlatStyle = FlatStyle.Flat,
                         // A table's rows as keys and captions: Mono's grid shows and takes a DataRowView's type name.
-                        DataSource = ruleParameter.DataSource == null ? ruleParameter.KeyValues : ruleParameter.DataSource.DataTable.Rows.Cast<DataRow>()
-                            .Select(row => new RuleParameterKeyValue { Key = row[ruleParameter.DataSource.ValueMember].ToString(), Caption = row[ruleParameter.DataSource.DisplayMember].ToString() }).ToList(),
+                        DataSource = ruleParameter.DataSource == null ? ruleParameter.KeyValues : RuleParameterKeyValue.FromRows(ruleParameter.DataSource.DataTable,
+                            ruleParameter.DataSource.ValueMember, ruleParameter.DataSource.DisplayMember),
                         DisplayMember = "Caption",
                         ValueMember = "Key",
                         Value = ruleParameter.ValueString

@@ -131,8 +131,7 @@ namespace MideLix.Revit.Extentions.Common.Serializations.RuleParameters
         {
             DataGridViewRow gridRow = dataGridView.Rows.Cast<DataGridViewRow>().First(row => (row.Cells["RuleParameter"].Value as RuleParameter)?.Name == name);
             RuleParameter ruleParameter = (RuleParameter)gridRow.Cells["RuleParameter"].Value;
-            List<RuleParameterKeyValue> keyValues = dataTable.Rows.Cast<DataRow>()
-                .Select(row => new RuleParameterKeyValue { Key = row[valueMember].ToString(), Caption = row[displayMember].ToString() }).ToList();
+            List<RuleParameterKeyValue> keyValues = RuleParameterKeyValue.FromRows(dataTable, valueMember, displayMember);
             if (ruleParameter.DataSource != null)
             {
                 ruleParameter.DataSource.DataTable = dataTable;
