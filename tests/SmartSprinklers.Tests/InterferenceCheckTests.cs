@@ -15,14 +15,15 @@ namespace SmartSprinklers.Tests
     // 601 fed by drop 701, elbow 650 and range pipe 700, which runs through wall 501 and crosses pipe 703.
     public class InterferenceCheckTests
     {
-        private static string[] RunAndReadForm(JobHarness harness, string action, string answers)
+        private static string[] RunAndReadForm(JobHarness harness, string action, string answers, List<string> texts = null)
         {
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence(action, answers));
             var form = (FormShowData)Application.OpenForms[InterferenceCheckUtilities.FormName];
             try
             {
-                return ((DataView)form.dataGrid.DataSource).Table.Rows.Cast<DataRow>()
-                    .Select(r => string.Join("-", ((Element[])r[LoggerByDataTable.ColumnName_ElementArray]).Select(e => e.Id))).ToArray();
+                DataRow[] rows = ((DataView)form.dataGrid.DataSource).Table.Rows.Cast<DataRow>().ToArray();
+                texts?.AddRange(rows.Select(r => (string)r["Element"]));
+                return rows.Select(r => string.Join("-", ((Element[])r[LoggerByDataTable.ColumnName_ElementArray]).Select(e => e.Id))).ToArray();
             }
             finally
             {
@@ -53,6 +54,18 @@ namespace SmartSprinklers.Tests
         {
             Assert.Equal(new[] { "700-501", "700-703" },
                 RunAndReadForm(new JobHarness("clashes.rvtxt"), "menuItemSprinklerSystemInterferenceCheck", "601\n"));
+        }
+
+        // Model taps.rvtxt: range pipe 700 (through wall 501) feeds sprinkler 602 from a tap in its middle and sprinkler 601,
+        // which reaches into floor 900, from an elbow at its end: from 601 the walk enters 700 at its end and meets the tap point.
+        [Fact]
+        public void SprinklerSystemInterferenceCheckEntersATapJoinedRangeAtItsEndAndListsTheFloorAbove()
+        {
+            var texts = new List<string>();
+
+            Assert.Equal(new[] { "601-900", "700-501" },
+                RunAndReadForm(new JobHarness("taps.rvtxt"), "menuItemSprinklerSystemInterferenceCheck", "601\n", texts));
+            Assert.Equal("Sprinklers: K80 Pendent [601]", texts[0]);
         }
 
         [Fact]

@@ -72,9 +72,9 @@ namespace SmartSprinklers.Tests
 
             Assert.Equal(24, texts.Count);
             Assert.Equal("Pipes [700]: Distribution, sprinklers 6", texts[0]);
-            Assert.Contains("Pipe Fittings [800]: Range connection, sprinklers 6, Centre range 3, number 2", texts);
-            Assert.Contains("Pipe Fittings [801]: Range connection, sprinklers 3, Side range 3, number 1, max 18", texts);
-            Assert.Contains("Pipe Fittings [813]: Range, Elbow, sprinklers 1", texts);
+            Assert.Contains("Pipe Fittings Standard [800]: Range connection, sprinklers 6, Centre range 3, number 2", texts);
+            Assert.Contains("Pipe Fittings Standard [801]: Range connection, sprinklers 3, Side range 3, number 1, max 18", texts);
+            Assert.Contains("Pipe Fittings Standard [813]: Range, Elbow, sprinklers 1", texts);
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace SmartSprinklers.Tests
             List<string> texts = RunTree(new JobHarness("system.rvtxt"), "cShowRangeElementsSystem", "711\n");
 
             Assert.Equal(new[] { "800", "710", "810", "711", "811", "715", "815", "605", "601", "600" }, texts.Select(t => t.Split('[', ']')[1]));
-            Assert.StartsWith("Pipe Fittings [800]: Range connection, sprinklers 3", texts[0]);
+            Assert.StartsWith("Pipe Fittings Standard [800]: Range connection, sprinklers 3", texts[0]);
         }
 
         [Fact]

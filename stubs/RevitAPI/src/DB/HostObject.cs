@@ -56,6 +56,15 @@ namespace Autodesk.Revit.DB
             return floor;
         }
 
+        // The box of the boundary at its top (the level plus the Height Offset From Level) and its Thickness below.
+        public override BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            XYZ top = XYZ.BasisZ * (LookupParameter("Height Offset From Level")?.AsDouble() ?? 0);
+            List<XYZ> points = Boundary.Select(p => p + top).ToList();
+            points.Add(points[0] - XYZ.BasisZ * (LookupParameter("Thickness")?.AsDouble() ?? 0));
+            return BoundingBoxXYZ.Around(points, XYZ.Zero);
+        }
+
         public static ElementId GetDefaultFloorType(Document document, bool isFoundation) =>
             document.Elements.OfType<FloorType>().FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
     }

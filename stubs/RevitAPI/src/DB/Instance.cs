@@ -32,6 +32,9 @@ namespace Autodesk.Revit.DB
             }
         }
 
+        // An instance is named by its type.
+        public override string Name => Symbol.Name;
+
         public Element Host { get; internal set; }
 
         public MEPModel MEPModel { get; internal set; }
