@@ -80,10 +80,14 @@ namespace SmartSprinklers.Tests
         [Fact]
         public void ShowRangeElementsSystemShowsTheRangeFromItsDistributionFitting()
         {
-            List<string> texts = RunTree(new JobHarness("system.rvtxt"), "cShowRangeElementsSystem", "711\n");
+            var harness = new JobHarness("system.rvtxt");
+            List<string> texts = RunTree(harness, "cShowRangeElementsSystem", "711\n");
 
             Assert.Equal(new[] { "800", "710", "810", "711", "811", "715", "815", "605", "601", "600" }, texts.Select(t => t.Split('[', ']')[1]));
-            Assert.StartsWith("Pipe Fittings Standard [800]: Range connection, sprinklers 3", texts[0]);
+            Assert.Equal("Pipe Fittings Standard [800]: Range connection, sprinklers 6, Centre range 3, number 2", texts[0]);
+            texts = RunTree(harness, "cShowRangeElementsSystem", "712\n");
+            Assert.Equal("Pipe Fittings Standard [801]: Range connection, sprinklers 3, Side range 3, number 1", texts[0]);
+            Assert.Contains(texts, t => t.Contains("[604]"));
         }
 
         [Fact]

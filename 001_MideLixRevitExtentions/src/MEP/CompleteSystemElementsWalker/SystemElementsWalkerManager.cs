@@ -43,8 +43,16 @@ namespace MideLix.Revit.Extentions.MEP
                 SystemTreeElement system = new SystemManager(uiApp).BuildTree(pipe, pipe.GetConnectors());
                 new AdditionalDataManager(system, uiApp).CollectAdditionalData();
                 SystemTreeElement fitting = FindRangeFitting(system);
-                Connector start = fitting?.Element.GetConnectors().FirstOrDefault(c => c.AllRefs.Cast<Connector>().Any(r => r.Owner.Id == fitting.Parent.Id));
-                return start == null ? DialogResult.Cancel : ShowForm(BuildTree(fitting.Element, new[] { start }.ToList()), false);
+                // The fitting walked as the full tree walks it, fed at its first connector off the picked range, so that it reads
+                // the same there (its ranges, sprinklers and number); shown with its ranges, not the distribution it feeds on.
+                Connector inlet = fitting?.Element.GetConnectors().FirstOrDefault(c => !c.AllRefs.Cast<Connector>().Any(r => r.Owner.Id == fitting.Parent.Id));
+                if (inlet == null)
+                {
+                    return DialogResult.Cancel;
+                }
+                SystemTreeElement root = BuildTree(fitting.Element, fitting.Element.GetConnectors().Where(c => c != inlet).ToList());
+                root.Childs.RemoveAll(item => item.SystemTreeElementAdditionalInfo.PipeAssignedType == PipeAssignedType.PipeDistribution);
+                return ShowForm(root, false);
             }
 
             protected Element Pick(ISelectionFilter filter, string prompt, ref XYZ pickedPoint)
