@@ -37,11 +37,12 @@ namespace SmartSprinklers.Tests
         }
 
         [Fact]
-        public void ManageVirtualGridHostsAFaceBasedGridOnATemporaryFloorAtItsElevation()
+        public void ManageVirtualGridHostsAFaceBasedGridOnOneTemporaryFloorAtItsElevation()
         {
             var harness = new JobHarness("grids.rvtxt");
 
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cManageVirtualGrid", "641\n", form => false));
+            harness.RunBehindLicence("cManageVirtualGrid", "640\n", form => false);
 
             Floor floor = new FilteredElementCollector(harness.Document).OfClass(typeof(Floor)).Cast<Floor>().Single();
             Assert.Equal((8.2021, 1L), (Math.Round(floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble(), 4), floor.LevelId.Value));

@@ -69,6 +69,18 @@ namespace SmartSprinklers.Tests
             Assert.Equal(new[] { 8.0, 8.0, 8.0, 8.0, 8.0 }, RvtGroup.GetGroupElements(harness.Document, "A").Select(f => Math.Round(f.GetLocationPointPoint().Z, 6)));
         }
 
+        [Fact]
+        public void AGridLeftWithNoPointInItsSpaceKeepsItsTypeForTheNextLayOut()
+        {
+            var harness = new JobHarness("grids.rvtxt");
+
+            harness.RunBehindLicence("cManageVirtualGrid", "611\n", SetFields(("Elevation", 11)));
+            Assert.Empty(Sprinklers(harness.Document, "A"));
+
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cManageHiddenGroup", "610\n", SetFields(("Elevation", 8))));
+            Assert.Equal(new long[] { 101, 101, 101, 101 }, Sprinklers(harness.Document, "A").Select(f => f.Symbol.Id.Value));
+        }
+
         [Theory]
         [InlineData("cSelectSprinklersByGroup", 610, new long[] { 611, 612, 613, 614 })]
         [InlineData("cSelectAllVGSubcomponents", 611, new long[] { 610, 620 })]

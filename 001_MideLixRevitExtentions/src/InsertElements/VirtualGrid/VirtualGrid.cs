@@ -86,7 +86,7 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
         }
 
         // Instances of the symbol on the grid points, grouped (a new group for an empty id); with the hidden group at the
-        // first point (or the space's point) keeping the info, which is then returned, else the last instance placed.
+        // first point (or the space's point) keeping the info and the symbol, which is then returned, else the last instance placed.
         public FamilyInstance PlaceSubComponents(Document document, FamilySymbol symbol, string groupId, Element host, bool placeHiddenGroup)
         {
             groupId = string.IsNullOrEmpty(groupId) ? Guid.NewGuid().ToString() : groupId;
@@ -104,14 +104,16 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
             }
             FamilyInstance hiddenGroup = document.Create.NewFamilyInstance(GetHiddenGroupPoint(points), InsertMehods.GetOriginSymbol(document), space.Level, StructuralType.NonStructural);
             RvtGroup.SetGroup(hiddenGroup, groupId);
+            GridInfo.SymbolIds = new List<long> { symbol.Id.Value };
             HiddenGroupUtilities.SetGridInfo(hiddenGroup, GridInfo, new VirtualGridBinding(space.UniqueId));
             return hiddenGroup;
         }
 
+        // The first grid point, else the space's point at the grid's elevation but not above the space, where the jobs find the grid's space.
         public XYZ GetHiddenGroupPoint(List<XYZ> points)
         {
             XYZ point = space.GetLocationPointPoint();
-            return points.FirstOrDefault() ?? new XYZ(point.X, point.Y, space.Level.Elevation + GridInfo.Diffuser_Elevation);
+            return points.FirstOrDefault() ?? new XYZ(point.X, point.Y, Math.Min(space.Level.Elevation + GridInfo.Diffuser_Elevation, space.get_BoundingBox(null).Max.Z));
         }
 
         // The grid follows the space's changed boundary.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -35,11 +36,14 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
 
         public bool FaceBasedReplaceWithFloor { get; set; }
 
-        // As the hidden group keeps it: the numbers (the floor flag 1 or 0), invariant, separated by spaces.
+        // The ids of the types laid on the grid, kept for a re-lay when the grid has no element left.
+        public List<long> SymbolIds { get; set; } = new List<long>();
+
+        // As the hidden group keeps it: the numbers (the floor flag 1 or 0, then the type ids), invariant, separated by spaces.
         public override string ToString()
         {
             return string.Join(" ", new[] { Direction.X, Direction.Y, Origin.X, Origin.Y, Length, Width, SpacingX, SpacingY, OffsetX, OffsetY, Diffuser_Elevation, FaceBasedReplaceWithFloor ? 1 : 0 }
-                .Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
+                .Concat(SymbolIds.Select(id => (double)id)).Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
         }
 
         public static VirtualGridInfo Parse(string text)
@@ -48,7 +52,8 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
             return new VirtualGridInfo(null)
             {
                 Direction = new XYZ(v[0], v[1], 0), Origin = new XYZ(v[2], v[3], 0), Length = v[4], Width = v[5],
-                SpacingX = v[6], SpacingY = v[7], OffsetX = v[8], OffsetY = v[9], Diffuser_Elevation = v[10], FaceBasedReplaceWithFloor = v.Length > 11 && v[11] == 1
+                SpacingX = v[6], SpacingY = v[7], OffsetX = v[8], OffsetY = v[9], Diffuser_Elevation = v[10], FaceBasedReplaceWithFloor = v.Length > 11 && v[11] == 1,
+                SymbolIds = v.Skip(12).Select(d => (long)d).ToList()
             };
         }
     }

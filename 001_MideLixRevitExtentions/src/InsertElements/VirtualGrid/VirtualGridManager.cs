@@ -72,6 +72,7 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
             {
                 if (form.ShowDialog() != DialogResult.OK)
                 {
+                    DeleteTmpFloorsHostingNothing(new List<Floor> { InsertManager?.TmpFloor });
                     return Result.Cancelled;
                 }
             }
@@ -85,17 +86,22 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
             return Result.Succeeded;
         }
 
-        // Lays the grid out again: each type of its elements anew on the grid points, the hidden group moved to the first one.
+        // Lays the grid out again: each type of its elements (the kept types when it has none) anew on the grid points, the hidden
+        // group moved to the first one; the temporary floors that hosted the grid and host nothing now are deleted.
         public void UpdateVirtualGridProxy(VirtualGridInfo info, string vgridId, VirtualGridBinding binding, bool regenerate)
         {
             Document document = space.Document;
-            List<FamilySymbol> symbols = VgElements.Select(e => e.Fi.Symbol).GroupBy(s => s.Id).Select(g => g.First()).ToList();
+            List<FamilySymbol> symbols = VgElements.Count > 0 ? VgElements.Select(e => e.Fi.Symbol).GroupBy(s => s.Id).Select(g => g.First()).ToList()
+                : info.SymbolIds.Select(id => document.GetElement(new ElementId(id))).OfType<FamilySymbol>().ToList();
+            List<Floor> floors = VgElements.Select(e => e.Fi.Host).OfType<Floor>().Concat(new[] { InsertManager?.TmpFloor }).ToList();
             document.Delete(VgElements.Select(e => e.Fi.Id).ToList());
             VGrid.SetInfo(info);
+            info.SymbolIds = symbols.Select(s => s.Id.Value).ToList();
             symbols.ForEach(symbol => VGrid.PlaceSubComponents(document, symbol, vgridId, InsertManager?.TmpFloor, false));
             ElementTransformUtils.MoveElement(document, hiddenGroup.Id, VGrid.GetHiddenGroupPoint(VGrid.GetGridPoints()) - hiddenGroup.GetLocationPointPoint());
             HiddenGroupUtilities.SetGridInfo(hiddenGroup, info, binding);
             VgElements = CollectSubcomponents();
+            DeleteTmpFloorsHostingNothing(floors);
             if (regenerate)
             {
                 document.Regenerate();
@@ -110,6 +116,11 @@ namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid
                 Binding = new VirtualGridBinding(space.UniqueId);
                 HiddenGroupUtilities.SetGridInfo(hiddenGroup, GridInfo, Binding);
             }
+        }
+
+        private void DeleteTmpFloorsHostingNothing(List<Floor> floors)
+        {
+            space.Document.Delete(floors.Where(f => f != null && !VgElements.Any(e => e.Fi.Host?.Id == f.Id)).Select(f => f.Id).Distinct().ToList());
         }
 
         private List<VirtualGridSubcomponent> CollectSubcomponents()
