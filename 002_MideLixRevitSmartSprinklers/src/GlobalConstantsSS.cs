@@ -76,7 +76,7 @@ namespace MideLix.Revit.SmartSprinklers
         public static double DiameterMinDist = 2.0;
         public static double MinHorizontalAndVerticalOffset = Diameter * DiameterMinDist;
         public static double RangePipeSplitCoefficient = 0.0;
-        public static double DistributionPipeSplitCoefficient = 0.0;
+        public static double DistributionPipeSplitCoefficient = 0.5;
         public static double MaxPedantUpright = 500.0 / 304.8;
         public static double RangePipeLengthen = 0.0;
         public static double MinimalPipeLength = 50.0 / 304.8;

@@ -37,6 +37,11 @@ namespace SmartSprinklers.Tests
             common.GetRuleParameter("Cap").KeyString = "Pipe Cap: Standard";
             common.GetRuleParameter("Diameter").ValueString = "0.082021";
             common.GetRuleParameter("RangePipeLengthen").ValueDouble = 100;
+            common.GetRuleParameter("RangePipeConnectionType").ValueString = "C";
+            common.GetRuleParameter(GlobalConstantsSS.StandardMain_Name).KeyString = "Sample";
+            common.GetRuleParameter(GlobalConstantsSS.StandardMain_Name).ValueString = Path.Combine(library, "Normatives", "Sample");
+            common.GetRuleParameter(GlobalConstantsSS.Standard_Name).KeyString = "Steel.csv";
+            common.GetRuleParameter(GlobalConstantsSS.Standard_Name).ValueString = Path.Combine(library, "Normatives", "Sample", "RPD", "Steel.csv");
             configuration.Serialize("_SprinklerManagerParameters14");
         }
 
@@ -51,17 +56,17 @@ namespace SmartSprinklers.Tests
 
             Document document = harness.Document;
             List<Pipe> ranges = Of<Pipe>(document).Where(p => p.LookupParameter(GlobalConstantsSS.RangePipe_ParameterName)?.AsInteger() == 1).ToList();
-            Assert.Equal(new[] { 25, 25, 25, 32, 32, 25, 25, 25 }, ranges.Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
+            Assert.Equal(new[] { 25, 25, 25, 32, 25, 25, 25 }, ranges.Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
             Assert.Equal(5, Of<Pipe>(document).Count(p => p.Id.Value > 701 && p.LookupParameter(GlobalConstantsSS.RangePipe_ParameterName)?.AsInteger() == 0));
             Assert.Equal(new[] { PartType.Tee, PartType.Tee, PartType.Tee, PartType.Tee, PartType.Tee, PartType.Transition, PartType.Transition, PartType.Transition,
-                PartType.Transition, PartType.Transition, PartType.Transition, PartType.SpudPerpendicular, PartType.SpudPerpendicular, PartType.Cap, PartType.Cap },
+                PartType.Transition, PartType.Transition, PartType.SpudPerpendicular, PartType.SpudPerpendicular, PartType.Cap, PartType.Cap },
                 Fittings(document).Select(f => ((MechanicalFitting)f.MEPModel).PartType).OrderBy(t => t == PartType.SpudPerpendicular ? 1 : t == PartType.Cap ? 2 : 0).ThenBy(t => t).ToArray());
             Assert.All(Fittings(document).SelectMany(f => f.MEPModel.ConnectorManager.Connectors.Cast<Connector>()), c => Assert.True(c.IsConnected));
             Assert.All(Of<FamilyInstance>(document).Where(f => f.Id.Value >= 600 && f.Id.Value <= 604), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
             Schema schema = SprinklerManager.GetOrCreateSchema(document, false);
-            Assert.Equal(18, Of<FamilyInstance>(document).Count(f => !string.IsNullOrEmpty(SchemaUtils.GetEntityValueString(schema, f, GlobalConstantsSS.ElementData_FieldName))));
+            Assert.Equal(17, Of<FamilyInstance>(document).Count(f => !string.IsNullOrEmpty(SchemaUtils.GetEntityValueString(schema, f, GlobalConstantsSS.ElementData_FieldName))));
             var stored = (SMData)Serializer.DeserializeXml(SchemaUtils.GetEntityValueString(schema, document.GetElement(new ElementId(700)), GlobalConstantsSS.AllData_FieldName), typeof(SMData));
-            Assert.Equal(26, stored.GetAllElementsUids().Count);
+            Assert.Equal(24, stored.GetAllElementsUids().Count);
         }
 
         [Fact]

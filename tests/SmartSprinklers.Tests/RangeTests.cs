@@ -86,16 +86,18 @@ namespace SmartSprinklers.Tests
         [Fact]
         public void UpdateRangePipes2RebuildsThePickedRangeSizedByTheSprinklersEachPieceFeeds()
         {
-            var harness = new JobHarness("system.rvtxt");
+            var harness = new JobHarness("sizing.rvtxt");
             Configure(harness);
 
-            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cUpdateRangePipes2", "711\n\n"));
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cUpdateRangePipes2", "712\n\n"));
 
             Document document = harness.Document;
             Assert.Contains("System Element Walker", harness.WindowsSeen);
             Assert.All(new long[] { 710, 711, 715, 810, 811, 815 }, id => Assert.Null(document.GetElement(new ElementId(id))));
             List<Pipe> range = Of<Pipe>(document, 1000).OrderBy(p => ((LocationCurve)p.Location).Curve.Evaluate(0.5, true).Y).ToList();
-            Assert.Equal(new[] { 32, 32, 25, 32, 25 }, range.Select(p => Mm(p.Diameter)).ToArray());
+            // The pieces feeding 6, 5, 4, 3, 2 and 1 sprinklers take the table's sizes; where a tee reduces, the reducer sits one diameter after it.
+            Assert.Equal(new[] { 50, 50, 40, 40, 40, 32, 32, 25, 25 }, range.Select(p => Mm(p.Diameter)).ToArray());
+            Assert.Equal(3, Of<FamilyInstance>(document, 1000).Count(f => ((Autodesk.Revit.DB.Mechanical.MechanicalFitting)f.MEPModel).PartType == PartType.Transition));
             Assert.All(range.Cast<Element>().Concat(Of<FamilyInstance>(document, 1000)).Append(document.GetElement(new ElementId(800))), e => Assert.True(Connected(e)));
         }
 

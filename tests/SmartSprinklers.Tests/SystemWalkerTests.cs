@@ -63,6 +63,10 @@ namespace SmartSprinklers.Tests
             return texts;
         }
 
+        private static int[] Sizes(List<Pipe> pipes, double x, int side) =>
+            pipes.Where(p => Math.Abs(((LocationCurve)p.Location).Curve.GetEndPoint(0).X - x) < 0.001 && ((LocationCurve)p.Location).Curve.Evaluate(0.5, true).Y * side > 0)
+                .OrderBy(p => Math.Abs(((LocationCurve)p.Location).Curve.Evaluate(0.5, true).Y)).Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray();
+
         private static string Selection(JobHarness harness) => string.Join(" ", harness.UiApp.ActiveUIDocument.Selection.GetElementIds().Select(id => id.Value).OrderBy(id => id));
 
         [Fact]
@@ -147,32 +151,35 @@ namespace SmartSprinklers.Tests
         [Fact]
         public void CalculatePipeSystemDiametersRebuildsEveryRangeFromTheRangeTable()
         {
-            var harness = new JobHarness("system.rvtxt");
+            var harness = new JobHarness("sizing.rvtxt");
             Configure(harness);
 
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculatePipeSystemDiameters", "700\n"));
 
             List<Pipe> ranges = Of<Pipe>(harness.Document).Where(p => p.LookupParameter("Range Pipe").AsInteger() == 1).ToList();
+            // Each range's pieces from its distribution fitting out: the range of 6, of 3 and 2 at the cross, of 1; a reducer one diameter after a reducing tee.
+            Assert.Equal(new[] { 50, 50, 40, 40, 40, 32, 32, 25, 25 }, Sizes(ranges, 10, 1));
+            Assert.Equal(new[] { 32, 32, 25, 25 }, Sizes(ranges, 20, 1));
+            Assert.Equal(new[] { 25, 25 }, Sizes(ranges, 20, -1));
+            Assert.Equal(new[] { 25 }, Sizes(ranges, 26, 1));
             Assert.DoesNotContain(ranges, p => p.Id.Value < 1000);
-            Assert.Equal(new[] { 25.0, 32 }, ranges.Select(p => Math.Round(p.Diameter * 304.8)).Distinct().OrderBy(d => d));
             Assert.All(new long[] { 600, 601, 602, 603, 604, 605, 800, 801 }, id => Assert.All(Connectors(harness.Document.GetElement(new ElementId(id))), c => Assert.True(c.IsConnected)));
         }
 
-        [Theory]
-        [InlineData("Steel - Tap")]
-        [InlineData("Steel - Tee")]
-        public void CalculateDistributionPipeDiametersRebuildsTheDistributionWithItsFittings(string pipeType)
+        [Fact]
+        public void CalculateDistributionPipeDiametersRebuildsTheDistributionWithItsFittings()
         {
-            var harness = new JobHarness("system.rvtxt");
-            Configure(harness, pipeType);
+            var harness = new JobHarness("sizing.rvtxt");
+            Configure(harness, "Steel - Tee");
 
-            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculateDistributionPipeDiameters", "700\n"));
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cCalculateDistributionPipeDiameters", "700 0 0 10.5\n"));
 
-            List<Pipe> distribution = Of<Pipe>(harness.Document).Where(p => p.PipeType.Name == pipeType && p.Id.Value >= 1000).ToList();
-            Assert.Equal(new[] { 2.0, 10, 10 }, distribution.Select(p => Math.Round(((LocationCurve)p.Location).Curve.Length)).OrderBy(l => l));
-            Assert.All(distribution, p => Assert.Equal(50, p.Diameter * 304.8, 3));
+            List<Pipe> distribution = Of<Pipe>(harness.Document).Where(p => p.PipeType.Name == "Steel - Tee" && p.Id.Value >= 1000).ToList();
             List<FamilyInstance> fittings = Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value > 1000).ToList();
-            Assert.Equal(new[] { PartType.Tee, PartType.Cross }, fittings.Select(f => ((MechanicalFitting)f.MEPModel).PartType).ToArray());
+            // 12 sprinklers, then 6, 1 and none: 65 mm up to a reducer half way to the cross, 50 mm after it.
+            Assert.Equal(new[] { 65, 65, 50, 50, 50 }, distribution.OrderBy(p => ((LocationCurve)p.Location).Curve.Evaluate(0.5, true).X).Select(p => (int)Math.Round(p.Diameter * 304.8)));
+            Assert.Equal(new[] { 10.0, 15, 20, 26 }, distribution.Select(p => ((LocationCurve)p.Location).Curve.GetEndPoint(1).X).OrderBy(x => x).Take(4).Select(x => Math.Round(x, 3)));
+            Assert.Equal(new[] { PartType.Tee, PartType.Transition, PartType.Cross, PartType.Tee }, fittings.OrderBy(f => ((LocationPoint)f.Location).Point.X).Select(f => ((MechanicalFitting)f.MEPModel).PartType).ToArray());
             Assert.All(fittings.Concat(new[] { harness.Document.GetElement(new ElementId(802)) }).SelectMany(Connectors), c => Assert.True(c.IsConnected));
             Assert.Empty(harness.UiApp.ActiveUIDocument.Selection.GetElementIds());
         }

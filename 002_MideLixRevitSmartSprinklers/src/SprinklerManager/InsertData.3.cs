@@ -104,7 +104,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 //Добавляем координаты середин между проекциями спринклеров
                 List<decimal> midle = new List<decimal>();
                 
-                for (int ii = 0; ii < spr2.Count - 1; ii++)
+                for (int ii = 0; ii < spr2.Count; ii++)
                 {
                     var decimal2 = old + (spr2[ii] - old) / 2;
                     midle.Add(decimal2);

@@ -87,12 +87,20 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 Progress.SetStatus(Localization.GetString("messageInsertingPipes"));
                 Progress.ProgressInit(Items.Count);
                 var mainPoints = new List<XYZ>();
+                var rangeDM = new DataManagers.RangeDataManager(_docH.UiApp, GlobalConstantsSS.StandarRange_FullPath);
+                bool haveTable = rangeDM.Init();
+                Segment rangeSegment = MepCurveUtils.GetRoutingPreferenceRuleGroupTypeElement(_docH.Doc, GlobalConstantsSS.Range_PipeType.RoutingPreferenceManager, RoutingPreferenceRuleGroupType.Segments) as Segment;
+                List<MEPSize> sizes = rangeSegment?.GetSizes().Where(size => size.UsedInSizeLists).ToList() ?? new List<MEPSize>();
                 foreach (var item in Items)
                 {
                     foreach (var range in item.ItemsRanges.Where(r => r.SuperItem == null))
                     {
                         var r = range;
-                        var pipePoints = GetPipePoints(item, range.ItemSprinklers, ref r, GlobalConstantsSS.RangePipeLengthen);
+                        // The range table of the configured connection type, for the sprinklers the range feeds with its sub-ranges.
+                        int sprinklerCount = range.ItemSprinklers.Count + (range.SubItems?.Sum(s => s.ItemSprinklers.Count) ?? 0);
+                        Dictionary<int, double> table = haveTable ? rangeDM.GetDiameters(SprinklerManager.GetRangeConnectionType(GlobalConstantsSS.RangePipeConnectionType), -1, sprinklerCount) : null;
+                        MideLix.Revit.Extentions.Utilities.Utilities.SetLastKey(ref table, 9999);
+                        var pipePoints = GetPipePoints2(item, range.ItemSprinklers, ref r, GlobalConstantsSS.RangePipeLengthen, true, sizes, GlobalConstantsSS.Diameter, table);
                         range.ItemLine = LineUtils.NewLineBound(pipePoints[0].Point1, item.ItemPoint);
                         range.SetSprinklerPointsOnItemLine(GlobalConstantsSS.MinHorizontalAndVerticalOffset, pipePoints);
                         pipePoints.Take(pipePoints.Count - 1).ToList().ForEach(p => range.AddItemPointData(p.Point2, InserPipeType.MainPipe));

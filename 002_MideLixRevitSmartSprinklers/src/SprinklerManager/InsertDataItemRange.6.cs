@@ -63,6 +63,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 double get_RangeSplitCoefficient = 0;
                 bool splitPoint = true;
                 SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref get_RangeSplitCoefficient, ref splitPoint);
+                bool splitRange = splitPoint && get_RangeSplitCoefficient >= 0.001;
 
                 if (pointsToProcess != null && pointsToProcess.Count()>0)
                 {
@@ -98,7 +99,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             sprinklerCount1 = sprinklerCount;
                         }
 
-                        double diameter = SprinklerManager.GetDiameter(standarRange, ref preferredSize, sprinklerCount, splitPoint, diameterP);
+                        double diameter = SprinklerManager.GetDiameter(standarRange, ref preferredSize, sprinklerCount, splitRange, diameterP);
                         if (diameter<0)
                         {
                             return false;
@@ -106,7 +107,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                         int preferredSize1 = preferredSize;
 
-                        double diameter1 = SprinklerManager.GetDiameter(standarRange, ref preferredSize1, sprinklerCount1, splitPoint, diameterP);
+                        double diameter1 = SprinklerManager.GetDiameter(standarRange, ref preferredSize1, sprinklerCount1, splitRange, diameterP);
 
                         if (AssignSameDiameterForAllRangeSprinklersDependentOnCount)
                         {
@@ -203,7 +204,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                 var pointParametersIfNumberOfSprinklersIsLessThanTheFirstItemLine = pointsToProcess[0];
                                 int sprinklerCount = GetSprinklerCount(pointsToProcess, pointParametersIfNumberOfSprinklersIsLessThanTheFirstItemLine.dist, 
                                     pointParametersIfNumberOfSprinklersIsLessThanTheFirstItemLine.elementCountCalculated);
-                                double diameter = SprinklerManager.GetDiameter(standarRange, ref preferredSize, sprinklerCount, splitPoint, diameterP);
+                                double diameter = SprinklerManager.GetDiameter(standarRange, ref preferredSize, sprinklerCount, splitRange, diameterP);
                                 if (diameter<0)
                                 {
                                     return false;
