@@ -12,9 +12,12 @@ namespace MideLix.Geometry
             return (point2 - point1).Normalize();
         }
 
+        // The points' distance, negative where point2 lies behind point1 along the vector.
         public static double GetDistanceByVector(XYZ point1, XYZ point2, XYZ vector, double round = -1)
         {
-            return AngleUtils.Round((point2 - point1).DotProduct(vector.Normalize()), round);
+            XYZ difference = point2 - point1;
+            double distance = difference.GetLength();
+            return AngleUtils.Round(difference.DotProduct(vector.Normalize()) < -Tolerance ? -distance : distance, round);
         }
 
         public static XYZ GetVectorOfCurve(this Curve curve)

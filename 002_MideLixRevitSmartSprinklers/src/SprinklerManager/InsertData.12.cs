@@ -57,7 +57,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                            .Select(itemMain => new { itemMain, dist = itemMain.itemPoint.DistanceTo(itm.itemPoint) })
                            .Select(vp => new { vp, count = vp.itemMain.range.ItemSprinklers.Count })
                            .Select(b => new { b, super = b.vp.itemMain.range.SuperItem })
-                           .Where(b => b.b.count < 8 && b.super == null)
+                           .Where(b => b.b.count < 8)
                            .OrderByDescending(b => b.b.count)
                            .Select(b => new { count = b.b.count, super = b.super, itemMain = b.b.vp.itemMain })
                            .ToList();

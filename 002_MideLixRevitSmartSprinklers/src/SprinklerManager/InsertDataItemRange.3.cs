@@ -302,9 +302,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                     var partPnt1 = CurveUtils.GetEndPoint(pipe1, 0);
                                     var partPnt2 = CurveUtils.GetEndPoint(pipe1, 1);
 
-                                    var dist1 = intersectPoint.DistanceTo(partPnt1);
+                                    var dist1 = VectorUtils.GetDistanceByVector(intersectPoint, partPnt1, spkVector);
 
-                                    var dist2 = intersectPoint.DistanceTo(partPnt2);
+                                    var dist2 = VectorUtils.GetDistanceByVector(intersectPoint, partPnt2, spkVector);
 
                                     if (dist1 < .001)
                                     {

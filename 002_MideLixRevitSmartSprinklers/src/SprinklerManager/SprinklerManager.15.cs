@@ -32,6 +32,8 @@ using System.ComponentModel;
 
 using UnitUtils = MideLix.Revit.UnitUtilities.UnitUtils;
 using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.DB.Mechanical;
 using System.Windows.Forms;
 using MideLix.Utilities.Extensions;
 using System.Drawing;
