@@ -131,7 +131,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                     Pipe p = conn.Owner as Pipe;
                     if (p == null)
                         return false;
-                    if (checkSecondPipeForTap && (MepCurveUtils.GetPreferredJunctionType((MEPCurveType)p.PipeType) != JunctionType.Tap))
+                    if (checkSecondPipeForTap && (MepCurveUtils.GetPreferredJunctionType((MEPCurveType)p.PipeType) != JunctionType.Tee))
                         return false;
 
                     bool isPipeMain = false;
