@@ -197,16 +197,28 @@ namespace SmartSprinklers.Tests
             Assert.IsType<System.Drawing.Bitmap>(read.Resource.Resource.GetObject(read.Resource.Value));
         }
 
+        // The sizing tables as the range and distribution jobs read them: sizes by connection type and sprinkler count, in the tables' units.
         [Fact]
-        public void SizingTablesReadTheirTypedColumnsInTheirUnits()
+        public void SizingTablesGiveTheSizeHoldingTheSprinklerCountByConnectionTypeInTheirUnits()
         {
             var range = new RangeDataManager(null, Path.Combine(Sample, "RPD", "Steel.csv"));
             var distribution = new DistributionDataManager(null, Path.Combine(Sample.Replace("Metric", "Imperial"), "DPD", "Steel.csv"));
 
             Assert.True(range.Init() && distribution.Init());
             Assert.Equal(new[] { 2, 3, 5, 10 }, range.GetDiameters(RangeConnectionType.Two, 4, 7).Keys.ToArray());
-            Assert.Equal(40 / 304.8, range.GetDiameters(RangeConnectionType.One, -1, -1)[5], 9);
+            Assert.Null(range.GetDiameters(SprinklerManager.GetRangeConnectionType(""), -1, -1));
+            Dictionary<int, double> centre = range.GetDiameters(SprinklerManager.GetRangeConnectionType("C"), -1, -1);
+            Assert.Equal(new[] { 25.0, 32, 40, 50 }, centre.Values.Select(d => Math.Round(d * 304.8)));
+            Assert.Equal(new[] { 32.0, 50 }, new[] { 3, 12 }.Select(n => Math.Round(SprinklerManager.GetDiameter(centre, n) * 304.8)));
+            MideLix.Revit.Extentions.Utilities.Utilities.SetLastKey(ref centre, 9999);
+            double Split(int count)
+            {
+                int index = 0;
+                return Math.Round(SprinklerManager.GetDiameter(centre, ref index, count, true, -1) * 304.8);
+            }
+            Assert.Equal(new[] { 32.0, 40, 50, 50 }, new[] { 2, 3, 5, 99 }.Select(Split));
             Assert.Equal(2.5 / 12, distribution.GetDiameter(RangeConnectionType.One, -1, 15), 9);
+            Assert.Equal(-100, distribution.GetDiameter(RangeConnectionType.RangeMixed, -1, 15));
             Assert.False(new RangeDataManager(null, Path.Combine(Sample, "RPD", "Missing.csv")).Init());
         }
     }

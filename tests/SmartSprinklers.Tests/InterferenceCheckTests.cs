@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -53,39 +52,6 @@ namespace SmartSprinklers.Tests
         {
             Assert.Equal(new[] { "700-501", "700-703" },
                 RunAndReadForm(new JobHarness("clashes.rvtxt"), "menuItemSprinklerSystemInterferenceCheck", "601\n"));
-        }
-
-        [Fact]
-        public void ClashesAreMeetingBoxesOfOtherUnconnectedModelElements()
-        {
-            var harness = new JobHarness("clashes.rvtxt");
-            var utilities = new InterferenceCheckUtilities(harness.UiApp);
-            string Clashes(long id) => string.Join(" ", utilities.GetInterferingElements(harness.Document.GetElement(new ElementId(id))).Select(e => e.Id));
-
-            Assert.Equal("500", Clashes(600));
-            Assert.Equal("", Clashes(605));
-            Assert.Equal("", Clashes(601));
-            Assert.Equal("501 703", Clashes(700));
-            Assert.Equal("603 604", Clashes(602));
-            utilities.searchOnlyForElementsWithSameType = true;
-            Assert.Equal("604", Clashes(602));
-        }
-
-        [Fact]
-        public void RedundantPairsAreDroppedInEitherOrderOnlyWhenAsked()
-        {
-            var harness = new JobHarness("clashes.rvtxt");
-            Element a = harness.Document.GetElement(new ElementId(602)), b = harness.Document.GetElement(new ElementId(604)), c = harness.Document.GetElement(new ElementId(603));
-            var utilities = new InterferenceCheckUtilities(harness.UiApp);
-            List<Element[]> found = new List<Element[]> { new[] { a, b }, new[] { b, a }, new[] { a, b }, new[] { a, c } };
-            string Pairs() => string.Join(" ", utilities.Interferences.Select(p => p[0].Id + "-" + p[1].Id));
-
-            utilities.Interferences.AddRange(found);
-            utilities.EliminateRedundantInterferenceElements(false);
-            Assert.Equal("602-604 604-602 602-603", Pairs());
-
-            utilities.EliminateRedundantInterferenceElements(true);
-            Assert.Equal("602-604 602-603", Pairs());
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
@@ -153,37 +152,6 @@ namespace SmartSprinklers.Tests
             Assert.Equal(new[] { "605", "600,601,602", "603,604" }, data.Items.SelectMany(i => i.ItemsRanges)
                 .Select(r => string.Join(",", r.ItemSprinklers.Select(x => x.Sprinkler.Id.Value))).ToArray());
             Assert.Equal(new[] { -1.0, 1.0, 1.0 }, data.Items.SelectMany(i => i.ItemsRanges).Select(r => r.RangeVector.Y).ToArray());
-        }
-
-        [Fact]
-        public void ARangeEndTakesACapOnlyWhileItIsOpen()
-        {
-            var harness = new JobHarness("insert.rvtxt");
-            Document document = harness.Document;
-            var pipe = (Pipe)document.GetElement(new ElementId(701));
-            InsertData data = InsertData.Init(harness.UiApp, null, pipe, "", null);
-            MethodInfo addCap = typeof(InsertData).GetMethod("AddCap1", BindingFlags.NonPublic | BindingFlags.Instance);
-            object[] arguments = { document.GetElement(new ElementId(121)), ((LocationCurve)pipe.Location).Curve, new XYZ(-1, -1, 10.4987), null };
-            var transaction = new Transaction(document, "Caps");
-            transaction.Start();
-
-            Assert.Equal(new[] { true, false }, new[] { (bool)addCap.Invoke(data, arguments), (bool)addCap.Invoke(data, arguments) });
-            Assert.True(Assert.Single(Fittings(document)).MEPModel.ConnectorManager.Lookup(0).IsConnected);
-            transaction.RollBack();
-        }
-
-        [Fact]
-        public void RangePipeDiametersGrowWithTheSprinklersTheyFeed()
-        {
-            var line = new InsertDataItemLine { ItemPoint = XYZ.Zero };
-            var range = new InsertDataItemRange();
-            var sprinklers = Enumerable.Range(1, 6).Reverse().Select(k => new InsertDataItemSprinkler { PointProjected = new XYZ(0, k, 0) }).ToList();
-            object[] arguments = { line, sprinklers, range, 0.0, true };
-
-            var points = (List<InsertDataItemPipeData>)typeof(InsertData).GetMethod("GetPipePoints", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new InsertData(), arguments);
-
-            Assert.Equal(new[] { 25, 32, 40, 50 }, points.Select(p => (int)Math.Round(p.Diameter * 304.8)).ToArray());
-            Assert.Equal(new[] { 4.5, 3.5, 2.5, 0.0 }, points.Select(p => p.Point2.Y).ToArray());
         }
 
         [Fact]

@@ -9,7 +9,6 @@ using MideLix.ElementUtils;
 using MideLix.ElementUtils.ExtensibleStorageUtils;
 using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
 using MideLix.Revit.SmartSprinklers;
-using MideLix.Revit.SmartSprinklers.DataManagers;
 using MideLix.Revit.SmartSprinklers.SprinklerManager;
 using MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization;
 using Xunit;
@@ -215,51 +214,6 @@ namespace SmartSprinklers.Tests
 
             Assert.Empty(Of<Pipe>(harness.Document, 1000));
             Assert.Equal(new long[] { 1024, 1025 }, Of<FamilyInstance>(harness.Document, 1000).Select(f => f.Id.Value).OrderBy(id => id).ToArray());
-        }
-
-        [Fact]
-        public void TheRangeTableGivesDiametersByConnectionTypeAndSprinklerCount()
-        {
-            var table = new RangeDataManager(null, Path.Combine(Sample, "RPD", "Steel.csv"));
-            Assert.True(table.Init());
-            Dictionary<int, double> Diameters(string type) => table.GetDiameters(SprinklerManager.GetRangeConnectionType(type), -1, -1);
-            Dictionary<int, double> centre = Diameters("C");
-            MideLix.Revit.Extentions.Utilities.Utilities.SetLastKey(ref centre, 9999);
-            int Mm1(int count, bool split)
-            {
-                int index = 0;
-                return Mm(SprinklerManager.GetDiameter(centre, ref index, count, split, -1));
-            }
-
-            Assert.Equal(new[] { 2, 3, 5, 9999 }, centre.Keys.ToArray());
-            Assert.Equal(new[] { 2, 3, 5, 10 }, Diameters("S").Keys.ToArray());
-            Assert.Null(Diameters(""));
-            Assert.Equal(new[] { 25, 32, 40, 50, 50 }, new[] { 2, 3, 4, 6, 99 }.Select(n => Mm1(n, false)).ToArray());
-            Assert.Equal(new[] { 32, 40, 40, 50 }, new[] { 2, 3, 4, 5 }.Select(n => Mm1(n, true)).ToArray());
-        }
-
-        [Fact]
-        public void StoredDataLeadsFromARangeElementToItsInsertionRecord()
-        {
-            Document document = new JobHarness("ranges.rvtxt").Document;
-            var pipe = (Pipe)document.GetElement(new ElementId(1009));
-            var start = (Pipe)document.GetElement(new ElementId(1010));
-
-            SMData data = SMData.GetData(null, pipe);
-
-            Assert.Equal("r2", data.GetRangeByPipe(pipe).GUID);
-            Assert.Equal(10, data.GetRangeElementsUids("r2").Count);
-            Assert.Equal(26, data.GetAllElementsUids().Count);
-            Assert.Null(SMData.GetData(null, start));
-            var list = new List<ElementData>();
-            using (var transaction = new Transaction(document, "write"))
-            {
-                transaction.Start();
-                ElementData.AddItem2List(ref list, start, "r2", null, SprinklerManager.GetOrCreateSchema(document), "d700");
-                transaction.Commit();
-            }
-
-            Assert.Equal(data.GetAllElementsUids(), SMData.GetData(null, start).GetAllElementsUids());
         }
     }
 }

@@ -24,7 +24,7 @@ namespace SmartSprinklers.Tests
 
             string link = OpenedLink(() => new cEHelp().Start(harness.UiApp));
 
-            Assert.Equal(CurrentComponent.Component.Parameters.GetValue("EHelpUrl"), link);
+            Assert.Equal("http://www.help.example/Smart-Sprinklers-E-Help-001/", link);
         }
 
         [Fact]

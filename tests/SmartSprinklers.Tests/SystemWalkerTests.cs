@@ -205,20 +205,5 @@ namespace SmartSprinklers.Tests
             Assert.Equal(new[] { PartType.Tee, PartType.Tee }, tees.Select(f => ((MechanicalFitting)f.MEPModel).PartType).ToArray());
             Assert.All(tees.SelectMany(Connectors), c => Assert.True(c.IsConnected));
         }
-
-        [Fact]
-        public void DiameterLookupTakesTheFirstSizeHoldingTheCountForOneOrTwoRanges()
-        {
-            var range = new RangeDataManager(null, Path.Combine(Library, "Normatives", "Sample", "RPD", "Steel.csv"));
-            var distribution = new DistributionDataManager(null, Path.Combine(Library, "Normatives", "Sample", "DPD", "Steel.csv"));
-            Assert.True(range.Init() && distribution.Init());
-
-            Dictionary<int, double> centre = range.GetDiameters(RangeConnectionType.One, 2, 3);
-            Assert.Equal(new[] { 25.0, 32, 40, 50 }, centre.Values.Select(d => Math.Round(d * 304.8)));
-            Assert.Equal(32, SprinklerManager.GetDiameter(centre, 3) * 304.8, 3);
-            Assert.Equal(50, SprinklerManager.GetDiameter(centre, 12) * 304.8, 3);
-            Assert.Equal(65, distribution.GetDiameter(RangeConnectionType.Range, -1, 15) * 304.8, 3);
-            Assert.Equal(-100, distribution.GetDiameter(RangeConnectionType.RangeMixed, -1, 15));
-        }
     }
 }

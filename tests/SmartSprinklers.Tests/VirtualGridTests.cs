@@ -34,14 +34,14 @@ namespace SmartSprinklers.Tests
         {
             var harness = new JobHarness("grids.rvtxt");
 
-            harness.RunBehindLicence("cInsertToVirtualGrid", "611\n", form =>
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cInsertToVirtualGrid", "611\n", form =>
             {
                 if (form.Controls.Find("Symbols", true).FirstOrDefault() is ListBox list)
                 {
                     list.SelectedItem = list.Items.Cast<string>().Single(s => s.Contains("Planning"));
                 }
                 return false;
-            });
+            }));
 
             var marks = RvtGroup.GetGroupElements(harness.Document, "A").Where(f => f.Symbol.Id.Value == 141).Select(f => f.GetLocationPointPoint());
             Assert.Equal(Sprinklers(harness.Document, "A").Select(f => f.GetLocationPointPoint().ToString()), marks.Select(p => p.ToString()));
@@ -121,7 +121,7 @@ namespace SmartSprinklers.Tests
             var harness = new JobHarness("grids.rvtxt");
 
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cLoadSprinklerDistributionGrid"));
-            harness.RunBehindLicence("cLoadSprinklerDistributionGrid");
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cLoadSprinklerDistributionGrid"));
 
             Family family = new FilteredElementCollector(harness.Document).OfClass(typeof(Family)).Cast<Family>().Single(f => f.Name == "I_Sprinkler_Distribution_Grid");
             Assert.Single(new FilteredElementCollector(harness.Document).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>(), s => s.Family == family);
