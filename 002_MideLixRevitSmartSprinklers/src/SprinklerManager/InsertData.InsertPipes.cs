@@ -96,6 +96,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     foreach (var range in item.ItemsRanges.Where(r => r.SuperItem == null))
                     {
                         var r = range;
+                        // A sub-range grouped under the range twice would be counted and given its arm-overs twice.
+                        range.SubItems = range.SubItems?.Distinct().ToList();
                         // The range table of the configured connection type, for the sprinklers the range feeds with its sub-ranges.
                         int sprinklerCount = range.ItemSprinklers.Count + (range.SubItems?.Sum(s => s.ItemSprinklers.Count) ?? 0);
                         Dictionary<int, double> table = haveTable ? rangeDM.GetDiameters(SprinklerManager.GetRangeConnectionType(GlobalConstantsSS.RangePipeConnectionType), -1, sprinklerCount) : null;
