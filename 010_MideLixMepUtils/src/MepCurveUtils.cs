@@ -147,10 +147,16 @@ namespace MideLix.MepUtils
         }
 
         // The pipe keeps its part up to the point; a new pipe of its kind takes the rest and what was joined there.
+        // At one of its own ends the pipe stays whole.
         public static void SplitPipe(Pipe pipe, XYZ point)
         {
             Curve curve = pipe.GetLocationCurveCurve();
             XYZ end = curve.GetEndPoint(1);
+            if (point.DistanceTo(curve.GetEndPoint(0)) < 0.001 || point.DistanceTo(end) < 0.001)
+            {
+                return;
+            }
+
             Connector oldEnd = pipe.ConnectorManager.Lookup(1);
             var joined = oldEnd.AllRefs.Cast<Connector>().ToList();
             joined.ForEach(oldEnd.DisconnectFrom);

@@ -120,9 +120,9 @@ namespace SmartSprinklers.Tests
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cInsertFittings", "700\n"));
             Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cInsertFittings", "710\n"));
 
-            Assert.Equal(new[] { PartType.Cross, PartType.Tee, PartType.SpudPerpendicular, PartType.SpudPerpendicular },
+            Assert.Equal(new[] { PartType.Elbow, PartType.Cross, PartType.Tee, PartType.Transition, PartType.SpudPerpendicular, PartType.SpudPerpendicular },
                 Fittings(harness.Document).Select(f => ((MechanicalFitting)f.MEPModel).PartType).ToArray());
-            Assert.Equal(3, Of<Pipe>(harness.Document).Count(p => p.PipeType.Name == "Steel - Tee" && p.Diameter > 0.2));
+            Assert.Equal(4, Of<Pipe>(harness.Document).Count(p => p.PipeType.Name == "Steel - Tee" && p.Diameter > 0.2));
             Assert.All(Fittings(harness.Document).SelectMany(f => f.MEPModel.ConnectorManager.Connectors.Cast<Connector>()), c => Assert.True(c.IsConnected));
         }
 
