@@ -91,8 +91,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             {
                 var diameter = SprinklerManager.GetDiameter(pipe);
 
-                AddPipe(newpoint, ep1, diameter, pipe.PipeType, StorageClasses.InserPipeType.MainPipe);
-                AddPipe(newpoint, ep2, diameter, pipe.PipeType, StorageClasses.InserPipeType.MainPipe);
+                AddPipe(newpoint, ep1, diameter, pipe.PipeType, StorageClasses.InserPipeType.MainPipe, isRangePipe: SprinklerManager.IsRangePipe(pipe));
+                AddPipe(newpoint, ep2, diameter, pipe.PipeType, StorageClasses.InserPipeType.MainPipe, isRangePipe: SprinklerManager.IsRangePipe(pipe));
 
                 AddItemPointData(newpoint, StorageClasses.InserPipeType.ChildPipe);
 
