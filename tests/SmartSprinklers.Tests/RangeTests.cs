@@ -83,6 +83,15 @@ namespace SmartSprinklers.Tests
             Assert.Contains(Of<Pipe>(document, 1000), p => Mm(p.Diameter) == mm && new[] { 0, 1 }.Any(i => ((LocationCurve)p.Location).Curve.GetEndPoint(i).DistanceTo(new XYZ(x, y, 9.8425)) < 0.001));
         }
 
+        // Delete Range on a sprinkler of r1 leaves only the distribution pipes and range r2 with its fittings and the taps.
+        private static void AssertDeleteRangeLeavesR2(JobHarness harness, long sprinkler)
+        {
+            harness.UiApp.ActiveUIDocument.Selection.SetElementIds(new[] { new ElementId(sprinkler) });
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cDeleteRange"));
+            Assert.Equal(new long[] { 700, 701, 1008, 1009, 1010, 1011, 1012 }, Of<Pipe>(harness.Document).Select(p => p.Id.Value).OrderBy(id => id).ToArray());
+            Assert.Equal(7, Of<FamilyInstance>(harness.Document, 1000).Count);
+        }
+
         [Fact]
         public void UpdateRangePipes2RebuildsThePickedRangeSizedByTheSprinklersEachPieceFeeds()
         {
@@ -119,6 +128,7 @@ namespace SmartSprinklers.Tests
             Assert.Equal(PartType.Transition, ((Autodesk.Revit.DB.Mechanical.MechanicalFitting)At(document, 3, 7, 10.4987).MEPModel).PartType);
             Assert.All(range.Cast<Element>().Concat(Of<FamilyInstance>(document, 1028)), e => Assert.True(Connected(e)));
             Assert.All(new long[] { 600, 601, 602, 1025, 1026 }, id => Assert.True(Connected(document.GetElement(new ElementId(id)))));
+            AssertDeleteRangeLeavesR2(harness, 600);
         }
 
         [Fact]
@@ -180,6 +190,8 @@ namespace SmartSprinklers.Tests
             Assert.Null(document.GetElement(new ElementId(1004)));
             AssertArmOver(document, 606, 4.5, 9.5, 3, 9.5);
             Assert.True(Connected(document.GetElement(new ElementId(1015))) && Connected(document.GetElement(new ElementId(1025))));
+            Assert.Equal(2, Of<Pipe>(document, 1028).Count(p => p.GetParameterValueAsBooleanNotNullable(GlobalConstantsSS.RangePipe_ParameterName)));
+            AssertDeleteRangeLeavesR2(harness, 606);
         }
 
         [Fact]

@@ -490,6 +490,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             return Result.Failed;
                         }
 
+                        smData.UpdateRange(_docH.Doc, rd, idir.ItemsPipeholders.Select(item => item.ItemPipe).Concat<Element>(idir.ItemsFittings));
                         t.Commit();
 
                         return Result.Succeeded;

@@ -12,6 +12,7 @@ using MideLix.Revit.Extentions.Common.Serializations.RuleParameters;
 using MideLix.Revit.Extentions.Common.StorageClasses;
 using static MideLix.Revit.Extentions.MEP.CompleteSystemElementsWalker;
 using MideLix.Revit.Extentions.Utilities;
+using MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization;
 using MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses;
 using MideLix.Utilities;
 using MideLix.Utilities.Extensions;
@@ -109,6 +110,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     //ignored
                 }
 
+                SMData record = SMData.GetData(this, rangeData.RangePipes, out RangeData recordedRange);
                 try
                 {
                     foreach (Pipe pipe in rangeData.RangePipes)
@@ -416,6 +418,16 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     ProceedTap(range);
                 }
 
+                // The range as it now stands for its record: from the new pipes along range pipes and fittings, the
+                // distribution pipe's fitting left out.
+                List<Element> held = range.ItemsPipeholders.Select(item => item.ItemPipe).Cast<Element>().ToList();
+                for (int i = 0; i < held.Count; i++)
+                {
+                    held.AddRange(held[i].GetConnectedElements().Where(element => held.All(item => item.UniqueId != element.UniqueId)
+                        && (IsRangePipe(element as Pipe) || element.Category.Id.IntOrLong() == GlobalConstantsSS.PipeFitting_BuiltInCategoryId && element.GetLocationPointPoint().DistanceTo(endPoint) > 0.001)).ToList());
+                }
+
+                record?.UpdateRange(_docH.Doc, recordedRange, held);
                 _docH.Doc.RegenerateWithRefreshActiveView();
                 return Result.Succeeded;
             }

@@ -41,6 +41,38 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
             return first == null ? null : Serializer.DeserializeXml(SchemaUtils.GetEntityValueString(schema, first, GlobalConstantsSS.AllData_FieldName), typeof(SMData), true) as SMData;
         }
 
+        // The record of the range that one of the pipes is recorded in, and that range's data.
+        public static SMData GetData(SprinklerManager sprinklerManager, IEnumerable<Pipe> pipes, out RangeData range)
+        {
+            Pipe pipe = pipes.FirstOrDefault(item => GetData(sprinklerManager, item)?.GetRangeByPipe(item) != null);
+            SMData data = pipe == null ? null : GetData(sprinklerManager, pipe);
+            range = data?.GetRangeByPipe(pipe);
+            return data;
+        }
+
+        // After a job re-laid or split the range: its data names the elements still there and the given new pipes and
+        // fittings, these marked as the range's, and the record is written again on the element that holds it.
+        public void UpdateRange(Document document, RangeData range, IEnumerable<Element> elements)
+        {
+            Schema schema = SprinklerManager.GetOrCreateSchema(document, false);
+            string firstElementUid = range.Pipes.Select(item => item.FirstElementUid).First(uid => !string.IsNullOrEmpty(uid));
+            foreach (List<ElementData> recorded in new[] { range.Pipes, range.Fittings, range.Caps })
+            {
+                recorded.RemoveAll(item => CollectorUtils.GetElement(document, item.ElementUid) == null);
+            }
+
+            foreach (Element element in elements.Where(item => item.IsValidObject))
+            {
+                List<ElementData> list = element is Pipe ? range.Pipes : range.Fittings;
+                if (!GetElementsUids(range).Contains(element.UniqueId))
+                {
+                    ElementData.AddItem2List(ref list, element, range.GUID, range.ItemLine, schema, firstElementUid);
+                }
+            }
+
+            SchemaUtils.SetSchemaEntity(schema, CollectorUtils.GetElement(document, firstElementUid), GlobalConstantsSS.AllData_FieldName, MideLix.Revit.Extentions.Utilities.Serializer.SerializeXml(this));
+        }
+
         public RangeData GetRangeByPipe(Pipe pipe)
         {
             return GetRanges().FirstOrDefault(range => range.Pipes != null && range.Pipes.Any(item => item.ElementUid == pipe.UniqueId));
