@@ -44,10 +44,18 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
         // The record of the range that one of the pipes is recorded in, and that range's data.
         public static SMData GetData(SprinklerManager sprinklerManager, IEnumerable<Pipe> pipes, out RangeData range)
         {
-            Pipe pipe = pipes.FirstOrDefault(item => GetData(sprinklerManager, item)?.GetRangeByPipe(item) != null);
-            SMData data = pipe == null ? null : GetData(sprinklerManager, pipe);
-            range = data?.GetRangeByPipe(pipe);
-            return data;
+            foreach (Pipe pipe in pipes)
+            {
+                SMData data = GetData(sprinklerManager, pipe);
+                range = data?.GetRangeByPipe(pipe);
+                if (range != null)
+                {
+                    return data;
+                }
+            }
+
+            range = null;
+            return null;
         }
 
         // After a job re-laid or split the range: its data names the elements still there and the given new pipes and
