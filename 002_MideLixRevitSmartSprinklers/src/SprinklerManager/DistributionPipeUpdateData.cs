@@ -98,7 +98,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 									SystemTreeElementAdditionalObject childSystemTreeElementAdditionalObject =
 										(systemTreeElement.Childs[0].SystemTreeElementAdditionalInfo.AdditionalObject as SystemTreeElementAdditionalObject);
 
-									if (childSystemTreeElementAdditionalObject.PreviuosPoint != null)
+									if (childSystemTreeElementAdditionalObject?.PreviuosPoint != null)
 									{
 										previuosPoint = childSystemTreeElementAdditionalObject.PreviuosPoint;
 									}

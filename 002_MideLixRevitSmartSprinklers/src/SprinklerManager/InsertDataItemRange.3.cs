@@ -522,7 +522,15 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             dist4.ToString(),
                             sprinkler.Id.IntOrLong().ToString()
                         }))
+                {
+                    // the element met has been split or deleted already: join its point
+                    if (intersectPoint.DistanceTo(lineHorPoint1) > 0.001)
+                    {
+                        AddPipe(intersectPoint, lineHorPoint1, areaDiameter1, pipeType, InserPipeType.ChildPipe, mainPipeLevel);
+                        AddItemPointData(lineHorPoint1, InserPipeType.ChildPipe);
+                    }
                     return true;
+                }
                 else
                 {
                     GlobalConstantsSS.AddWrongElement(sprinkler);

@@ -115,12 +115,21 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                 DeleteFitting(fi);
                                 ProceedFoundPipes(rpsCommon, point1, pipes);
                                 AddItemPointData(point1, inserPipeType);
+                                return true;
                             }
-                            return true;
+                            if (UtilitiesSS.ShowMessageWithContinue("message030", pipes.ToArray(), null))
+                            {
+                                return true;
+                            }
+                            foreach (Element item in pipes)
+                            {
+                                GlobalConstantsSS.AddWrongElement(item);
+                            }
+                            return false;
                         }
                     }
                 }
-                AddPipe(point1, point2, diameter, pipeType, inserPipeType, null, false);
+                AddPipe(point1, point2, diameter, pipeType, inserPipeType, referenceLevel, false);
                 AddItemPointData(point1, inserPipeType);
                 return true;
             }

@@ -73,6 +73,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
             List<FamilyInstance> newFittings = new List<FamilyInstance>();
 
             FamilyInstance currFitting = fitting;
+            FamilyInstance prevFitting = fitting;
             while(true)
             {
                 foreach(var connectorBase in currFitting.GetConnectors())
@@ -92,7 +93,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
                         }
                         if(pipeConnected) { break; }
                         if(conn2Element is Pipe p) { newConnectors.Add(conn2Pair.Connector2); }
-                        else if(conn2Element is FamilyInstance otherFitting && otherFitting.UniqueId != fitting.UniqueId)
+                        else if(conn2Element is FamilyInstance otherFitting && otherFitting.UniqueId != prevFitting.UniqueId)
                         {
                             RangeFittings.Add(fitting);
                             newFittings.Add(otherFitting);
@@ -101,6 +102,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
                 }
                 if(newFittings.Count == 1)
                 {
+                    prevFitting = currFitting;
                     currFitting = newFittings[0];
                     RangeFittings.Add(currFitting);
                     newFittings = new List<FamilyInstance>();
@@ -121,17 +123,19 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
                 foreach(var conn in newConnectors)
                 {
                     XYZ pp = ProjectionUtils.GetPointProjected(line, conn.Origin);
+                    bool pointFound = false;
                     foreach(var point in PointsData)
                     {
                         if(point.Point.DistanceTo(pp) < 0.001)
                         {
                             point.Elements.Add(conn.Owner);
+                            pointFound = true;
                         }
                     }
                     PointAndElements pe = new PointAndElements(pp, true);
                     pe.Elements.Add(conn.Owner);
                     pe.AdditionalData = systemTreeElement.PipeFixtureInformation.SK;
-                    PointsData.Add(pe);
+                    if(!pointFound) { PointsData.Add(pe); }
                     RangeFittings.Add(currFitting);
                 }
             }
