@@ -123,19 +123,20 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
                 foreach(var conn in newConnectors)
                 {
                     XYZ pp = ProjectionUtils.GetPointProjected(line, conn.Origin);
-                    bool pointFound = false;
+                    bool exists = false;
                     foreach(var point in PointsData)
                     {
                         if(point.Point.DistanceTo(pp) < 0.001)
                         {
                             point.Elements.Add(conn.Owner);
-                            pointFound = true;
+                            exists = true;
+                            break;
                         }
                     }
                     PointAndElements pe = new PointAndElements(pp, true);
                     pe.Elements.Add(conn.Owner);
                     pe.AdditionalData = systemTreeElement.PipeFixtureInformation.SK;
-                    if(!pointFound) { PointsData.Add(pe); }
+                    if(!exists) { PointsData.Add(pe); }
                     RangeFittings.Add(currFitting);
                 }
             }
