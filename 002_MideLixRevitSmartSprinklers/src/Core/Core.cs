@@ -550,9 +550,9 @@ namespace MideLix.Revit.SmartSprinklers.Core
 
         Result LoadSprinklerDistributionGrid()
         {
+            Transaction transaction = new Transaction(document);
             try
             {
-                Transaction transaction = new Transaction(document);
                 transaction.Start(TransactionGroupName);
 
                 string libraryLocation = GetLibraryLocation();
@@ -563,7 +563,7 @@ namespace MideLix.Revit.SmartSprinklers.Core
             }
             catch (Exception)
             {
-
+                TransactionUtilities.RollBack(transaction);
             }
             return Result.Cancelled;
         }

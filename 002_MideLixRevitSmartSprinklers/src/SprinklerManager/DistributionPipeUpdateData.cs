@@ -1282,7 +1282,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 						}
 					}
 
-					if (CapUtils.IsCap(systemTreeElement.Childs[0].Element))
+					if (systemTreeElement.Childs.Count > 0 && CapUtils.IsCap(systemTreeElement.Childs[0].Element))
 					{
 						Connector connector = ConnectorUtils.GetConnectorSingle(systemTreeElement.Childs[0].Element);
 

@@ -120,7 +120,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         }
                     }
                 }
-                AddPipe(point1, point2, diameter, pipeType, inserPipeType, null, false);
+                AddPipe(point1, point2, diameter, pipeType, inserPipeType, referenceLevel, isRangePipe);
                 AddItemPointData(point1, inserPipeType);
                 return true;
             }

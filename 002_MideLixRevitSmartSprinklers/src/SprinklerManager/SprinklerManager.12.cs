@@ -262,7 +262,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 GlobalConstantsSS.Delta = frm.ParameterSet.GetLenghtValueDouble(_docH.Doc, "Delta", 0);
                 GlobalConstantsSS.Tolerance = frm.ParameterSet.GetLenghtValueDouble(_docH.Doc, "Tolerance", 0);
                 GlobalConstantsSS.MainLineSprinklerDirection = frm.ParameterSet.GetValueString("MainLineSprinklerDirection");
-                GlobalConstantsSS.RangePipeConnectionType = frm.ParameterSet.GetValueString("RangePipeConnectionType");
+                GlobalConstantsSS.RangePipeConnectionType = frm.ParameterSet.GetValueString("RangePipeConnectionType") ?? GlobalConstantsSS.RangePipeConnectionType;
 
                 GlobalConstantsSS.Cap_FamilySymbol = frm.ParameterSet.GetValueObject("Cap") as FamilySymbol;
 

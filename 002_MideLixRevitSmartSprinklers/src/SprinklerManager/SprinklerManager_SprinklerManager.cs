@@ -168,6 +168,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     if (!distributionData.ProceedStartElement(rootElement, pickedPoint))
                     {
                         TransactionUtilities.RollBack(t1);
+                        ProgressUtilities.Hide();
                         MessageBoxUtilities.ShowMessage1("Cannot proceed this distribution pipe.", MessageBoxIcon.Error, true, false);
                         return Autodesk.Revit.UI.Result.Failed;
                     }
