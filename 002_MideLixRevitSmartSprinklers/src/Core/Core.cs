@@ -330,7 +330,7 @@ namespace MideLix.Revit.SmartSprinklers.Core
             }
             catch
             {
-
+                return Result.Failed;
             }
             return Result.Succeeded;
         }

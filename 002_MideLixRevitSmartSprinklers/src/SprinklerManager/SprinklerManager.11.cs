@@ -347,6 +347,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     group.SetData();
                     group.pictureBoxGroupImage.Image = f.GetImage();
                 }
+                f.Dispose();
             }
             catch (Exception)
             {

@@ -832,7 +832,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
 
         public void SortPointsDataByDistance(XYZ startPoint, bool descending)
         {
-            List<PointAndElements> pointsData = null;
+            List<PointAndElements> pointsData = this.PointsData;
             try
             {
                 if(descending)
