@@ -26,6 +26,16 @@ namespace SmartSprinklers.Tests
         }
 
         [Fact]
+        public void StartupInTheUnifiedRevitProductBuildsTheRibbonToo()
+        {
+            var controlled = new UIControlledApplication(new ControlledApplication(ProductType.Revit));
+
+            new App().OnStartup(controlled);
+
+            Assert.Single(controlled.GetRibbonTabNames().SelectMany(t => controlled.GetRibbonPanels(t)));
+        }
+
+        [Fact]
         public void DockableMenuListsTheRibbonCommandsInFourGroups()
         {
             var menu = new DocableAppLauncher().CreateDocableAplicationMenus(new UIApplication(new Application()));

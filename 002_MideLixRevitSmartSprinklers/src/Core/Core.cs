@@ -19,6 +19,7 @@ using Mep = Autodesk.Revit.DB.Plumbing;
 using AcG = MideLix.Revit.Extentions.Utilities;
 using SystemElementsWalkerManager = MideLix.Revit.Extentions.MEP.SystemElementsWalker.SystemElementsWalkerManager;
 using CompleteSystemElementsWalkerManager = MideLix.Revit.Extentions.MEP.CompleteSystemElementsWalker.SystemElementsWalkerManager;
+using Form = System.Windows.Forms.Form;
 using MideLix.Revit.SmartSprinklers.SprinklerManager;
 using MideLix.Utilities.AppDomainUtils;
 using MideLix.ElementUtils;

@@ -163,7 +163,7 @@ namespace MideLix.Revit.SmartSprinklers.Menu
 
         private static bool CheckApplication(UIControlledApplication application)
         {
-            if (application.ControlledApplication.Product == ProductType.Structure || application.ControlledApplication.Product == ProductType.MEP)
+            if (application.ControlledApplication.Product == ProductType.Structure || application.ControlledApplication.Product == ProductType.MEP || application.ControlledApplication.Product == ProductType.Revit)
             { return true; }
             else
             { return false; }
