@@ -160,6 +160,66 @@ namespace SmartSprinklers.Tests
         }
 
         [Fact]
+        public void EverySpaceGetsItsLeadingPoint()
+        {
+            InsertData data = Lines("insert.rvtxt", 700, 600, 604);
+            Assert.True(data.CheckConturesSprinklersSpaces());
+
+            Assert.Equal(new[] { 3.0, 9.0 }, data.GetLeadingPoints(SprinklerDirectionEnum.Down).Select(p => p.Point.X).ToArray());
+        }
+
+        [Fact]
+        public void RangesOnBothSidesOfOnePointGiveNoSpacingButNoFailure()
+        {
+            Assert.Empty(Lines("sizing.rvtxt", 701, 606, 610).GetLeadingPoints(SprinklerDirectionEnum.Down));
+        }
+
+        [Fact]
+        public void WithAMainLineTheRangesTakeOnlyTheOtherRangesNearThem()
+        {
+            WithMainLine(0, () =>
+            {
+                InsertData data = Lines("insert.rvtxt", 700, 600, 605);
+                data.CorrectLinesData();
+
+                Assert.All(data.Items.SelectMany(i => i.ItemsRanges), r => Assert.Null(r.SuperItem));
+            });
+        }
+
+        [Fact]
+        public void WithAMainLineAndAVerticalDeltaTheMainLineSprinklersMakeLines()
+        {
+            WithMainLine(0.5, () => Assert.Equal(2, Lines("insert.rvtxt", 700, 600, 605).Items.Count));
+        }
+
+        private static InsertData Lines(string model, long pipe, long firstSprinkler, long lastSprinkler)
+        {
+            var harness = new JobHarness(model);
+            InsertData data = InsertData.Init(harness.UiApp, null, (Pipe)harness.Document.GetElement(new ElementId(pipe)), "", null);
+            Of<FamilyInstance>(harness.Document).Where(f => f.Id.Value >= firstSprinkler && f.Id.Value <= lastSprinkler).ToList().ForEach(f => data.AddItem(((LocationPoint)f.Location).Point, f));
+            data.CorrectData();
+            return data;
+        }
+
+        // Main line of pendent sprinklers ("D"), as the configuration sets it, for the call only.
+        private static void WithMainLine(double deltaVertical, Action call)
+        {
+            string direction = GlobalConstantsSS.MainLineSprinklerDirection;
+            double delta = GlobalConstantsSS.DeltaVertical;
+            GlobalConstantsSS.MainLineSprinklerDirection = "D";
+            GlobalConstantsSS.DeltaVertical = deltaVertical;
+            try
+            {
+                call();
+            }
+            finally
+            {
+                GlobalConstantsSS.MainLineSprinklerDirection = direction;
+                GlobalConstantsSS.DeltaVertical = delta;
+            }
+        }
+
+        [Fact]
         public void TheEndsMeetingAtAPointChooseTheFitting()
         {
             Document document = new JobHarness("fittings.rvtxt").Document;

@@ -62,7 +62,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     if (pl.Count == 1)
                     {
                         resultList.Add(new LeadingPointData() { Point = pl[0].itemPoint, UID = uid });
-                        return resultList;
+                        continue;
                     }
                     else if (pl.Count < 2) return null;
                     List<DistanceData> distList = new List<DistanceData>();
@@ -94,7 +94,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         .Where(b => b.g.Key > 0.01M)
                         .Select(b => new { b.count, b.g.Key, b.g })
                         .OrderByDescending(b => b.count)
-                        .FirstOrDefault().Key);
+                        .FirstOrDefault()?.Key ?? 0M);
+                    if (dist == 0) continue;
 
                     var p0 = pl[0].itemPoint + _vectorPipeLine * dist;
                     while (true)

@@ -86,6 +86,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     XYZ xyzb1 = CurveUtils.GetEndPoint(line, 0) + XYZ.BasisZ*GlobalConstantsSS.DeltaVertical;
                     XYZ xyzb2 = CurveUtils.GetEndPoint(line, 1) + XYZ.BasisZ*GlobalConstantsSS.DeltaVertical;
                     result._line = xyzb1.NewLineBound(xyzb2);
+                    result._mainLine = line.Clone() as Line;
                 }
 
                 result._vectorPipeLine = result._line.GetVectorOfCurve();
