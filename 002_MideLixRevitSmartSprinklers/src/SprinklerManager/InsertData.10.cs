@@ -262,7 +262,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                _docH.Doc.RegenerateWithRefreshActiveView();
             }
 
-            return true;
+            return ipr != null;
          }
          catch (Exception ex) { }
 

@@ -77,7 +77,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     }
                     else
                     {
-                        for (int i = 0; i < pl.Count - 2; i++)
+                        for (int i = 0; i < pl.Count - 1; i++)
                         {
                             var p1 = pl[i];
                             var p2 = pl[i + 1];
