@@ -54,7 +54,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 // ignored
             }
 
-            return null;
+            return ContourPipingSystemType;
         }
 
         public void RemoveItemPointData(XYZ pp)

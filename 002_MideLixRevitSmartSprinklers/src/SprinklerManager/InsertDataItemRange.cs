@@ -196,7 +196,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     {
                         var pp = ProjectionUtils.GetPointProjected(ItemLine, p);
                         var vp = VectorUtils.GetVector(p, pp);
-                        if (Math.Abs(cs.BasisZ.AngleTo(vp)) > 0.01)
+                        if (Math.Abs(svector.AngleTo(vp)) > 0.01)
                         {
                             GlobalConstantsSS.AddWrongElement(Sprinkler);
                             UtilitiesSS.ShowMessage("message006", new[] {Sprinkler.Id.IntOrLong().ToString()}, true);
