@@ -661,6 +661,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (connector == null) return null;
                         if (!VectorUtils.IsVertical(connector.CoordinateSystem.BasisZ)) return null;
 
+                        selectedElements.RemoveAll(e => e.Category.Id.IntOrLong() == iSprinklers);
                         selectedElements.Add(startSprinkler);
                     }
                 }

@@ -229,10 +229,10 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         DocumentRefreshUtils.RegenerateDocument(_docH.Doc);
                         range.ConnectSubItems(vector, pipeType, MepSystemUtils.GetSystemTypeId(_pipe));
                     }
+                    #region ------------------  Progress ------------------
+                    Progress.ProgressNext();
+                    #endregion ------------------------------------------
                 }
-                #region ------------------  Progress ------------------
-                Progress.ProgressNext();
-                #endregion ------------------------------------------
             }
             catch (Exception)
             {
