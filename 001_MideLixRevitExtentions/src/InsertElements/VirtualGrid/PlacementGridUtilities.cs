@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Form = System.Windows.Forms.Form;
 using MideLix.ElementUtils;
 
 namespace MideLix.Revit.Extentions.InsertElements.VirtualGrid

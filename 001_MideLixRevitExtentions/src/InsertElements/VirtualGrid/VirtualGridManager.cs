@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Ac.Mui;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Form = System.Windows.Forms.Form;
 using MideLix.ElementUtils.ExtensibleStorageUtils;
 using MideLix.Geometry;
 using MideLix.Revit.Extentions.InsertElements.Grouping;

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using MideLix.ElementUtils;
+using Color = System.Drawing.Color;
 
 namespace MideLix.Revit.Extentions.MEP
 {
