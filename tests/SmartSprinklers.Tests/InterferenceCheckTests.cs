@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -41,6 +42,26 @@ namespace SmartSprinklers.Tests
 
             Assert.Equal(new[] { "600-500", "602-603", "602-604", "604-603" }, pairs);
             Assert.Equal(new[] { "600", "500" }, harness.UiApp.ActiveUIDocument.Selection.GetElementIds().Select(id => id.ToString()));
+        }
+
+        [Fact]
+        public void InterferenceCheckSelectsThePairOfTheRowPickedInTheSortedList()
+        {
+            var harness = new JobHarness("clashes.rvtxt");
+            Assert.Equal(Result.Succeeded, harness.RunBehindLicence("cInterferenceCheck", "600 602\n"));
+            var form = (FormShowData)Application.OpenForms[InterferenceCheckUtilities.FormName];
+            try
+            {
+                form.dataGrid.Sort(form.dataGrid.Columns["Interference"], ListSortDirection.Ascending);
+                form.dataGrid.ClearSelection();
+                form.dataGrid.Rows[0].Selected = true;
+            }
+            finally
+            {
+                form.Close();
+            }
+
+            Assert.Equal(new[] { "602", "603" }, harness.UiApp.ActiveUIDocument.Selection.GetElementIds().Select(id => id.ToString()));
         }
 
         [Fact]

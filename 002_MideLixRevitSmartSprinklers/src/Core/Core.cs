@@ -971,7 +971,7 @@ namespace MideLix.Revit.SmartSprinklers.Core
                             {
                                 try
                                 {
-                                    List<Element> listTemp = dataViewSource.Table.Rows[row.Index][LoggerByDataTable.ColumnName_ElementList] as List<Element>;
+                                    List<Element> listTemp = ((DataRowView)row.DataBoundItem)[LoggerByDataTable.ColumnName_ElementList] as List<Element>;
                                     if (listTemp != null)
                                     {
                                         list.AddRange(listTemp);

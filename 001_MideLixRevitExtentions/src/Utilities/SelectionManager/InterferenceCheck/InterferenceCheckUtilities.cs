@@ -96,7 +96,7 @@ namespace MideLix.Revit.Extentions.Utilities.SelectionManager.InterferenceCheck
             form.dataGrid.SelectionChanged += (sender, e) =>
             {
                 List<ElementId> ids = DgvUtils.GetSelectedRows(form.dataGrid)
-                    .SelectMany(row => (Element[])table.Rows[row.Index][LoggerByDataTable.ColumnName_ElementArray]).Select(el => el.Id).Distinct().ToList();
+                    .SelectMany(row => (Element[])((DataRowView)row.DataBoundItem)[LoggerByDataTable.ColumnName_ElementArray]).Select(el => el.Id).Distinct().ToList();
                 if (ids.Count > 0)
                 {
                     uiApp.ActiveUIDocument.Selection.SetElementIds(ids);
