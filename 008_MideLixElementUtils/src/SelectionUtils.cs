@@ -92,7 +92,8 @@ namespace MideLix.ElementUtils
         {
             try
             {
-                return uiApp.ActiveUIDocument.Selection.PickObject(objectType, selectionFilter, prompt);
+                return selectionFilter == null ? uiApp.ActiveUIDocument.Selection.PickObject(objectType, prompt)
+                    : uiApp.ActiveUIDocument.Selection.PickObject(objectType, selectionFilter, prompt);
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {

@@ -14,7 +14,7 @@ namespace MideLix.ElementUtils
                 if (iterator.Key.Name == parameterName)
                 {
                     definition = iterator.Key;
-                    binding = iterator.Current;
+                    binding = (Binding)iterator.Current;
                     return;
                 }
             }

@@ -107,7 +107,7 @@ namespace MideLix.MepUtils
 
         public static List<ConnectorsPair> GetConnectedElementsConnectorsPairs(this Connector connector)
         {
-            return connector.GetConnectedConnector().Select(c => new ConnectorsPair { Connector1 = connector, Connector2 = c }).ToList();
+            return connector.GetConnectedConnector(typeof(MEPSystem)).Select(c => new ConnectorsPair { Connector1 = connector, Connector2 = c }).ToList();
         }
 
         public static void ConnectTo(Connector connector1, Connector connector2)
@@ -198,7 +198,7 @@ namespace MideLix.MepUtils
 
         private static List<Element> Disconnect(Connector connector)
         {
-            List<Connector> others = connector.GetConnectedConnector();
+            List<Connector> others = connector.GetConnectedConnector(typeof(MEPSystem));
             others.ForEach(connector.DisconnectFrom);
             return others.Select(c => c.Owner).ToList();
         }

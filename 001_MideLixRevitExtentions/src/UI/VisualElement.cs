@@ -1,3 +1,4 @@
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
@@ -9,7 +10,7 @@ namespace MideLix.Revit.Extentions.UI
         {
             BoundingBoxXYZ box = document.GetElement(elementId).get_BoundingBox(null);
             XYZ centre = (box.Min + box.Max) / 2;
-            new UIDocument(document).GetOpenUIViews()[0].ZoomAndCenterRectangle(centre + (box.Min - centre) * scale, centre + (box.Max - centre) * scale);
+            new UIDocument(document).GetOpenUIViews().First(view => view.ViewId == document.ActiveView.Id).ZoomAndCenterRectangle(centre + (box.Min - centre) * scale, centre + (box.Max - centre) * scale);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace MideLix.Revit.Extentions.Common.Forms
             foreach (DataGridViewColumn column in dataGrid.Columns)
             {
                 DataColumn dataColumn = _dataView.Table.Columns[column.DataPropertyName];
-                if (dataColumn != null && dataColumn.DataType != typeof(string))
+                if (dataColumn != null && dataColumn.DataType != typeof(string) && !dataColumn.DataType.IsValueType)
                 {
                     column.Visible = false;
                 }

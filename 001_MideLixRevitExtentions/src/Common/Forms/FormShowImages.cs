@@ -30,7 +30,7 @@ namespace MideLix.Revit.Extentions.Common.Forms
 
         public Image GetImage()
         {
-            return (Image)_resourceManager.GetObject(ListViewImages.SelectedItems[0].ImageKey);
+            return ListViewImages.SelectedItems.Count == 0 ? null : (Image)_resourceManager.GetObject(ListViewImages.SelectedItems[0].ImageKey);
         }
     }
 }

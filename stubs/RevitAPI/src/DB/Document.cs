@@ -21,7 +21,11 @@ namespace Autodesk.Revit.DB
             Settings = new Settings(this);
             Create = new Autodesk.Revit.Creation.Document(this);
             ParameterBindings = new BindingMap(this);
+            ActiveView = new View(this);
         }
+
+        // The one view open here, not held among the model's elements.
+        public View ActiveView { get; }
 
         public BindingMap ParameterBindings { get; }
 

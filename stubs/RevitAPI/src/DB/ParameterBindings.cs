@@ -134,7 +134,7 @@ namespace Autodesk.Revit.DB
 
         public Definition Key => _items[_index].Key;
 
-        public Binding Current => _items[_index].Value;
+        public object Current => _items[_index].Value;
 
         public bool MoveNext() => ++_index < _items.Count;
 

@@ -16,7 +16,7 @@ namespace Autodesk.Revit.UI
 
         public Autodesk.Revit.UI.Selection.Selection Selection { get; }
 
-        public System.Collections.Generic.IList<UIView> GetOpenUIViews() => new[] { new UIView() };
+        public System.Collections.Generic.IList<UIView> GetOpenUIViews() => new[] { new UIView(Document.ActiveView.Id) };
 
         // There is no view to redraw here.
         public void RefreshActiveView()

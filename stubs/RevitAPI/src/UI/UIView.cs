@@ -5,6 +5,13 @@ namespace Autodesk.Revit.UI
 {
     public class UIView
     {
+        internal UIView(ElementId viewId)
+        {
+            ViewId = viewId;
+        }
+
+        public ElementId ViewId { get; }
+
         // There is no view window to zoom here.
         public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
         {
