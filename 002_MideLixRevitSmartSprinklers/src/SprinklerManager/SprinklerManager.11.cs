@@ -334,8 +334,14 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                     if (Math.Abs(valueHO) < 0.001 && Math.Abs(valueVO) < 0.001)
                     {
-                        pst.RemoveRuleParameter(GlobalConstantsSS.DirectConnection_ParameterName);
-                        pst.RemoveRuleParameter(GlobalConstantsSS.DirectConnectionOffset_ParameterName);
+                        if (pst.GetRuleParameter(GlobalConstantsSS.DirectConnection_ParameterName) == null)
+                        {
+                            pst.AddRuleParameterBoolean(GlobalConstantsSS.DirectConnection_ParameterName, Localization.GetString("labelDirectConnection"), false);
+                        }
+                        if (pst.GetRuleParameter(GlobalConstantsSS.DirectConnectionOffset_ParameterName) == null)
+                        {
+                            pst.AddRuleParameter(_docH.Doc, GlobalConstantsSS.DirectConnectionOffset_ParameterName, Localization.GetString("labelDirectConnectionOffset"), SpecTypeId.Length, 0, false);
+                        }
                     }
                     else
                     {

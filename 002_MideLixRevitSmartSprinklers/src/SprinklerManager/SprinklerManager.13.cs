@@ -725,14 +725,14 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 //Из-за невозможности создать тройник на конструктивных спринклерах и переходных элементах
                 if (!CollectionUtils.IsNullOrEmptyIList(artificialFittings))
                 {
+                    List<ConnectorsAndPipeForPipeTypeRoutingPreferenceChange> connectorsAndPipeForPipeTypeRoutingPreferenceChangeList = new List<ConnectorsAndPipeForPipeTypeRoutingPreferenceChange>();
+
                     try
                     {
                         //Перед созданием фитингов, собираем для всех труб, на которых были созданы спринклеры требуемый тип
                         //И данные правила маршрутизации, что-бы восстановить изменения после создания фитингов
 
                         List<PipeType> listPipeTypes = artificialFittings.Select(x => ((Pipe)x.Item1.P).PipeType).Distinct(new ElementEqualityComparerByUniqueId<PipeType>()).ToList();
-
-                        List<ConnectorsAndPipeForPipeTypeRoutingPreferenceChange> connectorsAndPipeForPipeTypeRoutingPreferenceChangeList = new List<ConnectorsAndPipeForPipeTypeRoutingPreferenceChange>();
 
                         foreach (PipeType pipeType in listPipeTypes)
                         {
@@ -762,7 +762,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             }
 
                             pipeType.RoutingPreferenceManager.RemoveRule(RoutingPreferenceRuleGroupType.Transitions, 0);
-                            pipeType.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, rpr);
+                            pipeType.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, rpr, 0);
                          }
 
                         Progress.ProgressInit(artificialFittings.Count);
@@ -779,16 +779,15 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                             Progress.ProgressNext();
                         }
-
+                    }
+                    finally
+                    {
                         //Восстановление состояния типов труб
                         foreach (ConnectorsAndPipeForPipeTypeRoutingPreferenceChange cap in connectorsAndPipeForPipeTypeRoutingPreferenceChangeList)
                         {
                             ((PipeType)cap.P).RoutingPreferenceManager.RemoveRule(RoutingPreferenceRuleGroupType.Transitions, 0);
-                            ((PipeType)cap.P).RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, cap.CurrentRule);
+                            ((PipeType)cap.P).RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, cap.CurrentRule, 0);
                         }
-                    }
-                    catch (Exception)
-                    {
                     }
                 }
 

@@ -254,10 +254,17 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             }
 
             pipe.PipeType.RoutingPreferenceManager.RemoveRule(RoutingPreferenceRuleGroupType.Transitions, 0);
-            pipe.PipeType.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, routingPreferenceRule);
-            var fi = FittingUtils.NewTransitionFitting(document, conns[0], conns[1]);
-            pipe.PipeType.RoutingPreferenceManager.RemoveRule(RoutingPreferenceRuleGroupType.Transitions, 0);
-            pipe.PipeType.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, currentRule);
+            pipe.PipeType.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, routingPreferenceRule, 0);
+            FamilyInstance fi;
+            try
+            {
+                fi = FittingUtils.NewTransitionFitting(document, conns[0], conns[1]);
+            }
+            finally
+            {
+                pipe.PipeType.RoutingPreferenceManager.RemoveRule(RoutingPreferenceRuleGroupType.Transitions, 0);
+                pipe.PipeType.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Transitions, currentRule, 0);
+            }
 
             return fi;
         }

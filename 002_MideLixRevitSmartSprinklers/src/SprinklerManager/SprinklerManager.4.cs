@@ -243,7 +243,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                             var connectorElements = ConnectorUtils.GetConnectorsAtPoint(_docH.Doc, skNearestPoint);
 
-                            if (connectorElements != null & connectorElements.Count == 2)
+                            if (connectorElements != null && connectorElements.Count == 2)
                             {
                                 double diameter = 0.0;
                                 foreach (var conn in connectorElements)

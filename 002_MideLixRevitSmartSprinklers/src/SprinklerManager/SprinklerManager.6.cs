@@ -215,6 +215,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         foundFamilyInstance = false;
                         foundRange = false;
                         foundSprinklerPipe = false;
+                        unknownPipes.Clear();
 
                         List<SystemTreeElement> childsList1 = ProceedChild(ref unknownPipes, ref foundFamilyInstance, ref foundRange, ref foundSprinklerPipe, child);
 

@@ -206,8 +206,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             }
                             else
                             {
-                                pp1 += vector * GlobalConstantsSS.DeltaContourHorizontal;
-                                pp2 += vector * GlobalConstantsSS.DeltaContourHorizontal;
+                                pp1 += vector * deltaContourHorizontal;
+                                pp2 += vector * deltaContourHorizontal;
                                 var xx11 = LineUtils.NewLineUnbound(pp2, XYZ.BasisZ);
                                 if (LocationUtils.GetLocationCurveCurve(_pipe) is Line xx2)
                                 {
