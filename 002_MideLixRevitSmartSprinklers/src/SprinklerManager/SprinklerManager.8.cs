@@ -107,7 +107,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             
                             pf = GetPoint( ddi2.Point, ddi3, rangePipeSplitCoefficient);
                         }
-                        else if (distributionsAux.Count == 0)
+                        else
                         {
                             pf = ConnectorUtils.GetConnectorNearest(item.Fitting2.Element, pi).Origin;
                         }
