@@ -187,6 +187,42 @@ namespace SmartSprinklers.Tests
             transaction.RollBack();
         }
 
+        [Fact]
+        public void ASprinklerMeetsItsPipeWithTheHeadAdaptorAndThePipeTypeKeepsItsTransitions()
+        {
+            Document document = new JobHarness("fittings.rvtxt").Document;
+            var transaction = new Transaction(document, "Adaptor");
+            transaction.Start();
+            GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol = (FamilySymbol)document.GetElement(new ElementId(123));
+            FamilyInstance At(double x, long type)
+            {
+                var sprinkler = document.Create.NewFamilyInstance(new XYZ(x, 40, 9), (FamilySymbol)document.GetElement(new ElementId(101)), (Level)document.GetElement(new ElementId(1)), Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                MepCurveUtils.NewPipe((PipeType)document.GetElement(new ElementId(type)), new ElementId(1), new ElementId(300), new XYZ(x, 40, 9.164), new XYZ(x, 40, 10), 0.1);
+                FamilyInstance fitting = null;
+                SprinklerManager.AddFittings(document, new XYZ(x, 40, 9.164), ref fitting);
+                return fitting;
+            }
+            long[] Transitions(long type)
+            {
+                RoutingPreferenceManager rules = ((PipeType)document.GetElement(new ElementId(type))).RoutingPreferenceManager;
+                return Enumerable.Range(0, rules.GetNumberOfRules(RoutingPreferenceRuleGroupType.Transitions)).Select(i => rules.GetRule(RoutingPreferenceRuleGroupType.Transitions, i).MEPPartId.Value).ToArray();
+            }
+
+            try
+            {
+                Assert.Equal(123, At(0, 202).Symbol.Id.Value);
+                Assert.Null(At(5, 203));
+            }
+            finally
+            {
+                GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol = null;
+            }
+
+            Assert.Equal(new long[] { 119, 125 }, Transitions(202));
+            Assert.Equal(new long[] { 119 }, Transitions(203));
+            transaction.RollBack();
+        }
+
         private static List<T> Of<T>(Document document) where T : Element =>
             new FilteredElementCollector(document).OfClass(typeof(T)).WhereElementIsNotElementType().Cast<T>().ToList();
 
