@@ -187,6 +187,7 @@ namespace SmartSprinklers.Tests
             transaction.RollBack();
         }
 
+        // Finds 14, 22 and 17 of issue 22: the adaptor's rule goes first for the fitting and the pipe type's own rules come back, also when it fails.
         [Fact]
         public void ASprinklerMeetsItsPipeWithTheHeadAdaptorAndThePipeTypeKeepsItsTransitions()
         {
@@ -194,13 +195,23 @@ namespace SmartSprinklers.Tests
             var transaction = new Transaction(document, "Adaptor");
             transaction.Start();
             GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol = (FamilySymbol)document.GetElement(new ElementId(123));
+            XYZ Place(double x, long type)
+            {
+                document.Create.NewFamilyInstance(new XYZ(x, 40, 9), (FamilySymbol)document.GetElement(new ElementId(101)), (Level)document.GetElement(new ElementId(1)), Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                MepCurveUtils.NewPipe((PipeType)document.GetElement(new ElementId(type)), new ElementId(1), new ElementId(300), new XYZ(x, 40, 9.164), new XYZ(x, 40, 10), 0.1);
+                return new XYZ(x, 40, 9.164);
+            }
             FamilyInstance At(double x, long type)
             {
-                var sprinkler = document.Create.NewFamilyInstance(new XYZ(x, 40, 9), (FamilySymbol)document.GetElement(new ElementId(101)), (Level)document.GetElement(new ElementId(1)), Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-                MepCurveUtils.NewPipe((PipeType)document.GetElement(new ElementId(type)), new ElementId(1), new ElementId(300), new XYZ(x, 40, 9.164), new XYZ(x, 40, 10), 0.1);
                 FamilyInstance fitting = null;
-                SprinklerManager.AddFittings(document, new XYZ(x, 40, 9.164), ref fitting);
+                SprinklerManager.AddFittings(document, Place(x, type), ref fitting);
                 return fitting;
+            }
+            InsertDataItemLine Range(double x, long type)
+            {
+                var line = new InsertDataItemLine();
+                line.AddRange().ItemPointData = new List<PointData> { new PointData(Place(x, type), InserPipeType.MainPipe) };
+                return line;
             }
             long[] Transitions(long type)
             {
@@ -212,6 +223,10 @@ namespace SmartSprinklers.Tests
             {
                 Assert.Equal(123, At(0, 202).Symbol.Id.Value);
                 Assert.Null(At(5, 203));
+                InsertDataItemLine line = Range(10, 202);
+                Assert.True(SprinklerManager.AddFittings(document, new List<InsertDataItemLine> { line }, null));
+                Assert.Equal(123, line.ItemsRanges[0].ItemsFittings.Single().Symbol.Id.Value);
+                Assert.False(SprinklerManager.AddFittings(document, new List<InsertDataItemLine> { Range(15, 203) }, null));
             }
             finally
             {
