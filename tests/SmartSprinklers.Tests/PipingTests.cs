@@ -96,6 +96,32 @@ namespace SmartSprinklers.Tests
             Assert.All(Of<FamilyInstance>(document).Where(f => f.Id.Value >= 600 && f.Id.Value <= 602), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
         }
 
+        // Find 10 of issue 22: with a vertical offset and a range offset for pendent sprinklers, the riser meets the end of the offset range pipe.
+        [Fact]
+        public void InsertPipesWithOffsetsRisesFromTheEndOfTheOffsetRangePipe()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+
+            Result result = harness.RunBehindLicence("cConnectSprinklers2DistributionPipe", "701\n600\n", form =>
+            {
+                if (form is FormRuleParameters window)
+                {
+                    foreach (DataGridViewRow row in window.Controls.OfType<RuleParameterSetControl>().Single().dataGrid.Rows)
+                    {
+                        string name = ((RuleParameter)row.Cells["RuleParameter"].Value).Name;
+                        row.Cells["Value"].Value = name == "Cap" ? "0" : name == "Delta" ? "100" : name == "Diameter" ? "25" : name == "DeltaVertical" ? "300" : name == "DeltaRangeHorizontalDown" ? "100" : row.Cells["Value"].Value;
+                    }
+                }
+
+                return false;
+            });
+
+            Assert.Equal(Result.Succeeded, result);
+            List<Curve> curves = Of<Pipe>(harness.Document).Where(p => p.Id.Value > 701).Select(p => ((LocationCurve)p.Location).Curve).ToList();
+            Curve riser = curves.Single(c => Math.Abs(c.GetEndPoint(1).Z - 10.4987) < 0.001);
+            Assert.Contains(curves, c => c != riser && c.GetEndPoint(1).IsAlmostEqualTo(riser.GetEndPoint(0)));
+        }
+
         [Fact]
         public void InsertPipesWithPlaceholdersJoinsThemWithTeesBeforeConvertingThem()
         {
