@@ -107,6 +107,39 @@ namespace SmartSprinklers.Tests
             Assert.Equal(200, GlobalConstantsSS.Sprinkler_PipeType.Id.Value);
         }
 
+        // Find 7 of issue 22: a routing picture with offsets drops the direct connection rows, one without offsets brings them back.
+        [Fact]
+        public void DefaultConfigurationOffersDirectConnectionOnlyForAPictureWithoutOffsets()
+        {
+            var harness = new JobHarness();
+            var pictures = new Queue<string>(new[] { "Bot_1_1", "Bot_0_0" });
+            var directConnectionShown = new List<bool>();
+            Action<FormRuleParameterSetSet> choosePicture = window =>
+            {
+                typeof(PictureBox).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(window.ruleParameterSetControl1.pictureBoxGroupImage, new object[] { EventArgs.Empty });
+                directConnectionShown.Add(window.ruleParameterSetControl1.dataGrid.Rows.Cast<DataGridViewRow>()
+                    .Any(row => ((RuleParameter)row.Cells["RuleParameter"].Value).Name == GlobalConstantsSS.DirectConnection_ParameterName));
+            };
+            Func<Form, bool> user = User(new List<Form>(), new Queue<string>(), choosePicture, choosePicture);
+
+            Result result = harness.RunBehindLicence("cDefaultConfiguration", "", form =>
+            {
+                if (form is FormShowImages images)
+                {
+                    string picture = pictures.Dequeue();
+                    images.ListViewImages.SelectedItems.Clear();
+                    images.ListViewImages.Items.Cast<ListViewItem>().Single(item => item.ImageKey == picture).Selected = true;
+                    return false;
+                }
+
+                return user(form);
+            });
+
+            Assert.Equal(Result.Succeeded, result);
+            Assert.Equal(new[] { false, true }, directConnectionShown);
+        }
+
         [Fact]
         public void ReadSprinklerConfigurationMakesTheConfigurationStoredOnThePickedSprinklerCurrent()
         {

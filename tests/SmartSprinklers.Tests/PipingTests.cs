@@ -116,6 +116,9 @@ namespace SmartSprinklers.Tests
                 return false;
             });
 
+            // The window's set and the offsets stay for the next Insert Pipes: back to none.
+            GlobalConstantsSS.SprinklerManeger_RuleParameterSet = null;
+            GlobalConstantsSS.DeltaVertical = GlobalConstantsSS.DeltaRangeHorizontalDown = 0;
             Assert.Equal(Result.Succeeded, result);
             List<Curve> curves = Of<Pipe>(harness.Document).Where(p => p.Id.Value > 701).Select(p => ((LocationCurve)p.Location).Curve).ToList();
             Curve riser = curves.Single(c => Math.Abs(c.GetEndPoint(1).Z - 10.4987) < 0.001);
