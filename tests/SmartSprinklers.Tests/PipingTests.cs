@@ -96,6 +96,35 @@ namespace SmartSprinklers.Tests
             Assert.All(Of<FamilyInstance>(document).Where(f => f.Id.Value >= 600 && f.Id.Value <= 602), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
         }
 
+        // Find 10 of issue 22: with a vertical offset and a range offset for pendent sprinklers, the riser meets the end of the offset range pipe.
+        [Fact]
+        public void InsertPipesWithOffsetsRisesFromTheEndOfTheOffsetRangePipe()
+        {
+            var harness = new JobHarness("insert.rvtxt");
+
+            Result result = harness.RunBehindLicence("cConnectSprinklers2DistributionPipe", "701\n600\n", form =>
+            {
+                if (form is FormRuleParameters window)
+                {
+                    foreach (DataGridViewRow row in window.Controls.OfType<RuleParameterSetControl>().Single().dataGrid.Rows)
+                    {
+                        string name = ((RuleParameter)row.Cells["RuleParameter"].Value).Name;
+                        row.Cells["Value"].Value = name == "Cap" ? "0" : name == "Delta" ? "100" : name == "Diameter" ? "25" : name == "DeltaVertical" ? "300" : name == "DeltaRangeHorizontalDown" ? "100" : row.Cells["Value"].Value;
+                    }
+                }
+
+                return false;
+            });
+
+            // The window's set and the offsets stay for the next Insert Pipes: back to none.
+            GlobalConstantsSS.SprinklerManeger_RuleParameterSet = null;
+            GlobalConstantsSS.DeltaVertical = GlobalConstantsSS.DeltaRangeHorizontalDown = 0;
+            Assert.Equal(Result.Succeeded, result);
+            List<Curve> curves = Of<Pipe>(harness.Document).Where(p => p.Id.Value > 701).Select(p => ((LocationCurve)p.Location).Curve).ToList();
+            Curve riser = curves.Single(c => Math.Abs(c.GetEndPoint(1).Z - 10.4987) < 0.001);
+            Assert.Contains(curves, c => c != riser && c.GetEndPoint(1).IsAlmostEqualTo(riser.GetEndPoint(0)));
+        }
+
         [Fact]
         public void InsertPipesWithPlaceholdersJoinsThemWithTeesBeforeConvertingThem()
         {
@@ -244,6 +273,57 @@ namespace SmartSprinklers.Tests
             New(15, 25, 15, 20, 0.1, 201);
 
             Assert.Equal(new PartType?[] { PartType.Elbow, PartType.Transition, PartType.Tee, PartType.SpudPerpendicular }, new[] { At(5, 30), At(15, 30), At(30, 30), At(15, 20) });
+            transaction.RollBack();
+        }
+
+        // Finds 14, 22 and 17 of issue 22: the adaptor's rule goes first for the fitting and the pipe type's own rules come back, also when it fails.
+        [Fact]
+        public void ASprinklerMeetsItsPipeWithTheHeadAdaptorAndThePipeTypeKeepsItsTransitions()
+        {
+            Document document = new JobHarness("fittings.rvtxt").Document;
+            var transaction = new Transaction(document, "Adaptor");
+            transaction.Start();
+            GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol = (FamilySymbol)document.GetElement(new ElementId(123));
+            XYZ Place(double x, long type)
+            {
+                document.Create.NewFamilyInstance(new XYZ(x, 40, 9), (FamilySymbol)document.GetElement(new ElementId(101)), (Level)document.GetElement(new ElementId(1)), Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                MepCurveUtils.NewPipe((PipeType)document.GetElement(new ElementId(type)), new ElementId(1), new ElementId(300), new XYZ(x, 40, 9.164), new XYZ(x, 40, 10), 0.1);
+                return new XYZ(x, 40, 9.164);
+            }
+            FamilyInstance At(double x, long type)
+            {
+                FamilyInstance fitting = null;
+                SprinklerManager.AddFittings(document, Place(x, type), ref fitting);
+                return fitting;
+            }
+            InsertDataItemLine Range(double x, long type)
+            {
+                var line = new InsertDataItemLine();
+                line.AddRange().ItemPointData = new List<PointData> { new PointData(Place(x, type), InserPipeType.MainPipe) };
+                return line;
+            }
+            long[] Transitions(long type)
+            {
+                RoutingPreferenceManager rules = ((PipeType)document.GetElement(new ElementId(type))).RoutingPreferenceManager;
+                return Enumerable.Range(0, rules.GetNumberOfRules(RoutingPreferenceRuleGroupType.Transitions)).Select(i => rules.GetRule(RoutingPreferenceRuleGroupType.Transitions, i).MEPPartId.Value).ToArray();
+            }
+
+            try
+            {
+                Assert.Equal(123, At(0, 202).Symbol.Id.Value);
+                Assert.Null(At(5, 203));
+                InsertDataItemLine line = Range(10, 202);
+                Assert.True(SprinklerManager.AddFittings(document, new List<InsertDataItemLine> { line }, null));
+                Assert.Equal(123, line.ItemsRanges[0].ItemsFittings.Single().Symbol.Id.Value);
+                Assert.False(SprinklerManager.AddFittings(document, new List<InsertDataItemLine> { Range(15, 203) }, null));
+            }
+            finally
+            {
+                GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol = null;
+            }
+
+            Assert.Equal(new long[] { 119, 125 }, Transitions(202));
+            Assert.Equal(new long[] { 119 }, Transitions(203));
             transaction.RollBack();
         }
 
