@@ -107,7 +107,7 @@ namespace SmartSprinklers.Tests
             Assert.Equal(200, GlobalConstantsSS.Sprinkler_PipeType.Id.Value);
         }
 
-        // Find 7 of issue 22: a routing picture with offsets drops the direct connection rows, one without offsets brings them back.
+        // A routing picture with offsets drops the direct connection rows, one without offsets brings them back.
         [Fact]
         public void DefaultConfigurationOffersDirectConnectionOnlyForAPictureWithoutOffsets()
         {

@@ -96,7 +96,7 @@ namespace SmartSprinklers.Tests
             Assert.All(Of<FamilyInstance>(document).Where(f => f.Id.Value >= 600 && f.Id.Value <= 602), s => Assert.True(s.MEPModel.ConnectorManager.Lookup(0).IsConnected));
         }
 
-        // Find 10 of issue 22: with a vertical offset and a range offset for pendent sprinklers, the riser meets the end of the offset range pipe.
+        // With a vertical offset and a range offset for pendent sprinklers, the riser meets the end of the offset range pipe.
         [Fact]
         public void InsertPipesWithOffsetsRisesFromTheEndOfTheOffsetRangePipe()
         {
@@ -276,7 +276,7 @@ namespace SmartSprinklers.Tests
             transaction.RollBack();
         }
 
-        // Finds 14, 22 and 17 of issue 22: the adaptor's rule goes first for the fitting and the pipe type's own rules come back, also when it fails.
+        // The adaptor's rule goes first for the fitting and the pipe type's own rules come back, also when it fails.
         [Fact]
         public void ASprinklerMeetsItsPipeWithTheHeadAdaptorAndThePipeTypeKeepsItsTransitions()
         {
