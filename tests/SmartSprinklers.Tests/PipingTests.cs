@@ -73,19 +73,7 @@ namespace SmartSprinklers.Tests
         {
             var harness = new JobHarness("insert.rvtxt");
 
-            Result result = harness.RunBehindLicence("cConnectSprinklers2DistributionPipe", "701\n600\n", form =>
-            {
-                if (form is FormRuleParameters window)
-                {
-                    foreach (DataGridViewRow row in window.Controls.OfType<RuleParameterSetControl>().Single().dataGrid.Rows)
-                    {
-                        string name = ((RuleParameter)row.Cells["RuleParameter"].Value).Name;
-                        row.Cells["Value"].Value = name == "Cap" ? "0" : name == "Delta" ? "100" : name == "Diameter" ? "25" : row.Cells["Value"].Value;
-                    }
-                }
-
-                return false;
-            });
+            Result result = InsertPipesWithItsWindow(harness, new Dictionary<string, string>());
 
             Assert.Equal(Result.Succeeded, result);
             Document document = harness.Document;
@@ -102,19 +90,7 @@ namespace SmartSprinklers.Tests
         {
             var harness = new JobHarness("insert.rvtxt");
 
-            Result result = harness.RunBehindLicence("cConnectSprinklers2DistributionPipe", "701\n600\n", form =>
-            {
-                if (form is FormRuleParameters window)
-                {
-                    foreach (DataGridViewRow row in window.Controls.OfType<RuleParameterSetControl>().Single().dataGrid.Rows)
-                    {
-                        string name = ((RuleParameter)row.Cells["RuleParameter"].Value).Name;
-                        row.Cells["Value"].Value = name == "Cap" ? "0" : name == "Delta" ? "100" : name == "Diameter" ? "25" : name == "DeltaVertical" ? "300" : name == "DeltaRangeHorizontalDown" ? "100" : row.Cells["Value"].Value;
-                    }
-                }
-
-                return false;
-            });
+            Result result = InsertPipesWithItsWindow(harness, new Dictionary<string, string> { { "DeltaVertical", "300" }, { "DeltaRangeHorizontalDown", "100" } });
 
             // The window's set and the offsets stay for the next Insert Pipes: back to none.
             GlobalConstantsSS.SprinklerManeger_RuleParameterSet = null;
@@ -325,6 +301,30 @@ namespace SmartSprinklers.Tests
             Assert.Equal(new long[] { 119, 125 }, Transitions(202));
             Assert.Equal(new long[] { 119 }, Transitions(203));
             transaction.RollBack();
+        }
+
+        // Insert Pipes through its window on insert.rvtxt: the cap, a lengthening and the sprinkler pipe size, then the given values.
+        private static Result InsertPipesWithItsWindow(JobHarness harness, Dictionary<string, string> values)
+        {
+            values["Cap"] = "0";
+            values["Delta"] = "100";
+            values["Diameter"] = "25";
+            return harness.RunBehindLicence("cConnectSprinklers2DistributionPipe", "701\n600\n", form =>
+            {
+                if (form is FormRuleParameters window)
+                {
+                    foreach (DataGridViewRow row in window.Controls.OfType<RuleParameterSetControl>().Single().dataGrid.Rows)
+                    {
+                        string name = ((RuleParameter)row.Cells["RuleParameter"].Value).Name;
+                        if (values.ContainsKey(name))
+                        {
+                            row.Cells["Value"].Value = values[name];
+                        }
+                    }
+                }
+
+                return false;
+            });
         }
 
         private static List<T> Of<T>(Document document) where T : Element =>
