@@ -33,10 +33,15 @@ namespace MideLix.Geometry
         public static List<XYZ> FindIntersectionsMethod(Line line, Element element)
         {
             BoundingBoxXYZ box = element.get_BoundingBox(null);
+            if (box == null)
+            {
+                return new List<XYZ>();
+            }
+
             XYZ p = line.GetEndPoint(0), d = line.GetEndPoint(1) - p;
             double[] o = { p.X, p.Y, p.Z }, v = { d.X, d.Y, d.Z };
-            double[] min = { box?.Min.X ?? 0, box?.Min.Y ?? 0, box?.Min.Z ?? 0 }, max = { box?.Max.X ?? -1, box?.Max.Y ?? -1, box?.Max.Z ?? -1 };
-            double t0 = 0, t1 = box == null ? -1 : 1;
+            double[] min = { box.Min.X, box.Min.Y, box.Min.Z }, max = { box.Max.X, box.Max.Y, box.Max.Z };
+            double t0 = 0, t1 = 1;
             for (int i = 0; i < 3 && t0 <= t1; i++)
             {
                 if (Math.Abs(v[i]) < 1e-9)
