@@ -6,13 +6,13 @@ namespace MideLix.Utilities.SerializationUtils
 {
     public static class Serializer
     {
-        public static object DeserializeXml(string xmlData, Type tt, bool dontThrowException = false)
+        public static object DeserializeXml(string xmlData, Type type, bool dontThrowException = false)
         {
             try
             {
                 using (StringReader reader = new StringReader(xmlData))
                 {
-                    return new XmlSerializer(tt).Deserialize(reader);
+                    return new XmlSerializer(type).Deserialize(reader);
                 }
             }
             catch (Exception) when (dontThrowException)

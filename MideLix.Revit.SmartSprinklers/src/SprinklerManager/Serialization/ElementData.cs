@@ -51,7 +51,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
             try
             {
                 var o = MideLix.Utilities.SerializationUtils.Serializer.DeserializeXml(xmlData: s,
-                    tt: typeof(ElementData), dontThrowException: true) as ElementData;
+                    type: typeof(ElementData), dontThrowException: true) as ElementData;
                 return o;
             }
             catch (Exception)
