@@ -59,7 +59,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 MepCurveUtils.GetPreferredJunctionType(preferredPipeType);
 
                 var distributions = from item in distributionFittings
-                                    select new hl<Guid, Guid, DistributionPair>(item.Fitting1.invisiblePointId, item.Fitting2.invisiblePointId, item);
+                                    select new Triple<Guid, Guid, DistributionPair>(item.Fitting1.invisiblePointId, item.Fitting2.invisiblePointId, item);
 
                 Dictionary<string, Pipe> dictionaryChangedPipes = new Dictionary<string, Pipe>();
                 List<PointAndElements> paeStretchedPipes = new List<PointAndElements>();
@@ -81,7 +81,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                     var distributionsAux = (from item2 in distributionFittings
                                             where item2.Fitting1.invisiblePointId == ipid && item2.Fitting1.invisiblePointId != default(Guid)
-                                            select new hm<DistributionPair, SystemTreeElement>(item2, item2.Fitting2)).ToList();
+                                            select new ItemAndFitting<DistributionPair, SystemTreeElement>(item2, item2.Fitting2)).ToList();
 
                     if (distributionsAux is not null)
                     {

@@ -1,8 +1,8 @@
 namespace MideLix.Revit.Extentions.Common.StorageClasses
 {
-    public class hm<T1, T2>
+    public class ItemAndFitting<T1, T2>
     {
-        public hm(T1 item1, T2 fitting2)
+        public ItemAndFitting(T1 item1, T2 fitting2)
         {
             Item1 = item1;
             Fitting2 = fitting2;

@@ -1,8 +1,8 @@
 namespace MideLix.Revit.Extentions.Common.StorageClasses
 {
-    public class hl<T1, T2, T3>
+    public class Triple<T1, T2, T3>
     {
-        public hl(T1 item1, T2 item2, T3 item3)
+        public Triple(T1 item1, T2 item2, T3 item3)
         {
             Item1 = item1;
             Item2 = item2;
