@@ -13,7 +13,7 @@ namespace MideLix.Revit.Extentions.MEP.SystemElementsWalker
     {
         private readonly bool selectElements;
         private readonly bool withoutEnds;
-        private readonly bool flag3;
+        private readonly bool showForm;
 
         public bool DesignPointMode { get; set; }
 
@@ -21,11 +21,11 @@ namespace MideLix.Revit.Extentions.MEP.SystemElementsWalker
         {
         }
 
-        public SystemElementsWalkerManager(bool selectElements, bool withoutEnds, bool flag3)
+        public SystemElementsWalkerManager(bool selectElements, bool withoutEnds, bool showForm)
         {
             this.selectElements = selectElements;
             this.withoutEnds = withoutEnds;
-            this.flag3 = flag3;
+            this.showForm = showForm;
         }
 
         public DialogResult ShowSelectedElementsSystem(UIApplication uiApp, string caption)
@@ -43,7 +43,7 @@ namespace MideLix.Revit.Extentions.MEP.SystemElementsWalker
             {
                 SelectionUtils.SelectElements(uiApp.ActiveUIDocument, elements.Select(item => item.Element), true);
             }
-            return DesignPointMode || flag3 ? ShowForm(Root, DesignPointMode, caption) : DialogResult.OK;
+            return DesignPointMode || showForm ? ShowForm(Root, DesignPointMode, caption) : DialogResult.OK;
         }
     }
 }
