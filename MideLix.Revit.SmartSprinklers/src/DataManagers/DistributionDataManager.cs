@@ -48,7 +48,7 @@ namespace MideLix.Revit.SmartSprinklers.DataManagers
                     return false;
 
 
-                ForgeTypeId displayUnitType = (ForgeTypeId)parameterInfo.displayUnitType;
+                ForgeTypeId displayUnitType = parameterInfo.displayUnitType;
 
 
 

@@ -56,7 +56,7 @@ namespace MideLix.Revit.SmartSprinklers.DataManagers
                     return false;
 
 
-                ForgeTypeId displayUnitType = (ForgeTypeId)parameterInfo.displayUnitType;
+                ForgeTypeId displayUnitType = parameterInfo.displayUnitType;
 
 
 
