@@ -147,7 +147,7 @@ namespace MideLix.Revit.SmartSprinklers.Core
                     case "cDeleteRanges"                    :   Result = DeleteRanges();                        break;
                     case "cConnectSprinkler2Range"          :   Result = ConnectSprinkler2Range();              break;
                     case "cConnectSprinkler2Pipe"           :   Result = ConnectSprinkler2Pipe();               break;
-                    case "cInsertFittings"                  :   Result = cInsertFittings();                     break;
+                    case "cInsertFittings"                  :   Result = InsertFittings();                      break;
                     
                     case "cConnectSprinklers2RangePipes"    :   Result = ConnectSprinklers2RangePipes();        break;
                     case "cConnectSprinklers2RangePipesD"    :  Result = ConnectSprinklers2RangePipesD();        break;
@@ -631,7 +631,7 @@ namespace MideLix.Revit.SmartSprinklers.Core
             return Result.Cancelled;
         }
 
-        Result cInsertFittings()
+        Result InsertFittings()
         {
             Transaction transaction = new Transaction(document);
             transaction.Start(TransactionGroupName);
