@@ -48,19 +48,19 @@ namespace MideLix.Revit.SmartSprinklers.Menu
                 assemblyPath,
                 typeof(cManageVirtualGrid).FullName);
 
-            DocableMenuGroup dmMiscellaneousGroup = new DocableMenuGroup();
-            dmMiscellaneousGroup.Definition.Text = Localization.GetString("labelVirtualGridGroup", "Virtual Grid");
-            dmMiscellaneousGroup.MenuItems.Add(menuInsertVirtualGrid);
-            dmMiscellaneousGroup.MenuItems.Add(menuInsertToVirtualGrid);
-            dmMiscellaneousGroup.MenuItems.Add(menuManageVirtualGrid);
+            DocableMenuGroup dmVirtualGridGroup = new DocableMenuGroup();
+            dmVirtualGridGroup.Definition.Text = Localization.GetString("labelVirtualGridGroup", "Virtual Grid");
+            dmVirtualGridGroup.MenuItems.Add(menuInsertVirtualGrid);
+            dmVirtualGridGroup.MenuItems.Add(menuInsertToVirtualGrid);
+            dmVirtualGridGroup.MenuItems.Add(menuManageVirtualGrid);
 
-            dm.MenuGroups.Add(dmMiscellaneousGroup);
+            dm.MenuGroups.Add(dmVirtualGridGroup);
 
             // ----------------------------------------------------------------------
             // Group 1
             // ----------------------------------------------------------------------
-            DockableMenuItem menuSelectWorkingMep;
-            menuSelectWorkingMep = new DockableMenuItem(
+            DockableMenuItem menuDefaultConfiguration;
+            menuDefaultConfiguration = new DockableMenuItem(
                 typeof(cDefaultConfiguration).FullName,
                 Localization.GetString("menuItemDefaultConfiguration"),
                 assemblyPath,
@@ -75,7 +75,7 @@ namespace MideLix.Revit.SmartSprinklers.Menu
 
             DocableMenuGroup dmConfigurationGroup = new DocableMenuGroup();
             dmConfigurationGroup.Definition.Text = Localization.GetString("labelConfigurationGroup", "Configuration");
-            dmConfigurationGroup.MenuItems.Add(menuSelectWorkingMep);
+            dmConfigurationGroup.MenuItems.Add(menuDefaultConfiguration);
             dmConfigurationGroup.MenuItems.Add(menuReadSprinklersConfiguration);
 
             dm.MenuGroups.Add(dmConfigurationGroup);
