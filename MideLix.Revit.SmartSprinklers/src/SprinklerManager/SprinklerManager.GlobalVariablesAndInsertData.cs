@@ -305,8 +305,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         Family family = familySymbol.Family;
                         if (family != null)
                         {
-                            int gg = family.GetParameterValueAsInteger(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, -1);
-                            if (gg == 9)
+                            int partType = family.GetParameterValueAsInteger(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, -1);
+                            if (partType == (int)PartType.Cap)
                             {
                                 familySymbols.Add(familySymbol);
                             }
@@ -338,8 +338,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         Family family = familySymbol.Family;
                         if (family != null)
                         {
-                            int gg = family.GetParameterValueAsInteger(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, -1);
-                            if (gg == 7)
+                            int partType = family.GetParameterValueAsInteger(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, -1);
+                            if (partType == (int)PartType.Transition)
                             {
                                 familySymbols.Add(familySymbol);
                             }
