@@ -197,8 +197,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             }
                             SystemManager sm = new SystemManager(_docH.UiApp);
                             SystemTreeElement completeSystem = sm.BuildLineTree(posibleConnector, false);
-                            FamilyInstance spud = null;
                             FamilyInstance transition = null;
+                            FamilyInstance spud = null;
                             List<Pipe> distributionPipes = new List<Pipe>();
                             SystemTreeElement pointerElement = completeSystem;
                             while (pointerElement != null && pointerElement.Childs.Count == 1)
@@ -215,7 +215,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                     {
                                         if (mf.PartType == PartType.Transition)
                                         { 
-                                            if(spud != null)
+                                            if(transition != null)
                                             {
                                                 break;
                                             }
@@ -225,7 +225,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                                 {
                                                     if (mep.Category.Id.IntOrLong() == GlobalConstantsSS.PipeFitting_BuiltInCategoryId)
                                                     {
-                                                        spud = mep;
+                                                        transition = mep;
                                                     } 
                                                 }
                                                 catch { }
@@ -234,7 +234,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                         }  
                                         if (mf.PartType == PartType.SpudPerpendicular)
                                         {
-                                            transition = mep;
+                                            spud = mep;
                                             break;
                                         } 
                                     }
@@ -260,7 +260,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                 pointerElement = pointerElement.Childs[0];
                                 continue;
                             }
-                            if(transition == null)
+                            if(spud == null)
                             {
                                 continue;
                             }
@@ -272,7 +272,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             {
                                 DocumentUtils.DeleteElement(p);
                             }
-                            ConnectSprinkler2Tap(sprinkler, transition, spud);
+                            ConnectSprinkler2Tap(sprinkler, spud, transition);
                         }
                     }
                     catch { }
