@@ -35,7 +35,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                     ownerUid = b?.owner==null?"":b.owner.UniqueId
                 }).Select(b=>new{
                     b,
-                    jt = b.b.owner == null ? JunctionType.Tap : MepCurveUtils.GetPreferredJunctionType(((MEPCurveType)b.b.owner.PipeType))
+                    jt = b.b.owner == null ? JunctionType.Tap : MepCurveUtils.GetPreferredJunctionType(b.b.owner.PipeType)
                 }).Select(b=> new {
                     b,
                     cc = ConnectorUtils.GetConnectedConnector(b.b.b.item,typeof(PipeSystemType))
@@ -107,7 +107,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                     if(conns4.Count == 0) mainPipe = el as Pipe;
                 }
                 
-                if (mainPipe != null && MepCurveUtils.GetPreferredJunctionType((MEPCurveType)mainPipe.PipeType) == JunctionType.Tee) {
+                if (mainPipe != null && MepCurveUtils.GetPreferredJunctionType(mainPipe.PipeType) == JunctionType.Tee) {
                     foreach (Connector con in conns) {
                         FamilyInstance  fi =   FittingUtils.NewTakeoffFitting(con, mainPipe);
                         if(fi != null) retLs.Add(fi);
@@ -131,7 +131,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                     Pipe p = conn.Owner as Pipe;
                     if (p == null)
                         return false;
-                    if (checkSecondPipeForTap && (MepCurveUtils.GetPreferredJunctionType((MEPCurveType)p.PipeType) != JunctionType.Tee))
+                    if (checkSecondPipeForTap && (MepCurveUtils.GetPreferredJunctionType(p.PipeType) != JunctionType.Tee))
                         return false;
 
                     bool isPipeMain = false;
@@ -161,7 +161,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager {
                 }
 
                 if (pMain == null) return false;
-                if (MepCurveUtils.GetPreferredJunctionType((MEPCurveType) pMain.PipeType) != JunctionType.Tap) return false;
+                if (MepCurveUtils.GetPreferredJunctionType(pMain.PipeType) != JunctionType.Tap) return false;
 
                 if (pipes2.Count > 0) {
                     foreach (Connector conAux in pipes2) {
