@@ -52,13 +52,13 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 var contoureVector = i.contoureVector;
                 var itemPoint = i.itemPoint;
 
-                foreach (var xx in items3
+                foreach (var other in items3
                     .Where(x => !x.itemPoint.IsAlmostEqualTo(itemPoint))
                     .Select(x => new { item = x }))
                 {
-                    if (xx.item.contoureVector.AngleTo(contoureVector) < 0.001)
+                    if (other.item.contoureVector.AngleTo(contoureVector) < 0.001)
                     {
-                        var con = xx.item.conture;
+                        var con = other.item.conture;
                         var rv = (con.RangeVector * -1).Normalize();
 
                         var pPoint = CurveUtils.GetEndPoint(con.ItemSprinklersHorizontalLine, 1) + rv * GlobalConstantsSS.MaxPedantUpright;
@@ -208,12 +208,12 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             {
                                 pp1 += vector * deltaContourHorizontal;
                                 pp2 += vector * deltaContourHorizontal;
-                                var xx11 = LineUtils.NewLineUnbound(pp2, XYZ.BasisZ);
-                                if (LocationUtils.GetLocationCurveCurve(_pipe) is Line xx2)
+                                var verticalLine = LineUtils.NewLineUnbound(pp2, XYZ.BasisZ);
+                                if (LocationUtils.GetLocationCurveCurve(_pipe) is Line pipeLine)
                                 {
-                                    if (IntersectionUtils.GetIntersectPointFirst(xx11, xx2) is { } xx3)
+                                    if (IntersectionUtils.GetIntersectPointFirst(verticalLine, pipeLine) is { } intersection)
                                     {
-                                        pp2 = xx3;
+                                        pp2 = intersection;
                                     }
                                 }
                                 pipe = MepCurveUtils.CreatePlaceHolder(_docH.Doc, _pipe, LevelUtils.GetLevel(sprinkler.Sprinkler).Id, pp1, pp2);

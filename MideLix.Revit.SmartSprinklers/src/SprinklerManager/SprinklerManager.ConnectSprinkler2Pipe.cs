@@ -806,8 +806,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
         public static void AddFittings(Document document, XYZ pdPoint, 
             ref FamilyInstance fi, JunctionType? preferedJunctionType = null, bool secondarySprinklers = false, bool collectInfoForRoutingPreferenceChange = false, bool regenarate = true)
         {
-            ConnectorsAndPipeForPipeTypeRoutingPreferenceChange uv = null;
-            AddFittings(document, pdPoint, ref fi, ref uv, preferedJunctionType, secondarySprinklers, collectInfoForRoutingPreferenceChange, regenarate);
+            ConnectorsAndPipeForPipeTypeRoutingPreferenceChange infoForRoutingPreferenceChange = null;
+            AddFittings(document, pdPoint, ref fi, ref infoForRoutingPreferenceChange, preferedJunctionType, secondarySprinklers, collectInfoForRoutingPreferenceChange, regenarate);
         }
         #endregion
     }

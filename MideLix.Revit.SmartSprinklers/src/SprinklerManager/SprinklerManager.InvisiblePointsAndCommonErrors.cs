@@ -128,18 +128,18 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     List<Connector> connectorsAtPoint = ConnectorUtils.GetConnectorsAtPoint(_docH.Doc, item);
                     if (connectorsAtPoint != null && connectorsAtPoint.Count > 0)
                     {
-                        bool flag = false;
+                        bool hasUnconnectedConnector = false;
                         foreach (Connector item2 in connectorsAtPoint)
                         {
                             List<Connector> list = ConnectorUtils.GetConnectedConnector(item2, typeof(PipingSystem));
                             if (list == null || list.Count == 0)
                             {
-                                flag = true;
+                                hasUnconnectedConnector = true;
                                 break;
                             }
                         }
 
-                        if (flag)
+                        if (hasUnconnectedConnector)
                         {
                             foreach (Connector item3 in connectorsAtPoint)
                             {
