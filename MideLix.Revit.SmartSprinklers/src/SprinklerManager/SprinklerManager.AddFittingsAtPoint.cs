@@ -53,9 +53,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (families.Count == 1 && pipes.Count == 1)
                         {
                             bool isDifferent = false;
-                            var trannyUnion = pipes [0].GetTransition4RoundPipe(ref isDifferent);
+                            var transitionSymbol = pipes [0].GetTransition4RoundPipe(ref isDifferent);
 
-                            if ((trannyUnion == null) && isDifferent)
+                            if ((transitionSymbol == null) && isDifferent)
                             {
                                 conns [0].ConnectTo(conns [1]);
                                 return;
@@ -63,7 +63,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                             if ((families [0].Category.Id.IntOrLong() == (int)BuiltInCategory.OST_Sprinklers)
                                 && (GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol != null)
-                                && (trannyUnion.UniqueId != GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol.UniqueId))
+                                && (transitionSymbol.UniqueId != GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol.UniqueId))
                             {
                                 if (collectInfoForRoutingPreferenceChange)
                                 {
@@ -326,9 +326,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (families.Count == 1 && pipes.Count == 1)
                         {
                             bool isDifferent = false;
-                            var trannyUnion = pipes[0].GetTransition4RoundPipe(ref isDifferent);
+                            var transitionSymbol = pipes[0].GetTransition4RoundPipe(ref isDifferent);
 
-                            if ((trannyUnion == null) && isDifferent)
+                            if ((transitionSymbol == null) && isDifferent)
                             {
                                 conns [0].ConnectTo(conns [1]);
                                 return;
