@@ -220,8 +220,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             }
                             if (pipe != null)
                             {
-                                var pipeDiameter = pipePoints.Diameter;
-                                ParameterUtilsAc.SetParameterValue(pipe, BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, pipeDiameter);
+                                ParameterUtilsAc.SetParameterValue(pipe, BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, pipePoints.Diameter);
                                 range.AddPipeholder(pipe, InserPipeType.MainPipe);
                             }
                         }

@@ -147,8 +147,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             {
                 if (preferedJunctionType != null)
                 {
-                    var type = preferedJunctionType.Value;
-                    fi = FittingUtils.NewCrossFitting(document, conns [0], conns [1], conns [2], conns [3], type);
+                    fi = FittingUtils.NewCrossFitting(document, conns [0], conns [1], conns [2], conns [3], preferedJunctionType.Value);
                 }
                 else
                     fi = FittingUtils.NewCrossFitting(document, conns [0], conns [1], conns [2], conns [3]);
