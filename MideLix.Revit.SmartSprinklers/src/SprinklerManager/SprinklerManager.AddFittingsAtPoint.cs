@@ -53,9 +53,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (families.Count == 1 && pipes.Count == 1)
                         {
                             bool isDifferent = false;
-                            var trannyUnion = pipes [0].GetTransition4RoundPipe(ref isDifferent);
+                            var transitionSymbol = pipes [0].GetTransition4RoundPipe(ref isDifferent);
 
-                            if ((trannyUnion == null) && isDifferent)
+                            if ((transitionSymbol == null) && isDifferent)
                             {
                                 conns [0].ConnectTo(conns [1]);
                                 return;
@@ -63,7 +63,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                             if ((families [0].Category.Id.IntOrLong() == (int)BuiltInCategory.OST_Sprinklers)
                                 && (GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol != null)
-                                && (trannyUnion.UniqueId != GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol.UniqueId))
+                                && (transitionSymbol.UniqueId != GlobalConstantsSS.SprinklerHeadAdaptor_FamilySymbol.UniqueId))
                             {
                                 if (collectInfoForRoutingPreferenceChange)
                                 {
@@ -147,8 +147,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             {
                 if (preferedJunctionType != null)
                 {
-                    var type = preferedJunctionType.Value;
-                    fi = FittingUtils.NewCrossFitting(document, conns [0], conns [1], conns [2], conns [3], type);
+                    fi = FittingUtils.NewCrossFitting(document, conns [0], conns [1], conns [2], conns [3], preferedJunctionType.Value);
                 }
                 else
                     fi = FittingUtils.NewCrossFitting(document, conns [0], conns [1], conns [2], conns [3]);
@@ -326,9 +325,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (families.Count == 1 && pipes.Count == 1)
                         {
                             bool isDifferent = false;
-                            var trannyUnion = pipes[0].GetTransition4RoundPipe(ref isDifferent);
+                            var transitionSymbol = pipes[0].GetTransition4RoundPipe(ref isDifferent);
 
-                            if ((trannyUnion == null) && isDifferent)
+                            if ((transitionSymbol == null) && isDifferent)
                             {
                                 conns [0].ConnectTo(conns [1]);
                                 return;
