@@ -2,7 +2,7 @@ using System.Drawing;
 
 namespace MideLix.Revit.SmartSprinklers.Properties
 {
-    // Stands in for the missing Resources.resx: the texts, and blank placeholders for the icons.
+    // The add-in's texts, and blank placeholders for its icons.
     internal static class Resources
     {
         internal static string ApplicationData_ProductG67 => "MideLix";
