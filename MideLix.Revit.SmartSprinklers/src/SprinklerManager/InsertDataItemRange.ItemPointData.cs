@@ -60,10 +60,10 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 XYZ point1 = null;
                 double diameterUsed = 0;
 
-                double get_RangeSplitCoefficient = 0;
-                bool splitPoint = true;
-                SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref get_RangeSplitCoefficient, ref splitPoint);
-                bool splitRange = splitPoint && get_RangeSplitCoefficient >= 0.001;
+                double rangeSplitCoefficient = 0;
+                bool normalized = true;
+                SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref rangeSplitCoefficient, ref normalized);
+                bool splitRange = normalized && rangeSplitCoefficient >= 0.001;
 
                 if (pointsToProcess != null && pointsToProcess.Count()>0)
                 {
@@ -133,10 +133,10 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                             if (sprinklerCount > 0)
                             {
-                                double splitCoeeficientUsed = get_RangeSplitCoefficient;
-                                if (get_RangeSplitCoefficient <= 0.00001 && pipeTypeRange.GetPreferredJunctionType() == JunctionType.Tee)
+                                double splitCoeeficientUsed = rangeSplitCoefficient;
+                                if (rangeSplitCoefficient <= 0.00001 && pipeTypeRange.GetPreferredJunctionType() == JunctionType.Tee)
                                 {
-                                    splitPoint = false;
+                                    normalized = false;
                                     splitCoeeficientUsed = diameter;
                                 }
 
@@ -145,7 +145,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                     point1 = LineUtils.NewLineBound(point1, point0)
                                         .Evaluate(
                                         splitCoeeficientUsed,
-                                        splitPoint);
+                                        normalized);
 
                                     PointData mainItem =null;
                                     if (projectPoints2ItemLine)

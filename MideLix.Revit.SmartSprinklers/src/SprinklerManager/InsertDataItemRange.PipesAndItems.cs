@@ -59,11 +59,11 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 				if (mlh[0].diameter - mlh[1].diameter > 0.001)
 				{
 					double distance2TapToConnectorRangePipe = 0.0;
-					bool isAbsDist = true;
-					SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref distance2TapToConnectorRangePipe, ref isAbsDist);
+					bool normalized = true;
+					SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref distance2TapToConnectorRangePipe, ref normalized);
 					if (distance2TapToConnectorRangePipe > 1e-06)
 					{
-						wireTapPoint = mlh[1].line2distPoint.Evaluate(distance2TapToConnectorRangePipe, isAbsDist);
+						wireTapPoint = mlh[1].line2distPoint.Evaluate(distance2TapToConnectorRangePipe, normalized);
 					}
 				}
 				if (wireTapPoint != null)

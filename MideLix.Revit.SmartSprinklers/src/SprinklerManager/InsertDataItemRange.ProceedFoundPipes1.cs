@@ -91,12 +91,12 @@ public partial class InsertDataItemRange
         if ((qNotVert[0].diameter1 - qNotVert[1].diameter1) > 0.001)
         {
             var coeffSplit = 0d;
-            var isExterior = true;
-            SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref coeffSplit, ref isExterior);
+            var normalized = true;
+            SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref coeffSplit, ref normalized);
             if (coeffSplit > 0.000001)
             {
                 var q3 = (from item in q1 where item.uid == qNotVert[1].uid select item).ToList();
-                point2 = LineUtils.NewLineBound(point1, q3[1].origin).Evaluate(coeffSplit, isExterior);
+                point2 = LineUtils.NewLineBound(point1, q3[1].origin).Evaluate(coeffSplit, normalized);
             }
         }
 
