@@ -27,7 +27,7 @@ public partial class InsertData
                 .Select(b => b.angle)
                 .Distinct();
             
-            foreach (decimal keyPair in res1)
+            foreach (decimal angle in res1)
             {
                 var res2 = itemLine.ItemsSprinklers.Select(
                         itmSprinkler => new {
@@ -43,7 +43,7 @@ public partial class InsertData
                             dist = itemLine.ItemPoint.DistanceTo(b.b.itmSprinkler.LocationPoint)
                         })
                     .OrderByDescending(b => b.dist)
-                    .Where(b => Math.Abs((double) keyPair - b.b.angle) < 0.001)
+                    .Where(b => Math.Abs((double) angle - b.b.angle) < 0.001)
                     .Select(b => new {
                             angle = b.b.angle,
                             vector = b.b.b.vector,

@@ -100,8 +100,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     var p0 = pl[0].itemPoint + _vectorPipeLine * dist;
                     while (true)
                     {
-                        var pnt = pl.Select(item => new { item, itemPoint = p0.DistanceTo(item.itemPoint) })
-                            .Where(item => item.itemPoint < 0.001).Select(item => item.item).ToList();
+                        var pnt = pl.Select(item => new { item, dist = p0.DistanceTo(item.itemPoint) })
+                            .Where(item => item.dist < 0.001).Select(item => item.item).ToList();
                         if (pnt.Count <= 0) break;
 
                         if (firstPointList == null)

@@ -25,9 +25,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
         {
             try
             {
-                foreach (InsertDataItemLine idrange in Items)
+                foreach (InsertDataItemLine itemLine in Items)
                 {
-                    foreach (InsertDataItemRange idItemRange in idrange.ItemsRanges)
+                    foreach (InsertDataItemRange idItemRange in itemLine.ItemsRanges)
                     {
                         List<string> spaceUids = idItemRange.ItemSprinklers.Select(item =>                        
                         new { 
@@ -63,7 +63,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
         //Spud conectors
         private static Connector GetSpudConnector(Connector connSprinkler, List<Connector> spudConns)
         {
-            var distList = spudConns.Select(item => new
+            var nearest = spudConns.Select(item => new
             {
                 item,
                 dist = connSprinkler.Origin.DistanceTo(item.Origin)
@@ -98,7 +98,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             })
             .FirstOrDefault();
 
-            return distList.item;
+            return nearest.item;
         }
     }
 }

@@ -232,14 +232,14 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
         public List<Element> ConvertedElements;
 
-        public void AddConverted(Element element, ElementId pipeTypeId)
+        public void AddConverted(Element element, ElementId levelId)
         {
             ConvertedElements.Add(element);
             if (element is Pipe)
             {
-                Parameter pTypeId = element.GetParameter(BuiltInParameter.RBS_START_LEVEL_PARAM);
-                if (pTypeId != null)
-                    pTypeId.Set(pipeTypeId);
+                Parameter pLevel = element.GetParameter(BuiltInParameter.RBS_START_LEVEL_PARAM);
+                if (pLevel != null)
+                    pLevel.Set(levelId);
             }
         }
 

@@ -144,7 +144,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
             var distance = ps * 4 - 0.001;
             var spUV = SprinklerManager.GetSprinklerDirection(sprinkler);
-            var pointData = StorageClasses.InserPipeType.ChildPipe;
+            var insPipeType = StorageClasses.InserPipeType.ChildPipe;
 
             var sDirection = XYZ.BasisZ;
             var cs = ConnectorUtils.GetConnectorCoordinateSystem(sprinkler);
@@ -170,7 +170,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             if (pipesOn001.Count == 1)
             {
                 SplitPipe1(pipesOn001[0] as Pipe, projectedPoint);
-                AddItemPointData(projectedPoint, pointData);
+                AddItemPointData(projectedPoint, insPipeType);
             }
 
             // 2 ------------------------------------------------
@@ -289,9 +289,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             }
                             if (!fittingDeleted)
                             {
-                                AddPipe(projectedPoint, zDirectionPoint, ps, pipeType, pointData);
+                                AddPipe(projectedPoint, zDirectionPoint, ps, pipeType, insPipeType);
 
-                                AddItemPointData(zDirectionPoint, pointData);
+                                AddItemPointData(zDirectionPoint, insPipeType);
                             }
                         }
                     }
@@ -340,8 +340,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 }
                 if (!founded)
                 {
-                    AddPipe(zDirectionPoint, intPoint, ps, pipeType, pointData);
-                    AddItemPointData(intPoint, pointData);
+                    AddPipe(zDirectionPoint, intPoint, ps, pipeType, insPipeType);
+                    AddItemPointData(intPoint, insPipeType);
                 }
             }
 
@@ -378,8 +378,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     }
                 }
             }
-            AddPipe(intPoint, sprinklerPoint, ps, pipeType, pointData);
-            AddItemPointData(sprinklerPoint, pointData);
+            AddPipe(intPoint, sprinklerPoint, ps, pipeType, insPipeType);
+            AddItemPointData(sprinklerPoint, insPipeType);
             return true;
         }
         private bool Check4Sprinkler(XYZ p0, XYZ p1, double minDistance, FamilyInstance sprinkler)
