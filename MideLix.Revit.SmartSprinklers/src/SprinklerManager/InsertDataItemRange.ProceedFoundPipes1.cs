@@ -105,13 +105,13 @@ public partial class InsertDataItemRange
             SprinklerManager.SetDiameter(ElementUtils.GeometryUtils.LocationExtensionUtils.CopyElementOfLocationLine(qNotVert[1].pipe, point1, point2), maxDiameter);
             MepCurveUtils.StrechPipe(qNotVert[1].pipe, qNotVert[1].distPoint, point2);
             DocumentRefreshUtils.RegenerateDocument(DocH.Doc);
-            var q9 = ConnectorUtils.GetConnectorsAtPoint(DocH.Doc, point2);
-            if (q9.Count == 2)
+            var connectors = ConnectorUtils.GetConnectorsAtPoint(DocH.Doc, point2);
+            if (connectors.Count == 2)
             {
-                if (qNotVert[1].vector.AngleTo(q9[0].CoordinateSystem.BasisZ) < 0.1)
-                    FittingUtils.NewTransitionFitting(DocH.Doc, q9[1], q9[0]);
+                if (qNotVert[1].vector.AngleTo(connectors[0].CoordinateSystem.BasisZ) < 0.1)
+                    FittingUtils.NewTransitionFitting(DocH.Doc, connectors[1], connectors[0]);
                 else
-                    FittingUtils.NewTransitionFitting(DocH.Doc, q9[0], q9[1]);
+                    FittingUtils.NewTransitionFitting(DocH.Doc, connectors[0], connectors[1]);
             }
         }
         else

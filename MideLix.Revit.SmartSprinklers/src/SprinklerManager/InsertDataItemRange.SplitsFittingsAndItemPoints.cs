@@ -157,16 +157,16 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                 foreach (var pipe in pipes)
                 {
-                    var test = new List<XYZ>();
-                    ConnectorUtils.DisconnectElement(pipe, ref test);
+                    var disconnectedPoints = new List<XYZ>();
+                    ConnectorUtils.DisconnectElement(pipe, ref disconnectedPoints);
                     XYZ p2C = null;
-                    if (test.Count == 2)
+                    if (disconnectedPoints.Count == 2)
                     {
-                        var dist1 = p00.DistanceTo(test[0]);
-                        var dist2 = p00.DistanceTo(test[1]);
-                        p2C = test[0];
+                        var dist1 = p00.DistanceTo(disconnectedPoints[0]);
+                        var dist2 = p00.DistanceTo(disconnectedPoints[1]);
+                        p2C = disconnectedPoints[0];
                         if (dist2 > dist1)
-                            p2C = test[1];
+                            p2C = disconnectedPoints[1];
                     }
                     AddItemPoint2Connect(p2C);
                 }

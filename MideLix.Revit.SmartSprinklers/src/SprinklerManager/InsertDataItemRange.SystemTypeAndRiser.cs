@@ -24,12 +24,12 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 {
                     if (insertDataItemSprinkler?.Sprinkler != null)
                     {
-                        PipingSystemType? we = insertDataItemSprinkler.Sprinkler
+                        PipingSystemType? systemType = insertDataItemSprinkler.Sprinkler
                                 .GetParameterValueAsElement(BuiltInParameter.RBS_DUCT_PIPE_SYSTEM_TYPE_PARAM)
                             as PipingSystemType;
 
-                        if (we != null)
-                            pipingSystemTypes.Add(we);
+                        if (systemType != null)
+                            pipingSystemTypes.Add(systemType);
                     }
                 }
 
