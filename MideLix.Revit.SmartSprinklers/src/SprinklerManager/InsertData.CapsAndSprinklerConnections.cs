@@ -253,7 +253,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         continue;
 
                     var ivalue = family.GetParameterValueAsInteger(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, -1);
-                    if (ivalue != 9)
+                    if (ivalue != (int)PartType.Cap)
                         continue;
 
                     return fs;

@@ -87,9 +87,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 item.dist,
                 item.fi,
                 item.fs,
-                pt = item.fs == null ? (PartType)(-1) : item.fs.GetPartType()
+                pt = item.fs == null ? PartType.Undefined : item.fs.GetPartType()
             })
-            .Where(item => item.pt != (PartType)7)
+            .Where(item => item.pt != PartType.Transition)
             .OrderBy(item => item.dist).Select(item => new
             {
                 pt = item.pt,
