@@ -207,7 +207,7 @@ public partial class InsertData
                     dist = itmMidNotCorrect.DistanceTo(itm.item.ItemSprinklersHorizontalLine.GetMiddlePointOfCurve())
                 })
                 .Where(b => b.itemChild.item != resNotCorrectItem && b.dist < GlobalConstantsSS.MaxPedantUpright + 0.001)
-                .Where(b => Math.Abs((double)-1 - b.itemChild.vector.Normalize().DotProduct(resNotCorrectItem.RangeVector.Normalize())) < 0.001);
+                .Where(b => Math.Abs(-1 - b.itemChild.vector.Normalize().DotProduct(resNotCorrectItem.RangeVector.Normalize())) < 0.001);
             foreach (var res6Item in res6)
             {
                 resNotCorrectItem.AddSubItem(res6Item.itemChild.item);

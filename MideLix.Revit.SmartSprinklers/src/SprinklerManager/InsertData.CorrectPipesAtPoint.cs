@@ -19,7 +19,7 @@ public partial class InsertData
 			var restart = false;
 			var list = (from o in _docH.Doc.GetFilteredElementCollectorByPointCubic(pd.Point, 0.01).OfClass(typeof(Pipe))
 					.WhereElementIsNotElementType()
-				select (Element)o).ToList();
+				select o).ToList();
 			foreach (var element in list)
 			{
 				var locationCurveCurve = element.GetLocationCurveCurve();

@@ -23,7 +23,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 .Select(b => new { b, sprinklerDirection = b.b.b.range.ItemParent.SprinklerDirection })
                 .Select(b => new { b, contoureVector = b.b.b.b.range.RangeVector })
                 .OrderBy(b => b.b.b.dist)
-                .Where(b => (double)b.b.b.dist > mainSst)
+                .Where(b => b.b.b.dist > mainSst)
                 .Select(b => new
                 {
                     b.b.b.dist,

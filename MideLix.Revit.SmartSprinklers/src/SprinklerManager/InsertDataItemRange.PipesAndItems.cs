@@ -45,8 +45,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 			{
 				var element = mlv[0].item;
 				//a) Dn присоединенного = Dn ответвляющегося
-				SprinklerManager.SetDiameter(element as Pipe, diameter);
-				MepCurveUtils.StrechPipe(element as Pipe, point1);
+				SprinklerManager.SetDiameter(element, diameter);
+				MepCurveUtils.StrechPipe(element, point1);
 				DocumentRefreshUtils.RegenerateDocument(DocH.Doc);
 			}
 			//Найти горизонтальные
@@ -71,7 +71,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 					var copiedPipe = mlh[1].item.CopyElementOfLocationLine(point1, wireTapPoint);
 					SprinklerManager.SetDiameter(copiedPipe as Pipe, diameter);
 
-					MepCurveUtils.StrechPipe(mlh[1].item as Pipe, wireTapPoint);
+					MepCurveUtils.StrechPipe(mlh[1].item, wireTapPoint);
 					DocumentRefreshUtils.RegenerateDocument(DocH.Doc);
 
 					var connectors = ConnectorUtils.GetConnectorsAtPoint(DocH.Doc, wireTapPoint);
@@ -89,9 +89,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 				}
 				else
 				{
-					MepCurveUtils.StrechPipe(mlh[1].item as Pipe, point1);
+					MepCurveUtils.StrechPipe(mlh[1].item, point1);
 				}
-				MepCurveUtils.StrechPipe(mlh[0].item as Pipe, point1);
+				MepCurveUtils.StrechPipe(mlh[0].item, point1);
 				DocumentRefreshUtils.RegenerateDocument(DocH.Doc);
 			}
 		}

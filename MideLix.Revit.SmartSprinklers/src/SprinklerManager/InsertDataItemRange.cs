@@ -251,7 +251,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (Math.Abs(GlobalConstantsSS.DeltaRangeHorizontalUp) >
                             GlobalConstantsSS.MinHorizontalAndVerticalOffset - 0.001)
                         {
-                            pp2 = pp1 + (XYZ) vectorHorizontal * GlobalConstantsSS.DeltaRangeHorizontalUp * -1;
+                            pp2 = pp1 + vectorHorizontal * GlobalConstantsSS.DeltaRangeHorizontalUp * -1;
                             CreatePlaceholder(pipeType, pipeSystemTypeId, Sprinkler, pp2, pp1);
                         }
 
@@ -272,7 +272,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (Math.Abs(GlobalConstantsSS.DeltaRangeHorizontalDown) >
                             GlobalConstantsSS.MinHorizontalAndVerticalOffset - 0.001)
                         {
-                            pp2 = pp1 + (XYZ) vectorHorizontal * GlobalConstantsSS.DeltaRangeHorizontalDown * -1;
+                            pp2 = pp1 + vectorHorizontal * GlobalConstantsSS.DeltaRangeHorizontalDown * -1;
                             CreatePlaceholder(pipeType, pipeSystemTypeId, Sprinkler, pp2, pp1);
                         }
 
@@ -293,7 +293,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     if (Math.Abs(GlobalConstantsSS.DeltaContourHorizontal) >
                         GlobalConstantsSS.MinHorizontalAndVerticalOffset - 0.001)
                     {
-                        pp4 = pp3 + (XYZ) vectorHorizontal * GlobalConstantsSS.DeltaContourHorizontal;
+                        pp4 = pp3 + vectorHorizontal * GlobalConstantsSS.DeltaContourHorizontal;
                         CreatePlaceholder(pipeType, pipeSystemTypeId, Sprinkler, pp3, pp4);
                     }
 
@@ -346,7 +346,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 if (vectorHorizontal == null)
                     line1 = ItemLine;
                 else
-                    line1 = LineUtils.NewLineUnbound(pp2, (XYZ) vectorHorizontal);
+                    line1 = LineUtils.NewLineUnbound(pp2, vectorHorizontal);
                 pp3 = ProjectionUtils.GetPointProjected(line1, pos);
                 if (pp2.DistanceTo(pp3) < 0.001)
                     pp3 = pp2;
