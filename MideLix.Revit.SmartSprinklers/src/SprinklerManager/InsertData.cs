@@ -175,13 +175,11 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
         private void AddExistinItemLine(InsertDataItemLine foundItem, FamilyInstance sprinkler, XYZ lp, Line l)
         {
-            InsertDataItemLine item = foundItem;
             InsertDataItemSprinkler ids = new InsertDataItemSprinkler();
             ids.Sprinkler = sprinkler;
             ids.LocationPoint = lp;
-            XYZ proj = l.GetPointProjected(lp);
-            ids.PointProjected = proj;
-            item.ItemsSprinklers.Add(ids);
+            ids.PointProjected = l.GetPointProjected(lp);
+            foundItem.ItemsSprinklers.Add(ids);
         }
 
         private void AddNewItemLine(XYZ pp, Line l, XYZ lp, FamilyInstance sprinkler, XYZ vector)
@@ -196,8 +194,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             InsertDataItemSprinkler ids = new InsertDataItemSprinkler();
             ids.Sprinkler = sprinkler;
             ids.LocationPoint = lp;
-            XYZ proj = l.GetPointProjected(lp);
-            ids.PointProjected = proj;
+            ids.PointProjected = l.GetPointProjected(lp);
             lineItem.ItemsSprinklers.Add(ids);
             lineItem.Index = Items.Count;
             lineItem.GUID = Guid.NewGuid().ToString();

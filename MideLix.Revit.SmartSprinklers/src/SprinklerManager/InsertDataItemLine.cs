@@ -57,8 +57,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 IEnumerable<InsertDataItemRange> superItems = ItemsRanges.Where(conture => conture.SuperItem != null);
                 if (superItems.Count() == 1)
                 {
-                    InsertDataItemRange superItem = superItems.FirstOrDefault();
-                    return superItem;
+                    return superItems.FirstOrDefault();
                 }
                 return null;
             }
@@ -82,8 +81,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                      .Select(t => new { dist = t.dist0 > t.dist1 ? t.dist0 : t.dist1, point = t.dist0 > t.dist1 ? t.pItem0 : t.pItem1 })
                                  orderby item.dist descending
                                  select item.point).FirstOrDefault();
-                var line = LineUtils.NewLineBound(firstPoint, lastPoint);
-                return line;
+                return LineUtils.NewLineBound(firstPoint, lastPoint);
             }
             catch (Exception) { }
             return null;

@@ -96,9 +96,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 									return true;
 								}
 								RemoveItemPointData(point1);
-								string text = Localization.GetString("message030");
-								var elems = wrongPipes.ToArray();
-								if (UtilitiesSS.ShowMessageWithContinue(text, elems))
+								if (UtilitiesSS.ShowMessageWithContinue(Localization.GetString("message030"), wrongPipes.ToArray()))
 								{
 									return true;
 								}
@@ -125,8 +123,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 							}
 							else
 							{
-								var text = Localization.GetString("message030");
-								if (UtilitiesSS.ShowMessageWithContinue(text, pipes.ToArray()))
+								if (UtilitiesSS.ShowMessageWithContinue(Localization.GetString("message030"), pipes.ToArray()))
 								{
 									return true;
 								}

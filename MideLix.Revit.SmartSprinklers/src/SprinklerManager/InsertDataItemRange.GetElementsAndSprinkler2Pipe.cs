@@ -185,8 +185,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
             if (intPoint == null)
             {
-                var mes = "message006";
-                UtilitiesSS.ShowMessage(mes, new string[] { sprinkler.Id.IntOrLong().ToString() }, true);
+                UtilitiesSS.ShowMessage("message006", new string[] { sprinkler.Id.IntOrLong().ToString() }, true);
 
                 GlobalConstantsSS.AddWrongElement(sprinkler);
                 return false;
@@ -352,8 +351,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 var sDistance2 = UnitsFromApiConversionExtensionMethods.Document_Length_DUT_FromApi(pDinstance, DocH.Doc, Lenght_Units.millimeters);
                 GlobalConstantsSS.AddWrongElement(sprinkler);
 
-                var mes = "message011";
-                UtilitiesSS.ShowMessage(mes, new string[] { sDistance1.ToString(), sDistance2.ToString(), sprinkler.Id.IntOrLong().ToString() }, true);
+                UtilitiesSS.ShowMessage("message011", new string[] { sDistance1.ToString(), sDistance2.ToString(), sprinkler.Id.IntOrLong().ToString() }, true);
 
                 GlobalConstantsSS.AddWrongElement(sprinkler);
                 return false;
@@ -414,8 +412,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                                         if (distance < minDistance)
                                         {
-                                            var mes = "message021";
-                                            if (UtilitiesSS.ShowMessageWithContinue(mes, new Element[] { sprinkler, el }, new string[] { sprinkler.Id.IntOrLong().ToString(), el.Id.IntOrLong().ToString() }))
+                                            if (UtilitiesSS.ShowMessageWithContinue("message021", new Element[] { sprinkler, el }, new string[] { sprinkler.Id.IntOrLong().ToString(), el.Id.IntOrLong().ToString() }))
                                             {
                                                 return true;
                                             }

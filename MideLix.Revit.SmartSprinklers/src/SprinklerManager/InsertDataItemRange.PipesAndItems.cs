@@ -137,8 +137,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 		{
 			var ml1 = ItemSprinklers.Select(item => new { item, p = ProjectionUtils.GetPointProjected(ItemLine, item.LocationPoint) });
 			var ml2 = ml1.Select(b => b.p);
-			var ml = ml2.ToList();
-			return ml;
+			return ml2.ToList();
 		}
 
 		public void AddFitting(FamilyInstance fitting)
@@ -172,8 +171,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 				item.Sprinkler = fi;
 				item.LocationPoint = xyz;
 				//при добавлении спринклера находить проекцию на линию и сохранять в отдельном свойстве
-				XYZ pDistance = ProjectionUtils.GetPointProjected(ItemLine, xyz);
-				item.PointProjected = pDistance;
+				item.PointProjected = ProjectionUtils.GetPointProjected(ItemLine, xyz);
 				ItemSprinklers.Add(item);
 			}
 			catch (Exception e)

@@ -240,8 +240,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                 if (point111.Count() == 1)
                 {
-                    var pp = point111.FirstOrDefault();
-                    sprinkler.MoveElement(pp - pointCheck);
+                    sprinkler.MoveElement(point111.FirstOrDefault() - pointCheck);
                     return true;
                 }
             }
