@@ -41,7 +41,6 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 
                 foreach (var item1 in subItemRange.ItemSprinklers)
                 {
-                    #region something
                     DocumentRefreshUtils.RegenerateWithRefreshActiveView(DocH.Doc);
 
                     double areaDiameter = GlobalConstantsSS.Diameter;
@@ -321,7 +320,6 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             AddItemPointData(spkPoint2, insPipeType);
                         }
                     }
-                    #endregion
                 }
             }
 
