@@ -57,8 +57,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 IEnumerable<InsertDataItemRange> superItems = ItemsRanges.Where(conture => conture.SuperItem != null);
                 if (superItems.Count() == 1)
                 {
-                    InsertDataItemRange superItem = superItems.FirstOrDefault();
-                    return superItem;
+                    return superItems.FirstOrDefault();
                 }
                 return null;
             }
@@ -82,8 +81,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                      .Select(t => new { dist = t.dist0 > t.dist1 ? t.dist0 : t.dist1, point = t.dist0 > t.dist1 ? t.pItem0 : t.pItem1 })
                                  orderby item.dist descending
                                  select item.point).FirstOrDefault();
-                var line = LineUtils.NewLineBound(firstPoint, lastPoint);
-                return line;
+                return LineUtils.NewLineBound(firstPoint, lastPoint);
             }
             catch (Exception) { }
             return null;
@@ -232,14 +230,14 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
         public List<Element> ConvertedElements;
 
-        public void AddConverted(Element element, ElementId pipeTypeId)
+        public void AddConverted(Element element, ElementId levelId)
         {
             ConvertedElements.Add(element);
             if (element is Pipe)
             {
-                Parameter pTypeId = element.GetParameter(BuiltInParameter.RBS_START_LEVEL_PARAM);
-                if (pTypeId != null)
-                    pTypeId.Set(pipeTypeId);
+                Parameter pLevel = element.GetParameter(BuiltInParameter.RBS_START_LEVEL_PARAM);
+                if (pLevel != null)
+                    pLevel.Set(levelId);
             }
         }
 

@@ -45,8 +45,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 			{
 				var element = mlv[0].item;
 				//a) Dn присоединенного = Dn ответвляющегося
-				SprinklerManager.SetDiameter(element as Pipe, diameter);
-				MepCurveUtils.StrechPipe(element as Pipe, point1);
+				SprinklerManager.SetDiameter(element, diameter);
+				MepCurveUtils.StrechPipe(element, point1);
 				DocumentRefreshUtils.RegenerateDocument(DocH.Doc);
 			}
 			//Найти горизонтальные
@@ -59,11 +59,11 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 				if (mlh[0].diameter - mlh[1].diameter > 0.001)
 				{
 					double distance2TapToConnectorRangePipe = 0.0;
-					bool isAbsDist = true;
-					SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref distance2TapToConnectorRangePipe, ref isAbsDist);
+					bool normalized = true;
+					SprinklerManager.GetRangeSplitCoefficient(rpsCommon, ref distance2TapToConnectorRangePipe, ref normalized);
 					if (distance2TapToConnectorRangePipe > 1e-06)
 					{
-						wireTapPoint = mlh[1].line2distPoint.Evaluate(distance2TapToConnectorRangePipe, isAbsDist);
+						wireTapPoint = mlh[1].line2distPoint.Evaluate(distance2TapToConnectorRangePipe, normalized);
 					}
 				}
 				if (wireTapPoint != null)
@@ -71,7 +71,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 					var copiedPipe = mlh[1].item.CopyElementOfLocationLine(point1, wireTapPoint);
 					SprinklerManager.SetDiameter(copiedPipe as Pipe, diameter);
 
-					MepCurveUtils.StrechPipe(mlh[1].item as Pipe, wireTapPoint);
+					MepCurveUtils.StrechPipe(mlh[1].item, wireTapPoint);
 					DocumentRefreshUtils.RegenerateDocument(DocH.Doc);
 
 					var connectors = ConnectorUtils.GetConnectorsAtPoint(DocH.Doc, wireTapPoint);
@@ -89,9 +89,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 				}
 				else
 				{
-					MepCurveUtils.StrechPipe(mlh[1].item as Pipe, point1);
+					MepCurveUtils.StrechPipe(mlh[1].item, point1);
 				}
-				MepCurveUtils.StrechPipe(mlh[0].item as Pipe, point1);
+				MepCurveUtils.StrechPipe(mlh[0].item, point1);
 				DocumentRefreshUtils.RegenerateDocument(DocH.Doc);
 			}
 		}
@@ -137,8 +137,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 		{
 			var ml1 = ItemSprinklers.Select(item => new { item, p = ProjectionUtils.GetPointProjected(ItemLine, item.LocationPoint) });
 			var ml2 = ml1.Select(b => b.p);
-			var ml = ml2.ToList();
-			return ml;
+			return ml2.ToList();
 		}
 
 		public void AddFitting(FamilyInstance fitting)
@@ -172,8 +171,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 				item.Sprinkler = fi;
 				item.LocationPoint = xyz;
 				//при добавлении спринклера находить проекцию на линию и сохранять в отдельном свойстве
-				XYZ pDistance = ProjectionUtils.GetPointProjected(ItemLine, xyz);
-				item.PointProjected = pDistance;
+				item.PointProjected = ProjectionUtils.GetPointProjected(ItemLine, xyz);
 				ItemSprinklers.Add(item);
 			}
 			catch (Exception e)

@@ -144,7 +144,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
             var distance = ps * 4 - 0.001;
             var spUV = SprinklerManager.GetSprinklerDirection(sprinkler);
-            var pointData = StorageClasses.InserPipeType.ChildPipe;
+            var insPipeType = StorageClasses.InserPipeType.ChildPipe;
 
             var sDirection = XYZ.BasisZ;
             var cs = ConnectorUtils.GetConnectorCoordinateSystem(sprinkler);
@@ -170,7 +170,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             if (pipesOn001.Count == 1)
             {
                 SplitPipe1(pipesOn001[0] as Pipe, projectedPoint);
-                AddItemPointData(projectedPoint, pointData);
+                AddItemPointData(projectedPoint, insPipeType);
             }
 
             // 2 ------------------------------------------------
@@ -185,8 +185,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
             if (intPoint == null)
             {
-                var mes = "message006";
-                UtilitiesSS.ShowMessage(mes, new string[] { sprinkler.Id.IntOrLong().ToString() }, true);
+                UtilitiesSS.ShowMessage("message006", new string[] { sprinkler.Id.IntOrLong().ToString() }, true);
 
                 GlobalConstantsSS.AddWrongElement(sprinkler);
                 return false;
@@ -289,9 +288,9 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             }
                             if (!fittingDeleted)
                             {
-                                AddPipe(projectedPoint, zDirectionPoint, ps, pipeType, pointData);
+                                AddPipe(projectedPoint, zDirectionPoint, ps, pipeType, insPipeType);
 
-                                AddItemPointData(zDirectionPoint, pointData);
+                                AddItemPointData(zDirectionPoint, insPipeType);
                             }
                         }
                     }
@@ -340,8 +339,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 }
                 if (!founded)
                 {
-                    AddPipe(zDirectionPoint, intPoint, ps, pipeType, pointData);
-                    AddItemPointData(intPoint, pointData);
+                    AddPipe(zDirectionPoint, intPoint, ps, pipeType, insPipeType);
+                    AddItemPointData(intPoint, insPipeType);
                 }
             }
 
@@ -352,8 +351,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 var sDistance2 = UnitsFromApiConversionExtensionMethods.Document_Length_DUT_FromApi(pDinstance, DocH.Doc, Lenght_Units.millimeters);
                 GlobalConstantsSS.AddWrongElement(sprinkler);
 
-                var mes = "message011";
-                UtilitiesSS.ShowMessage(mes, new string[] { sDistance1.ToString(), sDistance2.ToString(), sprinkler.Id.IntOrLong().ToString() }, true);
+                UtilitiesSS.ShowMessage("message011", new string[] { sDistance1.ToString(), sDistance2.ToString(), sprinkler.Id.IntOrLong().ToString() }, true);
 
                 GlobalConstantsSS.AddWrongElement(sprinkler);
                 return false;
@@ -378,8 +376,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     }
                 }
             }
-            AddPipe(intPoint, sprinklerPoint, ps, pipeType, pointData);
-            AddItemPointData(sprinklerPoint, pointData);
+            AddPipe(intPoint, sprinklerPoint, ps, pipeType, insPipeType);
+            AddItemPointData(sprinklerPoint, insPipeType);
             return true;
         }
         private bool Check4Sprinkler(XYZ p0, XYZ p1, double minDistance, FamilyInstance sprinkler)
@@ -414,8 +412,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                                         if (distance < minDistance)
                                         {
-                                            var mes = "message021";
-                                            if (UtilitiesSS.ShowMessageWithContinue(mes, new Element[] { sprinkler, el }, new string[] { sprinkler.Id.IntOrLong().ToString(), el.Id.IntOrLong().ToString() }))
+                                            if (UtilitiesSS.ShowMessageWithContinue("message021", new Element[] { sprinkler, el }, new string[] { sprinkler.Id.IntOrLong().ToString(), el.Id.IntOrLong().ToString() }))
                                             {
                                                 return true;
                                             }
