@@ -324,7 +324,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
 
                         var familySymbol = (systemTreeElement.Element as FamilyInstance).Symbol;
                         var partType = familySymbol.GetPartType();
-                        if(partType == (PartType)7 || partType == (PartType)21)
+                        if(partType == PartType.Transition || partType == PartType.SpudPerpendicular)
                         {
                             if(systemTreeElement.Childs != null && systemTreeElement.Childs.Count == 1)
                             {
@@ -551,7 +551,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.StorageClasses
         {
             if(systemTreeElement.Parent.Element is FamilyInstance fi)
             {
-                if(fi.Symbol.GetPartType() == (PartType)21)
+                if(fi.Symbol.GetPartType() == PartType.SpudPerpendicular)
                 {
                     return systemTreeElement.Parent.Parent.PipeFixtureInformation.SK;
                 }
