@@ -78,7 +78,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 					{
 						XYZ previuosPoint = null;
 
-						if ((systemTreeElement.SystemTreeElementAdditionalInfo.AdditionalObject as SystemTreeElementAdditionalObject) is SystemTreeElementAdditionalObject systemTreeElementAdditionalObject0)
+						if (systemTreeElement.SystemTreeElementAdditionalInfo.AdditionalObject is SystemTreeElementAdditionalObject systemTreeElementAdditionalObject0)
 						{
 							if (systemTreeElementAdditionalObject0.Ignore)
 							{
