@@ -175,8 +175,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 					{
 						if (SprinklerManager.IsRangePipe(item.Element as Pipe))
 						{
-							XYZ typoint = MideLix.Revit.SmartSprinklers.SprinklerManager.SprinklerManager.GetPoint(systemTreeElement);
-							AddStrechPipe(typoint, item.Element as Pipe);
+							XYZ point = SprinklerManager.GetPoint(systemTreeElement);
+							AddStrechPipe(point, item.Element as Pipe);
 						}
 					}
 				}
