@@ -210,13 +210,13 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
 					if (distributionPipes != null && distributionPipes.Count == 1)
 					{
-						SystemTreeElement sis = distributionPipes[0];
+						SystemTreeElement distributionPipe = distributionPipes[0];
 
-						if (sis.Childs.Count == 1)
+						if (distributionPipe.Childs.Count == 1)
 						{
-							if (CapUtils.IsCap(sis.Childs[0].Element))
+							if (CapUtils.IsCap(distributionPipe.Childs[0].Element))
 							{
-								nextPoint = SprinklerManager.GetPoint(sis.Childs[0]);
+								nextPoint = SprinklerManager.GetPoint(distributionPipe.Childs[0]);
 							}
 						}
 
@@ -226,7 +226,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 							SystemTreeElement lastProceededElement = null;
 							XYZ vector = LocationUtils.GetVectorOfElementLocationLine(systemTreeElement.Parent.Element);
 
-							GetNextDistributionFittingDiameterPoint(sis, ref nextPointClone, diameterDistribution, ref nextPoint, ref insertPipeItem, ref lastProceededElement, vector);
+							GetNextDistributionFittingDiameterPoint(distributionPipe, ref nextPointClone, diameterDistribution, ref nextPoint, ref insertPipeItem, ref lastProceededElement, vector);
 
 							if (nextPoint == null && lastProceededElement != null)
 							{
