@@ -1809,11 +1809,11 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 							{
 								if (junctionType == JunctionType.Tee)
 								{
-									FamilyInstance newElbow = null;
+									FamilyInstance newFitting = null;
 
-									SprinklerManager.AddFittings(item.InsertedPipe, point, ref newElbow);
+									SprinklerManager.AddFittings(item.InsertedPipe, point, ref newFitting);
 
-									if (newElbow == null)
+									if (newFitting == null)
 									{
 										AddWrongPoint(ref wrongPoints, point);
 									}
