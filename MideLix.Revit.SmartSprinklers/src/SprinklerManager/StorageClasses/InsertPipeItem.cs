@@ -28,16 +28,16 @@ public class InsertPipeItem
 
     internal List<XYZ> GetEndPoints()
     {
-        List<XYZ> temp = new List<XYZ>();
+        List<XYZ> endPoints = new List<XYZ>();
         try
         {
-            temp.Add(Point0);
-            temp.Add(Point1);
+            endPoints.Add(Point0);
+            endPoints.Add(Point1);
         }
         catch (Exception)
         {
         }
 
-        return temp;
+        return endPoints;
     }
 }
