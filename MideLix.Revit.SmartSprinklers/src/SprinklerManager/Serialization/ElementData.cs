@@ -50,9 +50,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
         {
             try
             {
-                var o = MideLix.Utilities.SerializationUtils.Serializer.DeserializeXml(xmlData: s,
+                return MideLix.Utilities.SerializationUtils.Serializer.DeserializeXml(xmlData: s,
                     tt: typeof(ElementData), dontThrowException: true) as ElementData;
-                return o;
             }
             catch (Exception)
             {

@@ -23,9 +23,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager.Serialization
         {
             try
             {
-                var line = LineUtils.NewLineBound(Point0.GetXyz(), Point1.GetXyz());
-
-                return line;
+                return LineUtils.NewLineBound(Point0.GetXyz(), Point1.GetXyz());
             }
             catch (System.Exception)
             {
