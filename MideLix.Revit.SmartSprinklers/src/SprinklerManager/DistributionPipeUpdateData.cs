@@ -78,7 +78,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 					{
 						XYZ previuosPoint = null;
 
-						if ((systemTreeElement.SystemTreeElementAdditionalInfo.AdditionalObject as SystemTreeElementAdditionalObject) is SystemTreeElementAdditionalObject systemTreeElementAdditionalObject0)
+						if (systemTreeElement.SystemTreeElementAdditionalInfo.AdditionalObject is SystemTreeElementAdditionalObject systemTreeElementAdditionalObject0)
 						{
 							if (systemTreeElementAdditionalObject0.Ignore)
 							{
@@ -175,8 +175,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 					{
 						if (SprinklerManager.IsRangePipe(item.Element as Pipe))
 						{
-							XYZ typoint = MideLix.Revit.SmartSprinklers.SprinklerManager.SprinklerManager.GetPoint(systemTreeElement);
-							AddStrechPipe(typoint, item.Element as Pipe);
+							XYZ point = SprinklerManager.GetPoint(systemTreeElement);
+							AddStrechPipe(point, item.Element as Pipe);
 						}
 					}
 				}
@@ -210,13 +210,13 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
 					if (distributionPipes != null && distributionPipes.Count == 1)
 					{
-						SystemTreeElement sis = distributionPipes[0];
+						SystemTreeElement distributionPipe = distributionPipes[0];
 
-						if (sis.Childs.Count == 1)
+						if (distributionPipe.Childs.Count == 1)
 						{
-							if (CapUtils.IsCap(sis.Childs[0].Element))
+							if (CapUtils.IsCap(distributionPipe.Childs[0].Element))
 							{
-								nextPoint = SprinklerManager.GetPoint(sis.Childs[0]);
+								nextPoint = SprinklerManager.GetPoint(distributionPipe.Childs[0]);
 							}
 						}
 
@@ -226,7 +226,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 							SystemTreeElement lastProceededElement = null;
 							XYZ vector = LocationUtils.GetVectorOfElementLocationLine(systemTreeElement.Parent.Element);
 
-							GetNextDistributionFittingDiameterPoint(sis, ref nextPointClone, diameterDistribution, ref nextPoint, ref insertPipeItem, ref lastProceededElement, vector);
+							GetNextDistributionFittingDiameterPoint(distributionPipe, ref nextPointClone, diameterDistribution, ref nextPoint, ref insertPipeItem, ref lastProceededElement, vector);
 
 							if (nextPoint == null && lastProceededElement != null)
 							{
@@ -1809,11 +1809,11 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 							{
 								if (junctionType == JunctionType.Tee)
 								{
-									FamilyInstance newElbow = null;
+									FamilyInstance newFitting = null;
 
-									SprinklerManager.AddFittings(item.InsertedPipe, point, ref newElbow);
+									SprinklerManager.AddFittings(item.InsertedPipe, point, ref newFitting);
 
-									if (newElbow == null)
+									if (newFitting == null)
 									{
 										AddWrongPoint(ref wrongPoints, point);
 									}
