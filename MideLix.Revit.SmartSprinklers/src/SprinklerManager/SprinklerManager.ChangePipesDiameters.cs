@@ -32,7 +32,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
-using ACG67Progress = MideLix.ProgressBar.Progress;
 
 #endregion
 
@@ -182,7 +181,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
 
                     ProgressUtilities.Show(Localization.GetString("messgeUpdatingProject"));
-                    ACG67Progress.ShowCancelButton();
+                    Progress.ShowCancelButton();
                     if (String.IsNullOrEmpty(GlobalConstantsSS.ProceedingRange_Message))
                     {
                         GlobalConstantsSS.ProceedingRange_Message = Localization.GetString("messgeProceedingRange") + " ";
@@ -193,13 +192,13 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     _allRangeIndex = 0;
                     var success = ProceedSystemTreeElement(ref root, null, ref distributionPointsDataBase);
 
-                    ACG67Progress.SetComment("");
-                    ACG67Progress.HideCancelButton();
+                    Progress.SetComment("");
+                    Progress.HideCancelButton();
                     ProgressUtilities.SetProgressMargue(true, true);
 
 
-                    ACG67Progress.SetComment("");
-                    ACG67Progress.HideCancelButton();
+                    Progress.SetComment("");
+                    Progress.HideCancelButton();
                     ProgressUtilities.SetProgressMargue(true, true);
                     if (success)
                     {
@@ -209,8 +208,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     {
                         TransactionUtilities.RollBack(transaction);
                     }
-                    ACG67Progress.HideCancelButton();
-                    ACG67Progress.Hide();
+                    Progress.HideCancelButton();
+                    Progress.Hide();
                     if (success)
                     {
                         MessageBoxUtilities.ShowMessage1(Localization.GetString("messageRangesHaveBeenProceeded", _rangeIndex.ToString(), _allRangeIndex.ToString()), MessageBoxIcon.Information);
@@ -229,7 +228,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 else
                 {
                     TransactionUtilities.RollBack(transaction);
-                    ACG67Progress.Hide();
+                    Progress.Hide();
                     return Result.Failed;
                 }
             }
@@ -238,7 +237,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             }
 
         closeTransaction:
-            ACG67Progress.Hide();
+            Progress.Hide();
             TransactionUtilities.RollBack(transaction);
             return Result.Failed;
         }
