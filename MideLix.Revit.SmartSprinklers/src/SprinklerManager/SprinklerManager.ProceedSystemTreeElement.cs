@@ -210,7 +210,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                 string message = "Wrong configuration data:";
                                 message += "\n";
                                 message += "\n  Range connection type - " +
-                                    GetRangeConnectionType(distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType);
+                                    GetRangeConnectionTypeName(distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType);
                                 message += "\n  Range sprinkler count - " + (systemTreeElement.PipeFixtureInformation.SK).ToString();
 
                                 message += "\n  Range number - " +
@@ -298,7 +298,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                         string message = "Wrong configuration data:";
                                         message += "\n";
                                         message += "\n  Distribution connection type - " +
-                                            GetRangeConnectionType(distributionFitting2.SystemTreeElementAdditionalInfo.RangeConnectionType);
+                                            GetRangeConnectionTypeName(distributionFitting2.SystemTreeElementAdditionalInfo.RangeConnectionType);
                                         message += "\n  Distribution sprinkler count - " +
                                             distributionFitting2.SystemTreeElementAdditionalInfo.RangeSprinklerCount.ToString();
 
@@ -443,7 +443,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             return null;
         }
 
-        private string GetRangeConnectionType(CompleteSystemElementsWalker.RangeConnectionType rangeConnectionType)
+        private string GetRangeConnectionTypeName(CompleteSystemElementsWalker.RangeConnectionType rangeConnectionType)
         {
             try
             {
