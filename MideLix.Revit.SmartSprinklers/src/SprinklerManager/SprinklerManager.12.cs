@@ -446,7 +446,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 }
 
                 List<FamilyInstance> allSprinklers = GetAllSprinklers(sprinklers);
-                RemoveConnectedConnectors(ref allSprinklers);
+                RemoveConnectedSprinklers(ref allSprinklers);
 
                 InsertData insertDataI = InsertData.Init(_docH.UiApp, null, pipe, _libraryLocation, this);
                 if (insertDataI == null)

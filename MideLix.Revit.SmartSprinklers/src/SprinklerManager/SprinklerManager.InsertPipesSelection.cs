@@ -380,7 +380,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     {
                         if (sprinklers.Count == 0) return Result.Failed;
 
-                        SprinklerManager.RemoveConnectedConnectors(ref sprinklers);
+                        SprinklerManager.RemoveConnectedSprinklers(ref sprinklers);
                         if (sprinklers == null || (sprinklers != null && sprinklers.Count == 0))
                         {
                             UtilitiesSS.ShowMessage("message013");
@@ -401,7 +401,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 else
                 {
                     sprinklers = GetAllSprinklers(foundSpatialElements);
-                    SprinklerManager.RemoveConnectedConnectors(ref sprinklers);
+                    SprinklerManager.RemoveConnectedSprinklers(ref sprinklers);
                     if (sprinklers == null || (sprinklers != null && sprinklers.Count == 0))
                     {
                         UtilitiesSS.ShowMessage("message013");
@@ -444,7 +444,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
         #region Pipes 2
 
-        internal static void RemoveConnectedConnectors(ref List<FamilyInstance> sprinklers)
+        internal static void RemoveConnectedSprinklers(ref List<FamilyInstance> sprinklers)
         {
             if (sprinklers != null && sprinklers.Count > 0)
             {
