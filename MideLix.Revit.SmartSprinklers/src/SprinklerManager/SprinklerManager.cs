@@ -162,7 +162,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
 
                 var rangeDiameter = rpsCommon.GetValueDouble("Diameter", -1);
-                var ducerType =
+                var rangePipeConnectionType =
                     rpsCommon.GetValueString("RangePipeConnectionType");
                 var newFile = false;
 
@@ -171,7 +171,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 Dictionary<int, double> diameters = null;
                 if (ShortRangeDataManager1 != null)
                 {
-                    var pct = GetRangeConnectionType(ducerType);
+                    var pct = GetRangeConnectionType(rangePipeConnectionType);
                     if (pct != RangeConnectionType.SplitIndependent)
                     {
                         diameters = ShortRangeDataManager1.GetDiameters(pct, -1, -1);
