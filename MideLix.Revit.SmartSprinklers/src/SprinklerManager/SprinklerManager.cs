@@ -262,7 +262,7 @@ SprinklerWalker walker1 = new(_docH.UiApp, true);
         }
 
         private static void ProceedConnectedElements(Connector fittingConnector, ref List<Pipe> unknownPipes,
-            ref bool foundFamilyInstance, ref List<Pipe> foundRange, ref bool foundSprinklerPipe)
+            ref bool foundFamilyInstance, ref List<Pipe> rangePipes, ref bool foundSprinklerPipe)
         {
             foreach (Element connectedElement in ConnectorUtils.GetConnectedElements(fittingConnector.Owner))
             {
@@ -274,7 +274,7 @@ SprinklerWalker walker1 = new(_docH.UiApp, true);
                 {
                     if (IsRangePipe(connectedElement as Pipe))
                     {
-                        foundRange.Add(connectedElement as Pipe);
+                        rangePipes.Add(connectedElement as Pipe);
                     }
                     else
                     {
