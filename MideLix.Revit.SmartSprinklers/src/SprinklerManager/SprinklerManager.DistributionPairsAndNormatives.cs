@@ -543,16 +543,16 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
         private void UpdateRuleParameterDataSource(RuleParameterSet rps, string name, string caption,string normativeFolder, string normativeSubFolder)
         {
-            RuleParameter rpsCommon = rps.GetRuleParameter(name);
+            RuleParameter rp = rps.GetRuleParameter(name);
 
             NormativeData nd = new NormativeData(_docH.UiApp, _libraryLocation, Path.Combine(normativeFolder, normativeSubFolder));
 
-            DataTable dtDpd = nd.GetNormativeFilesDataTable(true, false);
-            dtDpd.TableName = name;
+            DataTable dt = nd.GetNormativeFilesDataTable(true, false);
+            dt.TableName = name;
 
             _dataTables.Tables.Remove(name);
-            _dataTables.Tables.Add(dtDpd);
-            rpsCommon.DataSource.DataTable = dtDpd;
+            _dataTables.Tables.Add(dt);
+            rp.DataSource.DataTable = dt;
             rps.UpdateRuleParameterDataSource(name, caption);
         }
 
