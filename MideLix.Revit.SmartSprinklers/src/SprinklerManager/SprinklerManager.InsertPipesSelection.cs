@@ -351,7 +351,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 bool foundOk = false;
                 foreach (Category category in elementBinding.Categories)
                 {
-                    if ((category.Id).IntOrLong() == (long)GlobalConstantsSS.PipeCurves_BuiltInCategoryId)
+                    if ((category.Id).IntOrLong() == GlobalConstantsSS.PipeCurves_BuiltInCategoryId)
                     {
                         foundOk = true;
                         break;
@@ -620,7 +620,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                             if ((foundFamilyInstance.Category.Id).IntOrLong() == iSprinklers)
                             {
-                                sprinklers.Add(foundFamilyInstance as Element);
+                                sprinklers.Add(foundFamilyInstance);
                                 if (foundUniqueIds != null)
                                 {
                                     if (foundUniqueIds.Contains(spatEl.UniqueId))

@@ -202,7 +202,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             && systemTreeElement.PipeFixtureInformation != null)
                         {
                             var diameters = _rangeDM.GetDiameters(
-                                ((CompleteSystemElementsWalker.RangeConnectionType)distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType),
+                                distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType,
                                 distributionFitting.SystemTreeElementAdditionalInfo.RangeNumber,
                                 systemTreeElement.PipeFixtureInformation.SK);
                             if (diameters == null || diameters.Count == 0)

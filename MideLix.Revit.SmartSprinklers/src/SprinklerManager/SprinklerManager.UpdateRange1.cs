@@ -55,7 +55,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                         if (sprinklerCollection.IsNullOrEmptyIList() == false)
                         {
                             PipingSystemType pipingSystemType = sprinklerCollection.GetPipingSystemType();
-                            if ((object)pipingSystemType != null && pipingSystemType.Id != ElementId.InvalidElementId)
+                            if (pipingSystemType != null && pipingSystemType.Id != ElementId.InvalidElementId)
                             {
                                 sytemTypeId = pipingSystemType.Id;
                             }
