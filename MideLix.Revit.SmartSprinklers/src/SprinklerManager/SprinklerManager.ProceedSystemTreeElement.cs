@@ -304,8 +304,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
                                         message += "\n\n";
                                         _commonErrorMessage = message;
-                                        var y = GetAllParentElements(systemTreeElement, 25);
-                                        _commonErrorElements = y;
+                                        _commonErrorElements = GetAllParentElements(systemTreeElement, 25);
                                         return false;
                                     }
 
