@@ -53,7 +53,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             // Load Configuration Data
             try
             {
-                (_ruleParameterSetSet) = DeserializeRuleParameterSetSet(null, false);
+                _ruleParameterSetSet = DeserializeRuleParameterSetSet(null, false);
 
                 if (_ruleParameterSetSet == null)
                 {

@@ -468,7 +468,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 double d = -100;
                 foreach (var vdiameter in diameters)
                 {
-                    d = vdiameter.Value;;
+                    d = vdiameter.Value;
                     if (vdiameter.Key >= sprinklerCount)
                     {
                         break;
