@@ -202,7 +202,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             && systemTreeElement.PipeFixtureInformation != null)
                         {
                             var diameters = _rangeDM.GetDiameters(
-                                ((CompleteSystemElementsWalker.RangeConnectionType)distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType),
+                                distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType,
                                 distributionFitting.SystemTreeElementAdditionalInfo.RangeNumber,
                                 systemTreeElement.PipeFixtureInformation.SK);
                             if (diameters == null || diameters.Count == 0)
@@ -210,7 +210,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                 string message = "Wrong configuration data:";
                                 message += "\n";
                                 message += "\n  Range connection type - " +
-                                    GetRangeConnectionType(distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType);
+                                    GetRangeConnectionTypeName(distributionFitting.SystemTreeElementAdditionalInfo.RangeConnectionType);
                                 message += "\n  Range sprinkler count - " + (systemTreeElement.PipeFixtureInformation.SK).ToString();
 
                                 message += "\n  Range number - " +
@@ -298,14 +298,13 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                         string message = "Wrong configuration data:";
                                         message += "\n";
                                         message += "\n  Distribution connection type - " +
-                                            GetRangeConnectionType(distributionFitting2.SystemTreeElementAdditionalInfo.RangeConnectionType);
+                                            GetRangeConnectionTypeName(distributionFitting2.SystemTreeElementAdditionalInfo.RangeConnectionType);
                                         message += "\n  Distribution sprinkler count - " +
                                             distributionFitting2.SystemTreeElementAdditionalInfo.RangeSprinklerCount.ToString();
 
                                         message += "\n\n";
                                         _commonErrorMessage = message;
-                                        var y = GetAllParentElements(systemTreeElement, 25);
-                                        _commonErrorElements = y;
+                                        _commonErrorElements = GetAllParentElements(systemTreeElement, 25);
                                         return false;
                                     }
 
@@ -443,7 +442,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
             return null;
         }
 
-        private string GetRangeConnectionType(CompleteSystemElementsWalker.RangeConnectionType rangeConnectionType)
+        private string GetRangeConnectionTypeName(CompleteSystemElementsWalker.RangeConnectionType rangeConnectionType)
         {
             try
             {
@@ -469,7 +468,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                 double d = -100;
                 foreach (var vdiameter in diameters)
                 {
-                    d = vdiameter.Value;;
+                    d = vdiameter.Value;
                     if (vdiameter.Key >= sprinklerCount)
                     {
                         break;
