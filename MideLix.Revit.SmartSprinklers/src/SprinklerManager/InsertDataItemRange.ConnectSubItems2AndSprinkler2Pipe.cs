@@ -131,10 +131,10 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     {
                         lineHorPoint1 = pointEqulas;
       
-                        var tet = VectorUtils.GetVector(lineHorPoint1, spkPoint2);
-                        var iAng7 = tet.AngleTo(spkVector);
+                        var vectorToSprinkler = VectorUtils.GetVector(lineHorPoint1, spkPoint2);
+                        var angleToSprinkler = vectorToSprinkler.AngleTo(spkVector);
                     
-                        if (Math.Abs(Math.PI - iAng7) < .001)
+                        if (Math.Abs(Math.PI - angleToSprinkler) < .001)
                         {
                             intersectPoint = lineHorPoint1;
                         }
@@ -154,13 +154,13 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                     }
                     else if (intersectPoint.DistanceTo(lineHorPoint1) > areaDiameter2)
                     {
-                        var ttt = lineHorPoint1 + XYZ.BasisZ * areaDiameter2;
+                        var checkPoint = lineHorPoint1 + XYZ.BasisZ * areaDiameter2;
 
-                        if (!Check4Sprinkler( dataPoint2 , ttt, areaDiameter2, item1.Sprinkler)) return false;
+                        if (!Check4Sprinkler( dataPoint2 , checkPoint, areaDiameter2, item1.Sprinkler)) return false;
 
-                        ttt = lineHorPoint1 + XYZ.BasisZ * -1 * areaDiameter2;
+                        checkPoint = lineHorPoint1 + XYZ.BasisZ * -1 * areaDiameter2;
 
-                        if (!Check4Sprinkler(dataPoint2, ttt, areaDiameter2, item1.Sprinkler)) return false;
+                        if (!Check4Sprinkler(dataPoint2, checkPoint, areaDiameter2, item1.Sprinkler)) return false;
 
                         
                         var pips = FilteredElementCollectorUtils.GetFilteredElementCollectorByPointContains(DocH.Doc, lineHorPoint1)
@@ -178,13 +178,13 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                                 {
                                     foreach (var p in pips2)
                                     {
-                                        var ccc = LocationUtils.GetLocationCurveCurve(p);
+                                        var pipeCurve = LocationUtils.GetLocationCurveCurve(p);
                         
-                                        var ang5 = ccc.GetVectorOfCurve().AngleTo(horDirection);
+                                        var ang5 = pipeCurve.GetVectorOfCurve().AngleTo(horDirection);
                                         if (Math.Abs(ang5) < 0.001 || Math.Abs(Math.PI - ang5) < 0.001)
                                         {
-                                            var p1 = CurveUtils.GetEndPoint(ccc, 0);
-                                            var p2 = CurveUtils.GetEndPoint(ccc, 1);
+                                            var p1 = CurveUtils.GetEndPoint(pipeCurve, 0);
+                                            var p2 = CurveUtils.GetEndPoint(pipeCurve, 1);
                             
                                             var dist1 = VectorUtils.GetDistanceByVector(lineHorPoint1, p1, spkVector);
                                             var dist2 = VectorUtils.GetDistanceByVector(lineHorPoint1, p2, spkVector);
@@ -232,11 +232,11 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                             {
                                 if (!(pip is Pipe pipe)) continue;
 
-                                var curve111 = LocationUtils.GetLocationCurveCurve(pipe);
+                                var pipeCurve = LocationUtils.GetLocationCurveCurve(pipe);
 
-                                if (lineCheck.IsCollinearCurves(curve111)
-                                    && lineCheck.IsOnCurve(curve111, 0.001)
-                                    && curve111.IsOnCurve(lineCheck, 0.001))
+                                if (lineCheck.IsCollinearCurves(pipeCurve)
+                                    && lineCheck.IsOnCurve(pipeCurve, 0.001)
+                                    && pipeCurve.IsOnCurve(lineCheck, 0.001))
                                 {
                                     pipeOnPath = true;
                                     break;

@@ -42,8 +42,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
             try
             {
-                List<XYZ> retout = new List<XYZ>();
-                var retyelds = ItemsPipeholders.Select(item => new { item, curve = LocationUtils.GetLocationCurveCurve(item.ItemPipe) })
+                List<XYZ> points = new List<XYZ>();
+                var intersections = ItemsPipeholders.Select(item => new { item, curve = LocationUtils.GetLocationCurveCurve(item.ItemPipe) })
                        .Select(b => new
                        {
                            b.curve,
@@ -56,15 +56,15 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                            p = b.p,
                            itemOut = b.item
                        });
-                if(retyelds != null)
-                    foreach (var ai in retyelds)
+                if(intersections != null)
+                    foreach (var ai in intersections)
                     {
                         var dist = ai.p.DistanceTo(point);
                         if (dist > 0.001 && dist <= GlobalConstantsSS.Tolerance + 0.001)
-                            retout.Add(ai.p);
+                            points.Add(ai.p);
 
                     }
-                return retout;
+                return points;
             }
             catch (Exception)
             {
@@ -80,7 +80,7 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
 
             try
             {
-                var retyelds = ItemsPipeholders.Select(item => new { item, curve = LocationUtils.GetLocationCurveCurve(item.ItemPipe) })
+                var intersections = ItemsPipeholders.Select(item => new { item, curve = LocationUtils.GetLocationCurveCurve(item.ItemPipe) })
                        .Select(b => new
                        {
                            b.curve,
@@ -103,8 +103,8 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
                            itemOut = b.item
                        });
 
-                if (retyelds != null)
-                    foreach (var ai in retyelds)
+                if (intersections != null)
+                    foreach (var ai in intersections)
                     {
                         return ai.p;
                     }

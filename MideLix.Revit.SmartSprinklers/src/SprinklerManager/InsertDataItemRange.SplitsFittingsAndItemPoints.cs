@@ -232,15 +232,15 @@ namespace MideLix.Revit.SmartSprinklers.SprinklerManager
         {
             try
             {
-                var point111 = itemLinePoints
+                var nearPoints = itemLinePoints
                     .Select(point => new { point, dist = pointCheck.DistanceTo(point) })
                     .OrderBy(b => b.dist)
                     .Where(b => b.dist < minDistance)
                     .Select(b => b.point);
 
-                if (point111.Count() == 1)
+                if (nearPoints.Count() == 1)
                 {
-                    sprinkler.MoveElement(point111.FirstOrDefault() - pointCheck);
+                    sprinkler.MoveElement(nearPoints.FirstOrDefault() - pointCheck);
                     return true;
                 }
             }
