@@ -43,7 +43,7 @@ namespace MideLix.Revit.SmartSprinklers.Menu
             string iconPath = Assembly.GetExecutingAssembly().Location;
 
             Panel panel = new Panel(panelId, panelName);
-            DropDownButton statsButton = new DropDownButton(panelId, panelName);
+            DropDownButton mainButton = new DropDownButton(panelId, panelName);
             bool updateRequired = false;
             if (InitializedFromRevitStartUp)
             {
@@ -56,88 +56,88 @@ namespace MideLix.Revit.SmartSprinklers.Menu
 
                 Commands.commandUpdate.UpdateUrl = updateUrl;
             }
-            CurrentComponent.SetBitmapForMainButton(statsButton, updateRequired);
+            CurrentComponent.SetBitmapForMainButton(mainButton, updateRequired);
 
-            panel.Items.Add(statsButton);
+            panel.Items.Add(mainButton);
 
             {
-                statsButton.Items.Add(new Command(typeof(cInsertVirtualGrid).FullName, Localization.GetString("menuItemInsertVirtualGrid"),
+                mainButton.Items.Add(new Command(typeof(cInsertVirtualGrid).FullName, Localization.GetString("menuItemInsertVirtualGrid"),
                     iconPath, typeof(cInsertVirtualGrid).FullName));
                 
-                statsButton.Items.Add(new Command(typeof(cInsertToVirtualGrid).FullName, Localization.GetString("menuItemInsertToVirtualGrid"),
+                mainButton.Items.Add(new Command(typeof(cInsertToVirtualGrid).FullName, Localization.GetString("menuItemInsertToVirtualGrid"),
                     iconPath, typeof(cInsertToVirtualGrid).FullName));
 
-                statsButton.Items.Add(new Command(typeof(cManageVirtualGrid).FullName, Localization.GetString("menuItemManageVirtualGrid"),
+                mainButton.Items.Add(new Command(typeof(cManageVirtualGrid).FullName, Localization.GetString("menuItemManageVirtualGrid"),
                     iconPath, typeof(cManageVirtualGrid).FullName));
 
-                statsButton.Items.Add(new Separator());
+                mainButton.Items.Add(new Separator());
 
-                statsButton.Items.Add(new Command(typeof(cDefaultConfiguration).FullName, Localization.GetString("menuItemDefaultConfiguration"),
+                mainButton.Items.Add(new Command(typeof(cDefaultConfiguration).FullName, Localization.GetString("menuItemDefaultConfiguration"),
                     iconPath, typeof(cDefaultConfiguration).FullName));
 
-                statsButton.Items.Add(new Command(typeof(cReadSprinklerConfiguration).FullName,
+                mainButton.Items.Add(new Command(typeof(cReadSprinklerConfiguration).FullName,
                     Localization.GetString("menuItemReadSprinklerConfiguration"), iconPath, typeof(cReadSprinklerConfiguration).FullName));
 
-                statsButton.Items.Add(new Separator());
+                mainButton.Items.Add(new Separator());
 
-                statsButton.Items.Add(new Command(typeof(cConnectSprinklers2DistributionPipe2).FullName, Localization.GetString("menuItemInsertPipes"),
+                mainButton.Items.Add(new Command(typeof(cConnectSprinklers2DistributionPipe2).FullName, Localization.GetString("menuItemInsertPipes"),
                     iconPath, typeof(cConnectSprinklers2DistributionPipe2).FullName));
 
-                statsButton.Items.Add(new Separator());
-                statsButton.Items.Add(new Command(typeof(cUpdateRangePipes2).FullName, Localization.GetString("menuItemUpdateRangePipes2"),
+                mainButton.Items.Add(new Separator());
+                mainButton.Items.Add(new Command(typeof(cUpdateRangePipes2).FullName, Localization.GetString("menuItemUpdateRangePipes2"),
                     iconPath, typeof(cUpdateRangePipes2).FullName));
 
-                statsButton.Items.Add(new Separator());
+                mainButton.Items.Add(new Separator());
 
-                statsButton.Items.Add(new Command(typeof(cConnectSprinklers2RangePipesD).FullName, Localization.GetString("menuItemInsertPipesRangeD"),
+                mainButton.Items.Add(new Command(typeof(cConnectSprinklers2RangePipesD).FullName, Localization.GetString("menuItemInsertPipesRangeD"),
                     iconPath, typeof(cConnectSprinklers2RangePipesD).FullName));
 
-                statsButton.Items.Add(new Command(typeof(cConnectSprinklers2PipeD).FullName, Localization.GetString("menuItemInsert2PipeRangeD"),
+                mainButton.Items.Add(new Command(typeof(cConnectSprinklers2PipeD).FullName, Localization.GetString("menuItemInsert2PipeRangeD"),
                     iconPath, typeof(cConnectSprinklers2PipeD).FullName));
 
-                statsButton.Items.Add(new Separator());
-                statsButton.Items.Add(new Command(typeof(cInsertFittings).FullName, Localization.GetString("menuItemInsertFittings"),
+                mainButton.Items.Add(new Separator());
+                mainButton.Items.Add(new Command(typeof(cInsertFittings).FullName, Localization.GetString("menuItemInsertFittings"),
                     iconPath, typeof(cInsertFittings).FullName));
 
-                statsButton.Items.Add(new Separator());
+                mainButton.Items.Add(new Separator());
 
-                statsButton.Items.Add(new Command(typeof(cShowElementsSystem).FullName, Localization.GetString("menuItemShowElementsSystem"),
+                mainButton.Items.Add(new Command(typeof(cShowElementsSystem).FullName, Localization.GetString("menuItemShowElementsSystem"),
                     iconPath, typeof(cShowElementsSystem).FullName));
 
-                statsButton.Items.Add(new Command(typeof(cCalculatePipeSystemDiameters).FullName, Localization.GetString("menuItemCalculatePipeSystemDiameters"),
+                mainButton.Items.Add(new Command(typeof(cCalculatePipeSystemDiameters).FullName, Localization.GetString("menuItemCalculatePipeSystemDiameters"),
                     iconPath, typeof(cCalculatePipeSystemDiameters).FullName));
-                statsButton.Items.Add(new Command(typeof(cCalculateDistributionPipeDiameters).FullName, Localization.GetString("menuItemCalculateDistributionPipeDiameters"),
+                mainButton.Items.Add(new Command(typeof(cCalculateDistributionPipeDiameters).FullName, Localization.GetString("menuItemCalculateDistributionPipeDiameters"),
                     iconPath, typeof(cCalculateDistributionPipeDiameters).FullName));
 
                 if (isRuZh)
                 {
-                    statsButton.Items.Add(new Separator());
-                    statsButton.Items.Add(new Command(typeof(cInterferenceCheck).FullName, Localization.GetString("menuItemInterferenceCheck"),
+                    mainButton.Items.Add(new Separator());
+                    mainButton.Items.Add(new Command(typeof(cInterferenceCheck).FullName, Localization.GetString("menuItemInterferenceCheck"),
                         iconPath, typeof(cInterferenceCheck).FullName));
-                    statsButton.Items.Add(new Command(typeof(cSprinklerTypeInterferenceCheck).FullName, Localization.GetString("menuItemSprinklerTypeInterferenceCheck"),
+                    mainButton.Items.Add(new Command(typeof(cSprinklerTypeInterferenceCheck).FullName, Localization.GetString("menuItemSprinklerTypeInterferenceCheck"),
                         iconPath, typeof(cSprinklerTypeInterferenceCheck).FullName));
-                    statsButton.Items.Add(new Command(typeof(cSprinklerSystemInterferenceCheck).FullName, Localization.GetString("menuItemSprinklerSystemInterferenceCheck"),
+                    mainButton.Items.Add(new Command(typeof(cSprinklerSystemInterferenceCheck).FullName, Localization.GetString("menuItemSprinklerSystemInterferenceCheck"),
                         iconPath, typeof(cSprinklerSystemInterferenceCheck).FullName));
                 }
 
-                statsButton.Items.Add(new Separator());
+                mainButton.Items.Add(new Separator());
 
-                statsButton.Items.Add(new Command(typeof(cTriggerOn).FullName, Localization.GetString("menuItemTriggerOn"),
+                mainButton.Items.Add(new Command(typeof(cTriggerOn).FullName, Localization.GetString("menuItemTriggerOn"),
                     iconPath, typeof(cTriggerOn).FullName));
-                statsButton.Items.Add(new Command(typeof(cTriggerOff).FullName, Localization.GetString("menuItemTriggerOff"),
+                mainButton.Items.Add(new Command(typeof(cTriggerOff).FullName, Localization.GetString("menuItemTriggerOff"),
                     iconPath, typeof(cTriggerOff).FullName));
 
                 {
-                    statsButton.Items.Add(new Separator());
+                    mainButton.Items.Add(new Separator());
 
-                    statsButton.Items.Add(new Command(typeof(cEHelp).FullName, Localization.GetString("menuItemEHelp"),
+                    mainButton.Items.Add(new Command(typeof(cEHelp).FullName, Localization.GetString("menuItemEHelp"),
                         iconPath, typeof(cEHelp).FullName, Properties.Resources.icon_16x16_Help));
-                    statsButton.Items.Add(new Command(typeof(cAbout).FullName, Localization.GetString("menuItemAbout"),
+                    mainButton.Items.Add(new Command(typeof(cAbout).FullName, Localization.GetString("menuItemAbout"),
                          iconPath, typeof(cAbout).FullName, Properties.Resources.icon_16x16_about1));
 
                     if (updateRequired)
                     {
-                        statsButton.Items.Add(new Command(typeof(commandUpdate).FullName, VersionCheck.GetUpdateFunctionName(
+                        mainButton.Items.Add(new Command(typeof(commandUpdate).FullName, VersionCheck.GetUpdateFunctionName(
                           CurrentPackage.Package.Components.Count, CurrentPackage.Package.DisplayName), iconPath, typeof(commandUpdate).FullName, Properties.Resources.RecommendedUpdate));
                     }
                 }
@@ -150,9 +150,9 @@ namespace MideLix.Revit.SmartSprinklers.Menu
                 Autodesk.Revit.UI.ContextualHelp ch = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url,
                     cEHelp.GetHelpURL());
 
-                statsButton.CreatedButton.SetContextualHelp(ch);
+                mainButton.CreatedButton.SetContextualHelp(ch);
 
-                foreach (PushButton item in statsButton.CreatedButton.GetItems())
+                foreach (PushButton item in mainButton.CreatedButton.GetItems())
                 {
                     item.SetContextualHelp(ch);
                 }
